@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class EasyRoads3DTerrainID : MonoBehaviour
+{
+	public string terrainid;
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class IWBusTerminal : IWCell {
+
+    public GameObject EnterTurnRight;
+    public GameObject EnterTurnLeft;
+
+    public GameObject ExitTurnRight;
+    public GameObject ExitTurnLeft;
+
+    private void OnEnable() {
+        ResetDirectionArrows();
+    }
+    public void ResetDirectionArrows() {
+        EnterTurnLeft.SetActive(false);
+        EnterTurnRight.SetActive(false);
+        ExitTurnLeft.SetActive(false);
+        ExitTurnRight.SetActive(false);
+    }
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+public class LCDVehicle : MonoBehaviour
+{
+    public UILabel VehicleName;
+    public UILabel EnginePower;
+    public UILabel Property1;
+    public UILabel Property2;
+    public UILabel Property3;
+    public UILabel Mileage;
+
+    public void SetVehicle(VehicleProperties vp, Drivetrain drive)
+    {
+        if (vp != null && drive != null)
+        {
+            VehicleName.text = vp.Name;
+            EnginePower.text = LCDEngine.GetMaxPower(vp.GetEngine()) + "HP";
+            Property1.text = LCDEngine.GetMaxTorque(vp.GetEngine()) + "Nm";
+            Property2.text = (drive.gearRatios.Length - 2).ToString() + " gears";
+            Property3.text = vp.Jobs.ToString() + (vp.Jobs == 1 ? " job" : " jobs");
+            Mileage.text = (vp.Mileage / 1000) + " km";
+        }
+        else
+        {
+            VehicleName.text = "-";
+            EnginePower.text = "-hp";
+            Property1.text = string.Empty;
+            Property2.text = string.Empty;
+            Property3.text = string.Empty;
+            Mileage.text = "-km";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable()]
+public class TorqueCurveData {
+	public int rpm;
+	public int torque;
+}
