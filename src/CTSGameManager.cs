@@ -1298,7 +1298,7 @@ public class CTSGameManager : CarGameManager
 
                     Job j = cb.Job;
                     IWCargoCenter cc = cb.CargoCenter;
-                    Sheet_913_manager._instance.cen = cc;
+                    Sheet_913_manager._instance.CargoCenter = cc;
                     if (cc != null)
                     {
                         Dictionary<string, object> obj = new Dictionary<string, object>();

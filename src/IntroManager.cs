@@ -23,7 +23,7 @@ public class IntroManager : MonoBehaviour
         Application.LoadLevel("LevelLoader");
     }
 
-    void OnUpdate()
+    void Update()
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {            

@@ -14,7 +14,7 @@ public class MessageManager : MonoBehaviour {
 
 	public MessageUI Message;
 
-	public void AddMessage(string message, string title, SSTools.Callback callback, string oktext) {
+	public void AddMessage(string message, string title, SSTools.Callback callback = null, string oktext = null) {
 		// Only the first queued entry is compared, so a repeat further back is still added.
 		if(_messages.Count <= 0 || _messages[0].message != message) {
 			MessageData data = new MessageData();

@@ -25,7 +25,7 @@ public abstract class PlayerInput : MonoBehaviour
     protected SSTools.Callback _DirLeftAction;
     protected SSTools.Callback _DirRightAction;
     protected SSTools.CallbackArg _HornAction;
-    protected SSTools.CallbackArg _GearboxAction;
+    protected System.Action<bool, int> _GearboxAction;
     private int _gear = -1;
     private int _uigearstart;
     private int _maxgears;
@@ -38,7 +38,7 @@ public abstract class PlayerInput : MonoBehaviour
     #region Public properties
 
     public int Gear { get { return _gear; } }
-    public SSTools.CallbackArg GearboxAction { get { return _GearboxAction; } set { _GearboxAction = value; } }
+    public System.Action<bool, int> GearboxAction { get { return _GearboxAction; } set { _GearboxAction = value; } }
 
     #endregion
     

@@ -15,7 +15,7 @@ public class TurnSignals : MonoBehaviour
 
     const float DISCARD_TM = 0.2f;
     
-    SSTools.CallbackArg _phaseCallback;
+    System.Action<bool, bool, bool> _phaseCallback;
 
     public float InitialIntensity = 0.01f;
     float startValue;
@@ -69,7 +69,7 @@ public class TurnSignals : MonoBehaviour
 		}
     }
 
-    public void SetSignalsCallback(SSTools.CallbackArg phaseOnCallback)
+    public void SetSignalsCallback(System.Action<bool, bool, bool> phaseOnCallback)
     {
         _phaseCallback = phaseOnCallback;
     }

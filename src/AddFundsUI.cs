@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// The "buy coins" panel referenced by CTSMenuSheet.AddFunds.
+public class AddFundsUI : MonoBehaviour {
+}

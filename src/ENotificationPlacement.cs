@@ -1,0 +1,5 @@
+public enum ENotificationPlacement
+{
+	TOP,
+	BOTTOM
+}

@@ -1,0 +1,6 @@
+public enum TurnDirection
+{
+	None,
+	Left,
+	Right
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine (Unity 4.x): Debug, logging to standard output.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+	}
+}
