@@ -1,26 +1,50 @@
-// Stand-in for NGUI 3.x: EventDelegate, a callback in an event list. Delegates compare equal by their callback;
-// Execute skips a destroyed target's callback and logs a failing one, as NGUI does in a player build.
+// Stand-in for NGUI 3.x: EventDelegate, a callback in an event list, serialized as target and method name so that a
+// cloned button calls its clone. Execute skips a destroyed target's callback and logs a failing one, as NGUI does.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
 	public bool oneShot;
+	[SerializeField] MonoBehaviour mTarget;
+	[SerializeField] string mMethodName;
 	Callback mCallback;
 
-	public EventDelegate(Callback call) { mCallback = call; }
+	public EventDelegate() { }
+
+	public EventDelegate(Callback call)
+	{
+		mCallback = call;
+		mTarget = call.Target as MonoBehaviour;
+		mMethodName = call.Method.Name;
+	}
+
+	Callback callback
+	{
+		get
+		{
+			for (Type t = mTarget != null ? mTarget.GetType() : null; mCallback == null && t != null; t = t.BaseType)
+			{
+				System.Reflection.MethodInfo m = t.GetMethod(mMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+					| System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				if (m != null) mCallback = (Callback)Delegate.CreateDelegate(typeof(Callback), mTarget, m);
+			}
+			return mCallback;
+		}
+	}
 
 	public override bool Equals(object obj)
 	{
 		EventDelegate ed = obj as EventDelegate;
-		object cb = ed != null ? ed.mCallback : obj as Callback;
-		return mCallback != null && mCallback.Equals(cb);
+		object cb = ed != null ? ed.callback : obj as Callback;
+		return callback != null && callback.Equals(cb);
 	}
 
-	public override int GetHashCode() { return mCallback != null ? mCallback.GetHashCode() : 0; }
+	public override int GetHashCode() { return callback != null ? callback.GetHashCode() : 0; }
 
 	public static void Execute(List<EventDelegate> list)
 	{
@@ -30,8 +54,9 @@ public class EventDelegate
 			EventDelegate del = list[i];
 			if (del != null)
 			{
-				UnityEngine.Object target = del.mCallback != null ? del.mCallback.Target as UnityEngine.Object : null;
-				try { if (del.mCallback != null && (ReferenceEquals(target, null) || target)) del.mCallback(); }
+				Callback cb = del.callback;
+				UnityEngine.Object target = cb != null ? cb.Target as UnityEngine.Object : null;
+				try { if (cb != null && (ReferenceEquals(target, null) || target)) cb(); }
 				catch (Exception ex) { Debug.LogError(ex); }
 				if (i >= list.Count) break;
 				if (list[i] != del) continue;
