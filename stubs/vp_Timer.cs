@@ -1,8 +1,9 @@
-// Stand-in for vp_Timer (VisionPunk, early API: In returns the timer, which has Cancel). Real: timers on Time.time, fired from a hidden object's Update.
+// Stand-in for vp_Timer (VisionPunk, early API: In returns the timer, which has Cancel). Real: timers on Time.time, fired from a hidden object's Update;
+// as with that API's timer objects, a timer equals null once it has run out or been cancelled.
 using System.Collections.Generic;
 using UnityEngine;
 
-public class vp_Timer
+public class vp_Timer : Object
 {
 	public delegate void Callback();
 	public delegate void ArgCallback(object args);
@@ -67,6 +68,9 @@ public class vp_Timer
 				else
 					t._argCallback(t._args);
 			}
+			foreach (vp_Timer t in timers)
+				if (t._done)
+					DestroyImmediate(t);
 			timers.RemoveAll(t => t._done);
 		}
 	}
