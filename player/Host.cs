@@ -97,6 +97,8 @@ namespace Player
 		{
 			GameObject go = Find(name);
 			if (go == null) return "Nothing to click: " + name;
+			Collider col = go.GetComponent<Collider>();
+			if (col != null && !col.enabled) return "Not clickable: " + name;
 			UICamera.Notify(go, "OnPress", true);
 			UICamera.Notify(go, "OnPress", false);
 			UICamera.Notify(go, "OnClick", null);
