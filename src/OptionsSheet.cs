@@ -130,7 +130,7 @@ public class OptionsSheet : MenuSheet {
 	public void OnSoundFXVolumeChanged() {
 		if (_sheetVisible) {
 			_changed = true;
-			_local.SoundFxVolume = UIProgressBar.current.value * 10f;
+			_local.SoundFxVolume = UIProgressBar.current.value;
 		}
 	}
 
