@@ -64,7 +64,7 @@ public class LevelControl : MonoBehaviour
 
 	public void OnButtonClick(GameObject _obj)
 	{
-		string _str = _obj.name.Substring (4,1);
+		string _str = _obj.name.Substring (4);
 		int cur_lv = int.Parse (_str);
 
 
