@@ -9,6 +9,7 @@ namespace Player
 		{
 			Engine.RegisterScene("Intro", BootScenes.Intro);
 			Engine.RegisterScene("LevelLoader", BootScenes.LevelLoader);
+			Engine.RegisterScene("Menu", MenuScene.Build);
 		}
 	}
 }

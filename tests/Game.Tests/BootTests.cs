@@ -6,7 +6,7 @@ namespace Game.Tests
 	public class BootTests
 	{
 		[Fact]
-		public void J1_IntroEndsInTheLoaderWhichAsksForTheMenu()
+		public void J1_IntroEndsInTheLoaderWhichLoadsTheMenu()
 		{
 			using (Play p = new Play())
 			{
@@ -14,9 +14,10 @@ namespace Game.Tests
 				Assert.Equal(30, Application.targetFrameRate);
 				p.Do("wait 1");
 				Assert.Equal("Intro", Engine.LoadedLevelName);
-				p.Do("wait 2");
+				p.Do("wait 1.2");
 				Assert.Equal("LevelLoader", Engine.LoadedLevelName);
-				Assert.Contains("'Menu'", p.Log);
+				p.Do("wait 1");
+				Assert.Equal("Menu", Engine.LoadedLevelName);
 				Assert.False(Engine.Quit);
 			}
 		}
@@ -44,9 +45,9 @@ namespace Game.Tests
 				Assert.Equal(1f, Time.timeScale);
 				Assert.Contains("Loading... 0%", p.Screen);
 				Assert.Contains(p.Screen, s => s.StartsWith("Hint: "));
-				Assert.DoesNotContain("'Menu'", p.Log);
+				Assert.Equal("LevelLoader", Engine.LoadedLevelName);
 				p.Do("wait 0.6");
-				Assert.Contains("'Menu'", p.Log);
+				Assert.Equal("Menu", Engine.LoadedLevelName);
 			}
 		}
 	}
