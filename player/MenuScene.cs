@@ -84,11 +84,11 @@ namespace Player
 			garage.ToAccessoriesAnim_ = paths.GarageToAcessoriesPath;
 			garage.PrevSheet = welcome;
 			garage.PrevAnim_ = paths.WelcomeToGaragePath;
-			Make.Button("Vehicles", v, garage.OnVehicles);
-			Make.Button("Powertrain", v, garage.OnPowertrain);
-			Make.Button("Wheels", v, garage.OnWheels);
-			Make.Button("Paints", v, garage.OnPaints);
-			Make.Button("Accessories", v, garage.OnAccessories);
+			Make.Button("GarageVehicles", v, garage.OnVehicles);
+			Make.Button("GaragePowertrain", v, garage.OnPowertrain);
+			Make.Button("GarageWheels", v, garage.OnWheels);
+			Make.Button("GaragePaints", v, garage.OnPaints);
+			Make.Button("GarageAccessories", v, garage.OnAccessories);
 			Make.Button("GarageBack", v, garage.OnPrevButton);
 			GarageParts(garage, all, paths);
 

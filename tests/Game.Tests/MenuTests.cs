@@ -65,7 +65,7 @@ namespace Game.Tests
 				Assert.Equal(new Vector3(4f, 2f, -6f), eye.position);
 				foreach (string part in new[] { "Vehicles", "Powertrain", "Wheels", "Paints", "Accessories" })
 				{
-					p.Do("click " + part, "wait 2.3");
+					p.Do("click Garage" + part, "wait 2.3");
 					Click(p, part + "Back");
 					p.Do("wait 2.3");
 					Assert.Equal(new Vector3(4f, 2f, -6f), eye.position);
