@@ -46,6 +46,7 @@ namespace UnityEngine
 		}
 
 		public static void SetAxis(string axisName, float value) { _axes[axisName] = value; }
+		public static void SetJoysticks(params string[] names) { _joysticks = names; }
 
 		internal static void EndFrame()
 		{
