@@ -18,6 +18,7 @@ namespace Player
 			CTSGlobals.API_URL = Setting("API_URL", string.Empty);
 			PlayerPrefs.FilePath = Path.Combine(Setting("PREFS_DIR", home), "prefs.json");
 			Application.persistentDataPath = Setting("DATA_DIR", Path.Combine(home, "data"));
+			Input.SetJoysticks(Setting("JOYSTICK", string.Empty));
 		}
 
 		static string Setting(string name, string fallback)
