@@ -1431,7 +1431,7 @@ public class CTSGameManager : CarGameManager
         _vim = _localVehicle.GetComponent<VehicleInputManager>();
         GameMenuHelper.Instance.CameraName.text = string.Format("{0}", _local.DriveCam + 1);
 
-        PlayerInput pi = PlayerInput[(int)_local.InputMode];
+        PlayerInput pi = _gamepadInput != null ? _gamepadInput : PlayerInput[(int)_local.InputMode];
 
         _vim.ShowHeadlamps(Night);
 
