@@ -9,6 +9,8 @@ namespace Player
 		{
 			Engine.RegisterScene("Intro", BootScenes.Intro);
 			Engine.RegisterScene("LevelLoader", BootScenes.LevelLoader);
+			Engine.RegisterScene("IW_World", WorldScene.Build);
+			Engine.RegisterScene(WorldScene.TrafficLevel, WorldScene.Traffic);
 		}
 	}
 }
