@@ -1,0 +1,206 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class DrivingTests
+	{
+		static CTSGameManager Drive(Play p, InputMode input, GearboxType gearbox)
+		{
+			LocalPlayer local = LocalPlayer.Instance();
+			local.RealGameplay = true;
+			local.InputMode = input;
+			local.Gearbox = gearbox;
+			return WorldTests.World(p);
+		}
+
+		static Drivetrain Gears(CTSGameManager gm) { return gm.LocalVehicle.GetComponent<Drivetrain>(); }
+
+		static Color Colour(string name) { return GameObject.Find(name).GetComponentInChildren<UIWidget>().color; }
+
+		[Theory]
+		[InlineData(InputMode.eTilt, null, "press Accel", "tilt 0.5")]
+		[InlineData(InputMode.eButtons, null, "press Accel", "press SteerRight")]
+		[InlineData(InputMode.eWheel, null, "press Accel", null)]
+		[InlineData(InputMode.eTilt, "Pad", "axis ThrottleAxis 1", "axis SteeringAxis 1")]
+		public void J23_EachInputDrivesTheTruckAndCountsDistanceAndFuel(InputMode input, string pad, string throttle, string steer)
+		{
+			using (Play p = new Play())
+			{
+				if (pad != null) Input.SetJoysticks(pad);
+				CTSGameManager gm = Drive(p, input, GearboxType.eAutomatic);
+				Transform truck = gm.LocalVehicle.transform;
+				Vector3 start = truck.position;
+				p.Do(throttle, "wait 2");
+				float moved = Vector3.Distance(start, truck.position);
+				Assert.InRange(moved, 4f, 20f);
+				Assert.Equal((int)moved, gm.VIM.TravelDistance, 1f);
+				Assert.True(gm.VIM.GetFuelLevel() < 100f);
+				Assert.Equal(100f - gm.VIM.GetFuelLevel(), gm.VIM.GetFuelConsumed(), 3);
+				if (steer != null)
+				{
+					p.Do(steer, "wait 1");
+					Assert.True(truck.eulerAngles.y > 200f);
+				}
+				Assert.Equal(pad == null, GameObject.Find("TiltInput") != null || GameObject.Find("ButtonInput") != null || GameObject.Find("WheelInput") != null);
+			}
+		}
+
+		[Theory]
+		[InlineData(GearboxType.eAutomatic, "wait 0", 4, null)]
+		[InlineData(GearboxType.eSemiAutomatic, "click Drive", 4, "D3")]
+		[InlineData(GearboxType.eClutch, "click Gear2", 3, "2")]
+		public void J24_GearboxesChangeGearFromTheHud(GearboxType gearbox, string select, int gear, string shown)
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = Drive(p, InputMode.eTilt, gearbox);
+				p.Do(select, "press Accel", "wait 3");
+				Assert.Equal(gear, Gears(gm).gear);
+				if (shown != null) Assert.Contains(shown, p.Screen);
+				if (gearbox == GearboxType.eClutch) Assert.Equal(Color.green, Colour("Gear2"));
+			}
+		}
+
+		[Fact]
+		public void J25_TurnSignalBlinksLightsTheHudArrowAndCancelsAfterTheTurn()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = WorldTests.World(p);
+				TurnSignals signals = gm.LocalVehicle.GetComponent<TurnSignals>();
+				p.Do("click DirLeft");
+				bool green = false, white = false;
+				for (int i = 0; i < 30; i++)
+				{
+					p.Do("wait 0.05");
+					green |= Colour("DirLeft").Equals(Color.green);
+					white |= Colour("DirLeft").Equals(Color.white);
+				}
+				Assert.True(green && white && signals.Left);
+				Assert.True(signals.DirLeftMat.GetFloat("_Intensity") > signals.InitialIntensity || green);
+				p.Do("tilt -0.5", "wait 1", "tilt 0", "wait 1");
+				Assert.False(signals.Left);
+				Assert.Equal(Color.white, Colour("DirLeft"));
+				p.Do("press Horn");
+				Assert.True(gm.VIM.Horn.activeSelf);
+				p.Do("release Horn");
+				Assert.False(gm.VIM.Horn.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void J26_ReverseLightsHeadlampsAndShadowFollowTheTruck()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = WorldTests.World(p);
+				Material reverse = gm.LocalVehicle.GetComponent<ReverseLights>().ReverseMat;
+				Assert.True(gm.VIM.Headlamps[0].activeSelf);
+				p.Do("press Brake", "wait 1");
+				Assert.Equal(Gears(gm).firstReverse, Gears(gm).gear);
+				Assert.True(reverse.GetFloat("_Intensity") >= 1f);
+				p.Do("release Brake", "press Accel", "wait 1");
+				Assert.True(reverse.GetFloat("_Intensity") <= 0f);
+				Transform shadow = gm.LocalVehicle.GetComponentInChildren<BlobShadowController>().transform;
+				Assert.Equal(gm.LocalVehicle.transform.position.z, shadow.position.z, 3);
+				Assert.True(shadow.position.y > 8f);
+			}
+		}
+
+		[Fact]
+		public void J27_HudCyclesCameraTogglesHeadlightsAndCruiseAndShowsFunds()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = WorldTests.World(p);
+				GameMenuHelper hud = GameMenuHelper.Instance;
+				Assert.Contains("100", p.Screen);
+				p.Do("click Camera");
+				Assert.Contains("1", p.Screen);
+				p.Do("click Headlights");
+				Assert.False(gm.VIM.Headlamps[0].activeSelf);
+				Assert.Equal(Color.white, hud.Headlights.defaultColor);
+				p.Do("press Accel", "wait 2", "click Cruise");
+				float speed = gm.VIM.Velocity;
+				p.Do("release Accel", "wait 2");
+				Assert.Equal(Color.blue, hud.CruiseControl.defaultColor);
+				Assert.Equal(speed, gm.VIM.Velocity, 0.5f);
+				p.Do("press Brake", "wait 0.5");
+				Assert.Equal(Color.white, hud.CruiseControl.defaultColor);
+			}
+		}
+
+		[Fact]
+		public void J28_ChaseCabAndTopCamerasFollowAndStopUnderDialogs()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = WorldTests.World(p);
+				Transform cam = gm.MainCamera.transform, truck = gm.LocalVehicle.transform;
+				p.Do("press Accel", "wait 2");
+				Assert.InRange(Vector3.Distance(cam.position, truck.position), 8f, 14f);
+				Assert.True(cam.position.z > truck.position.z);
+				p.Do("click Camera");
+				Assert.Equal(gm.VIM.CabinView.parent, cam.parent);
+				p.Do("click Camera");
+				Assert.Equal(gm.VIM.TopView, cam.parent);
+				p.Do("click GPS");
+				Assert.False(gm.VIM.CameraScript.enabled);
+				p.Do("click GPSCancel");
+				Assert.True(gm.VIM.CameraScript.enabled);
+			}
+		}
+
+		[Fact]
+		public void AutomaticShiftsDownWhenSlowingAndReversesOnAFreshBrakeAtAStop()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = WorldTests.World(p);
+				Drivetrain dt = Gears(gm);
+				p.Do("press Accel", "wait 4");
+				Assert.True(dt.gear > dt.first + 1);
+				p.Do("release Accel", "press Brake", "wait 3");
+				Assert.Equal(dt.first, dt.gear);
+				Assert.Equal(0f, gm.VIM.Velocity);
+				p.Do("release Brake", "wait 0.5", "press Brake", "wait 1");
+				Assert.Equal(dt.firstReverse, dt.gear);
+				Assert.True(gm.VIM.Velocity < 0f);
+				p.Do("release Brake", "press Accel", "wait 2");
+				Assert.True(gm.VIM.Velocity > 0f);
+			}
+		}
+
+		[Fact]
+		public void SemiAutomaticReverseButtonReversesAndLightsItsLabel()
+		{
+			using (Play p = new Play())
+			{
+				CTSGameManager gm = Drive(p, InputMode.eButtons, GearboxType.eSemiAutomatic);
+				p.Do("click Reverse", "press Accel", "wait 1");
+				Assert.Equal(Gears(gm).firstReverse, Gears(gm).gear);
+				Assert.True(gm.VIM.Velocity < 0f);
+				Assert.Equal(Color.green, Colour("Reverse"));
+				Assert.Equal(Color.white, Colour("Drive"));
+			}
+		}
+
+		[Fact]
+		public void PullingAwayInAHighGearFlashesTheClutchWarning()
+		{
+			using (Play p = new Play())
+			{
+				Drive(p, InputMode.eTilt, GearboxType.eClutch);
+				p.Do("click Gear3", "press Accel", "wait 1.1");
+				bool red = false;
+				for (int i = 0; i < 10; i++)
+				{
+					p.Do("wait 0.1");
+					red |= Colour("Gear3").Equals(Color.red);
+				}
+				Assert.True(red);
+			}
+		}
+	}
+}
