@@ -13,10 +13,10 @@ namespace Player
 		static readonly IWDirection[] Sides = { N, S, W, E };
 
 		// Cell prefab ids as the map names them.
-		public const int Straight = 2, CurveNE = 3, CurveNW = 4, CurveSE = 5, CurveSW = 6, Junction = 10, Roundabout = 11,
+		const int Straight = 2, CurveNE = 3, CurveNW = 4, CurveSE = 5, CurveSW = 6, Junction = 10, Roundabout = 11,
 			Overpass = 12, CargoCell = 20, FuelCell = 21;
 		// Asset prefab ids; 204 is a cargo centre whose name DebugCellData files under destination 0 and up.
-		public const int House = 100, CargoCenter = 204, FuelStation = 300;
+		const int House = 100, CargoCenter = 204, FuelStation = 300;
 
 		public static GameObject[] Cells()
 		{
@@ -33,8 +33,9 @@ namespace Player
 			cells.Add(r.gameObject);
 			cells.Add(Cell<IWOverpassIntersection>(Overpass, N | S | W | E).gameObject);
 			IWCargoCell cargo = Cell<IWCargoCell>(CargoCell, W | E);
-			cargo.TurnRightEntry = W;
-			cargo.TurnRightExit = E;
+			// The map puts a cargo centre north of the road, a fuel station south of it.
+			cargo.TurnRightEntry = E;
+			cargo.TurnRightExit = W;
 			Destination(cargo, IWDestinationType.IWDestination3);
 			cells.Add(cargo.gameObject);
 			IWFuelStationCell fuel = Cell<IWFuelStationCell>(FuelCell, W | E);
@@ -153,10 +154,10 @@ namespace Player
 			return new[] { Engine.MakePrefab(house.gameObject), Engine.MakePrefab(cc.gameObject), Engine.MakePrefab(fuel.gameObject) };
 		}
 
-		// The arrows a plain cell of three or more exits shows: right, left, straight on.
+		// The arrows a plain cell of three or more exits shows: left, right, straight on.
 		public static GameObject[] Arrows()
 		{
-			return new[] { Engine.MakePrefab(Make.Object("ArrowRight", null)), Engine.MakePrefab(Make.Object("ArrowLeft", null)),
+			return new[] { Engine.MakePrefab(Make.Object("ArrowLeft", null)), Engine.MakePrefab(Make.Object("ArrowRight", null)),
 				Engine.MakePrefab(Make.Object("ArrowStraight", null)) };
 		}
 

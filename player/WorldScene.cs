@@ -9,6 +9,8 @@ namespace Player
 	{
 		public const string TrafficLevel = "IW_Traffic";
 
+		// Sheet_913_manager comes first and IWManager before IWMinimap: the first Start sets the instance whose table
+		// IWManager's Start fills, and IWMinimap's first Update reads the map IWManager's Start loads.
 		public static void Build()
 		{
 			Make.Add<Sheet_913_manager>("Destinations", null).gameDes = WorldCells.Destinations();
@@ -29,8 +31,8 @@ namespace Player
 			gm.AddComponent<PerformanceStats>().StatsLabel = Text("Stats", ui);
 			game.GameDataPrefab = GameData.Prefab();
 			game.LightCargoPrefab = GameData.LightCargoPrefab();
-			game.LocalTestVehicle = 3;
-			game.Night = true;
+			game.LocalTestVehicle = 3;	// driven when the world is loaded without the menu
+			game.Night = true;			// headlamps on and the headlights button shown
 			game.TrafficLevel = TrafficLevel;
 			game.MainCamera = MainCamera();
 			game.Notification = Notification(ui);

@@ -93,7 +93,7 @@ namespace Game.Tests
 				Assert.True(((IWIntersection)IWPlayer.Instance.Cell).W2E.activeSelf);
 				p.Do("press Accel", "wait 10");
 				Assert.DoesNotContain("6km", p.Screen);
-				Assert.True(((IWCargoCell)IWPlayer.Instance.Cell).EnterTurnRight.activeSelf);
+				Assert.True(((IWCargoCell)IWPlayer.Instance.Cell).EnterTurnLeft.activeSelf);
 			}
 		}
 
