@@ -71,14 +71,16 @@ namespace Game.Tests
 				TurnSignals signals = gm.LocalVehicle.GetComponent<TurnSignals>();
 				p.Do("click DirLeft");
 				bool green = false, white = false;
+				float peak = 0f;
 				for (int i = 0; i < 30; i++)
 				{
 					p.Do("wait 0.05");
 					green |= Colour("DirLeft").Equals(Color.green);
 					white |= Colour("DirLeft").Equals(Color.white);
+					peak = Mathf.Max(peak, signals.DirLeftMat.GetFloat("_Intensity"));
 				}
 				Assert.True(green && white && signals.Left);
-				Assert.True(signals.DirLeftMat.GetFloat("_Intensity") > signals.InitialIntensity || green);
+				Assert.True(peak >= 1f);
 				p.Do("tilt -0.5", "wait 1", "tilt 0", "wait 1");
 				Assert.False(signals.Left);
 				Assert.Equal(Color.white, Colour("DirLeft"));
