@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine (Unity 4.x): Animator and NavMeshAgent. Plain: nothing animates or path-finds; the
-// animator keeps its parameters and state name, the agent its destination and steers straight toward it.
+// animator keeps its parameters and state name and its root moves forward at its "Speed" parameter, the agent keeps
+// its destination and steers straight toward it.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -31,7 +32,7 @@ namespace UnityEngine
 		[SerializeField] Transform[] bones = new Transform[(int)HumanBodyBones.Head + 1];
 
 		public float speed { get; set; } = 1f;
-		public Vector3 deltaPosition => Vector3.zero;
+		public Vector3 deltaPosition { get; private set; }
 		public Quaternion rootRotation { get => transform.rotation; set => transform.rotation = value; }
 
 		public void SetBool(string name, bool value) { parameters[name] = value ? 1f : 0f; }
@@ -46,6 +47,13 @@ namespace UnityEngine
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeights[(int)goal] = value; }
 		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { ikRotations[(int)goal] = goalRotation; }
 		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeights[(int)goal] = value; }
+
+		// Root motion: the step this frame's walk takes, handed to the scripts that apply it (OnAnimatorMove).
+		void LateUpdate()
+		{
+			deltaPosition = transform.forward * (GetFloat("Speed") * Time.deltaTime);
+			gameObject.SendMessage("OnAnimatorMove", SendMessageOptions.DontRequireReceiver);
+		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = state };
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default(AnimatorStateInfo);
