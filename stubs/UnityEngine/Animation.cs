@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (Unity 4.x): Animator and NavMeshAgent. Plain: nothing animates or path-finds; the
 // animator keeps its parameters and state name and its root moves forward at its "Speed" parameter, the agent keeps
-// its destination and steers straight toward it.
+// its destination, steers straight toward it and moves by its velocity.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -85,6 +85,14 @@ namespace UnityEngine
 				Vector3 d = destination - transform.position;
 				return hasPath && !stopped && d.magnitude > stoppingDistance ? d.normalized * speed : Vector3.zero;
 			}
+		}
+
+		// Unity's agent moves its transform (updatePosition) and turns it the way it steers (updateRotation).
+		void Update()
+		{
+			Vector3 d = desiredVelocity;
+			if (d != Vector3.zero) transform.rotation = Quaternion.LookRotation(d);
+			transform.position += velocity * Time.deltaTime;
 		}
 
 		public void Stop() { stopped = true; }
