@@ -730,6 +730,15 @@ public class IWCell:MonoBehaviour {
 	break;
      }
   }
+  if(_pedestrians && !_npcSuspended && distance < 1024*6.25f && _nextNPCCheck<Time.time) { // Place the cell's pedestrians near the player
+    _nextNPCCheck=Time.time+1.0f;
+    foreach(IWNPCTargetPos tp in NpcTargetPositions)
+      if(tp.NPC==null && (tp.NPC=Manager.GetNPC())!=null) {
+        tp.NPC.Transf.parent=Transf;
+        tp.NPC.Transf.localPosition=tp.Pos;
+        tp.NPC.SetTarget(tp.Target);
+      }
+  }
   // Check for destruction of this cell
       if(distance>188*188)
       {
