@@ -231,14 +231,14 @@ namespace Player
 			return Engine.MakePrefab(go);
 		}
 
-		static Transform Point(string name, Transform parent, Vector3 position)
+		internal static Transform Point(string name, Transform parent, Vector3 position)
 		{
 			Transform t = Make.Object(name, parent).transform;
 			t.localPosition = position;
 			return t;
 		}
 
-		static Renderer Part(string name, Transform parent, params Material[] materials)
+		internal static Renderer Part(string name, Transform parent, params Material[] materials)
 		{
 			GameObject go = Make.Object(name, parent);
 			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
@@ -252,7 +252,7 @@ namespace Player
 			return Part(name, parent, tyre, rim).GetComponent<MeshFilter>();
 		}
 
-		static Material Mat(string name)
+		internal static Material Mat(string name)
 		{
 			return new Material(new Shader { name = "Diffuse" }) { name = name };
 		}
