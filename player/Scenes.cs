@@ -11,7 +11,7 @@ namespace Player
 			Engine.RegisterScene("LevelLoader", BootScenes.LevelLoader);
 			Engine.RegisterScene("Menu", MenuScene.Build);
 			Engine.RegisterScene("IW_World", WorldScene.Build);
-			Engine.RegisterScene(WorldScene.TrafficLevel, WorldScene.Traffic);
+			Engine.RegisterScene(WorldScene.TrafficLevel, TrafficScene.Build);
 		}
 	}
 }
