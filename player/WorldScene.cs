@@ -1,6 +1,6 @@
 // The IW_World scene, built from CTSGameManager (with its APIManager and PerformanceStats), IWManager, IWMinimap,
 // Sheet_913_manager, GameSceneMgr, the main camera's three views, the player inputs, the HUD (GameMenuHelper) with its
-// dialogs, the overlay and the messages, with the objects and fields their scripts read; and the traffic level, empty.
+// dialogs, the overlay and the messages, with the objects and fields their scripts read.
 using UnityEngine;
 
 namespace Player
@@ -20,6 +20,7 @@ namespace Player
 			iw.CellPrefabs = WorldCells.Cells();
 			iw.Assets = WorldCells.Assets();
 			iw.DirectionPrefabs = WorldCells.Arrows();
+			TrafficScene.Pedestrians(iw);
 
 			Transform ui = Make.Add<UIPanel>("UI Root", null).transform;
 			ui.localScale = Vector3.one * (2f / 720f);
@@ -45,11 +46,6 @@ namespace Player
 			box.Message = Text("MessageText", box.transform);
 			box.OkLabel = Make.Label("MessageOkText", Button("MessageOk", box.transform, box.OnOk).transform, "OK");
 			messages.Message = box;
-		}
-
-		public static void Traffic()
-		{
-			Make.Object(TrafficLevel, null);
 		}
 
 		static void Scenery()
