@@ -42,6 +42,7 @@ namespace Player
 			fuel.RightTurnEntry = W;
 			Destination(fuel, IWDestinationType.IWDestination4);
 			cells.Add(fuel.gameObject);
+			TrafficScene.Lanes(cells);
 			foreach (GameObject c in cells) Engine.MakePrefab(c);
 			return cells.ToArray();
 		}
