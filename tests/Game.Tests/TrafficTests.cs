@@ -1,0 +1,214 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TrafficTests
+	{
+		static T[] Live<T>() where T : Object
+		{
+			Object[] found = Object.FindObjectsOfType(typeof(T));
+			T[] all = new T[found.Length];
+			found.CopyTo(all, 0);
+			return all;
+		}
+
+		// The world with its traffic level, where TrafficSystem is kept from spawning before its first tick.
+		static void Quiet(Play p)
+		{
+			Application.LoadLevel("IW_World");
+			while (TrafficSystem.Instance() == null) p.Do("wait 0.1");
+			TrafficSystem.Instance().VehicleLimit = 0;
+			p.Do("wait 1");
+		}
+
+		// Sets a car of the pool on a waypoint as TrafficSystem does.
+		static SimpleTraffic Place(int i, TrafficWaypoint at)
+		{
+			SimpleTraffic car = TrafficSystem.Instance().Vehicles[i].GetComponent<SimpleTraffic>();
+			car.transform.position = at.transform.position;
+			car.transform.rotation = at.transform.rotation;
+			car.Resume();
+			car.gameObject.SetActive(true);
+			return car;
+		}
+
+		// A second session: the first renders the minimap, which makes and releases every cell once, and a released cell's
+		// pedestrian targets stay marked as used (IWManager.ReleaseCell), so the spawn cell would get fewer pedestrians.
+		static Play SecondSession()
+		{
+			Play first = new Play();
+			WorldTests.World(first);
+			Play p = first.Restart();
+			WorldTests.World(p);
+			p.Do("wait 2");
+			return p;
+		}
+
+		static float Gap(SimpleTraffic car, TrafficWaypoint w) { return Vector3.Distance(car.RaycastOrigin.position, w.transform.position); }
+
+		[Fact]
+		public void J41_CarsAppearOutOfSightAroundTheTruckAndFollowTheirLanes()
+		{
+			using (Play p = new Play())
+			{
+				Vector3 truck = WorldTests.World(p).LocalVehicle.transform.position;
+				while (Live<SimpleTraffic>().Length == 0) p.Do("wait 0.1");
+				SimpleTraffic car = Live<SimpleTraffic>()[0];
+				Vector3 start = car.transform.position;
+				Assert.True(Vector3.Distance(start, truck) > TrafficSystem.Instance().SpawnDistance);
+				p.Do("wait 3");
+				Assert.Equal(start.x, car.transform.position.x, 2);
+				Assert.InRange(Mathf.Abs(car.transform.position.z - start.z), 3f, 30f);
+			}
+		}
+
+		[Fact]
+		public void J42_JunctionLightsCycleAndHoldTheirLanes()
+		{
+			using (Play p = new Play())
+			{
+				WorldTests.World(p);
+				TrafficManager lights = IWPlayer.Instance.Cell.GetComponentInChildren<TrafficManager>();
+				TrafficSet ns = lights.Sets[0], we = lights.Sets[1];
+				Assert.True(we.Lights[0].RedLight.activeSelf && we.Lights[1].RedLight.activeSelf);
+				Assert.True(we.Waypoints[0].Stop && we.Waypoints[1].Stop && !ns.Waypoints[0].Stop);
+				bool yellow = false;
+				for (int i = 0; i < 200 && we.Waypoints[0].Stop; i++)
+				{
+					p.Do("wait 0.1");
+					yellow |= ns.Lights[0].YellowLight.activeSelf;
+				}
+				Assert.True(yellow);
+				Assert.True(ns.Lights[0].RedLight.activeSelf && we.Lights[1].GreenLight.activeSelf && !we.Lights[1].RedLight.activeSelf);
+				Assert.True(ns.Waypoints[1].Stop && !we.Waypoints[1].Stop);
+			}
+		}
+
+		[Fact]
+		public void J43_APhysicsCarFollowsItsLaneToTheStopAtItsEnd()
+		{
+			using (Play p = new Play())
+			{
+				WorldTests.World(p);
+				while (Live<TrafficLogic>().Length == 0) p.Do("wait 0.5");
+				TrafficLogic car = Live<TrafficLogic>()[0];
+				Transform end = GameObject.Find("Lane3").transform;
+				p.Do("wait 25");
+				Assert.InRange(Vector3.Distance(car.RaycastOrigin.position, end.position), 0f, 1.5f);
+				Assert.Equal(0f, car.Speed);
+			}
+		}
+
+		[Fact]
+		public void J44_PedestriansWalkTheCellsTargetsAndAnAgentRoams()
+		{
+			using (Play p = SecondSession())
+			{
+				IWNPCMovement npc = Live<IWNPCMovement>()[0];
+				Assert.Equal(IWPlayer.Instance.Cell.transform, npc.transform.parent);
+				NPCMovementTarget target = npc.LastTarget;
+				Vector3 at = npc.transform.position;
+				Transform agent = Live<NPCAgent>()[0].transform;
+				Vector3 spot = agent.position;
+				int reached = 0;
+				float walked = 0f, crossed = 0f;
+				for (int i = 0; i < 40; i++)
+				{
+					p.Do("wait 0.5");
+					if (npc.LastTarget != target) reached++;
+					target = npc.LastTarget;
+					walked += Vector3.Distance(at, at = npc.transform.position);
+					crossed = Mathf.Max(crossed, Vector3.Distance(spot, agent.position));
+				}
+				Assert.True(reached >= 2 && walked > 30f && crossed > 5f);
+			}
+		}
+
+		[Fact]
+		public void ACarStopsAtARedLightAndGoesOnGreen()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				TrafficWaypoint entry = IWPlayer.Instance.Cell.TrafficEastEntries[0], line = entry.Destinations[0];
+				Assert.True(line.Stop);
+				SimpleTraffic car = Place(0, entry);
+				p.Do("wait 5");
+				Assert.InRange(Gap(car, line), 0f, 1f);
+				Assert.Equal(0f, car.rigidbody.velocity.magnitude);
+				for (int i = 0; i < 200 && line.Stop; i++) p.Do("wait 0.1");
+				p.Do("wait 4");
+				Assert.True(Vector3.Distance(car.transform.position, entry.transform.position) > 15f);
+			}
+		}
+
+		[Fact]
+		public void SideRoadCarsGiveWayToTheMainRoadAtTheRoundabout()
+		{
+			using (Play p = new Play())
+			{
+				LocalPlayer.Instance().Spawn = "6_7 IWWest";
+				Quiet(p);
+				IWCell r = IWPlayer.Instance.Cell;
+				// A car on the main road, held on its way straight through the roundabout.
+				SimpleTraffic main = Place(0, r.TrafficEastEntries[0].Destinations[0].Destinations[0]);
+				p.Do("wait 0.1");
+				main.Suspend();
+				TrafficWaypoint side = r.TrafficNorthEntries[0], line = side.Destinations[0];
+				SimpleTraffic car = Place(1, side);
+				p.Do("wait 6");
+				Assert.InRange(Gap(car, line), 0f, 1f);
+				Assert.InRange(car.rigidbody.velocity.magnitude, 0f, 0.5f);
+				main.Resume();
+				p.Do("wait 10");
+				Assert.True(Vector3.Distance(car.transform.position, side.transform.position) > 20f);
+			}
+		}
+
+		[Fact]
+		public void CarsFarPastTheTruckAreRecycledAndPausedCarsHold()
+		{
+			using (Play p = new Play())
+			{
+				Transform truck = WorldTests.World(p).LocalVehicle.transform;
+				while (Live<SimpleTraffic>().Length == 0) p.Do("wait 0.1");
+				TrafficSystem.Instance().Suspend();
+				SimpleTraffic car = Live<SimpleTraffic>()[0];
+				car.transform.position = truck.position - car.transform.forward * 100f;
+				p.Do("wait 1.5");
+				Assert.Equal(truck.position - car.transform.forward * 100f, car.transform.position);
+				car.transform.position = truck.position + car.transform.forward * 100f;
+				p.Do("wait 1.5");
+				Assert.False(car.gameObject.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void TrafficOffSpawnsNoCars()
+		{
+			using (Play p = new Play())
+			{
+				LocalPlayer.Instance().Traffic = false;
+				WorldTests.World(p);
+				p.Do("wait 5");
+				Assert.Null(TrafficSystem.Instance());
+				Assert.Empty(Live<SimpleTraffic>());
+			}
+		}
+
+		[Fact]
+		public void AReleasedCellReturnsItsPedestriansToThePool()
+		{
+			using (Play p = SecondSession())
+			{
+				IWNPCMovement[] npcs = Live<IWNPCMovement>();
+				Assert.NotEmpty(npcs);
+				IWManager.Instance.ReleaseCell(IWPlayer.Instance.Cell);
+				Assert.Empty(Live<IWNPCMovement>());
+				Assert.All(npcs, n => Assert.Null(n.transform.parent));
+				Assert.Contains(IWManager.Instance.GetNPC(), npcs);
+			}
+		}
+	}
+}
