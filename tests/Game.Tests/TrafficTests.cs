@@ -198,12 +198,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AReleasedCellReturnsItsPedestriansToThePool()
+		public void PedestriansPauseWithTheirCellAndReturnToThePoolWhenItIsReleased()
 		{
 			using (Play p = SecondSession())
 			{
 				IWNPCMovement[] npcs = Live<IWNPCMovement>();
-				Assert.NotEmpty(npcs);
+				CTSGameManager gm = (CTSGameManager)GameManager.Instance();
+				gm.SuspendNPCs();
+				Vector3 at = npcs[0].transform.position;
+				p.Do("wait 1");
+				Assert.Equal(at, npcs[0].transform.position);
+				gm.ResumeNPCs();
+				p.Do("wait 1");
+				Assert.NotEqual(at, npcs[0].transform.position);
 				IWManager.Instance.ReleaseCell(IWPlayer.Instance.Cell);
 				Assert.Empty(Live<IWNPCMovement>());
 				Assert.All(npcs, n => Assert.Null(n.transform.parent));
