@@ -24,10 +24,10 @@ namespace Player
 				root.AddComponent<GameDataProperties>();
 				Transform vehicles = Make.Object("Vehicles", root.transform).transform;
 
-				VehicleProperties light = Properties(vehicles, 2, "Light Truck", 90, 0, null, Vehicle<LightTruck>("Light Truck", 3500f));
+				VehicleProperties light = Properties(vehicles, 2, "Light Truck", 90, 0, null, Vehicle<LightTruck>("LightTruck", 3500f));
 				AddEngine(light, 0, "Light Engine", 0, 0, null, 400, 2500, FiveGears, 14f, 120f);
 
-				CTSVehicle truck = Vehicle<CTSVehicle>("Heavy Truck", 9000f);
+				CTSVehicle truck = Vehicle<CTSVehicle>("HeavyTruck", 9000f);
 				truck.Accessories = new[] {
 					Accessory(truck, 401, "Roof Lamps", AccessoryType.eSlot0, 40, null),
 					Accessory(truck, 402, "Light Bar", AccessoryType.eSlot0, 70, null),
@@ -42,7 +42,7 @@ namespace Player
 				Wheels(heavy, 301, "Alloy Wheels", 60, 0, null);
 				Wheels(heavy, 302, "Chrome Wheels", 300, 1, "iap.wheels.chrome");
 
-				VehicleProperties longhaul = Properties(vehicles, 1, "Long-haul Truck", 1500, 3, "iap.truck.longhaul", Vehicle<CTSVehicle>("Long-haul Truck", 12000f));
+				VehicleProperties longhaul = Properties(vehicles, 1, "Long-haul Truck", 1500, 3, "iap.truck.longhaul", Vehicle<CTSVehicle>("LongHaulTruck", 12000f));
 				AddEngine(longhaul, 0, "Long-haul Engine", 0, 0, null, 2400, 1300, EightGears, 35f, 600f);
 
 				TrailerProperties trailers = Make.Add<TrailerProperties>("Box Trailer", root.transform);
@@ -72,7 +72,7 @@ namespace Player
 			GameObject go = null;
 			Engine.Build(delegate
 			{
-				go = Make.Object("Light Cargo", null);
+				go = Make.Object("LightCargo", null);
 				go.AddComponent<BoxCollider>();
 				LightCargo lc = go.AddComponent<LightCargo>();
 				lc.CargoRenderer = Part("Boxes", go.transform, lc.DefaultMaterial = Mat("Cargo_Parcels"));
@@ -217,7 +217,7 @@ namespace Player
 
 		static GameObject BoxTrailer()
 		{
-			GameObject go = Make.Object("Box Trailer", null);
+			GameObject go = Make.Object("BoxTrailer", null);
 			go.AddComponent<Rigidbody>().mass = 6000f;
 			go.AddComponent<BoxCollider>();
 			go.AddComponent<ConfigurableJoint>();
