@@ -62,9 +62,31 @@ namespace UnityEngine
 
 	public enum ConfigurableJointMotion { Locked = 0, Free = 2 }
 
+	// Plain: the joint's body keeps the pose relative to its connected body that it had when connected.
 	public class Joint : Component
 	{
-		[field: SerializeField] public Rigidbody connectedBody { get; set; }
+		[SerializeField] Rigidbody _body;
+		Vector3 _offset;
+		Quaternion _turn;
+
+		public Rigidbody connectedBody
+		{
+			get => _body;
+			set
+			{
+				_body = value;
+				if (value == null) return;
+				_offset = value.transform.InverseTransformPoint(transform.position);
+				_turn = Quaternion.Inverse(value.transform.rotation) * transform.rotation;
+			}
+		}
+
+		void LateUpdate()
+		{
+			if (_body == null) return;
+			transform.position = _body.transform.TransformPoint(_offset);
+			transform.rotation = _body.transform.rotation * _turn;
+		}
 	}
 
 	public class ConfigurableJoint : Joint
