@@ -170,6 +170,7 @@ namespace Player
 			dt.fuelTanks = new[] { go.AddComponent<FuelTank>() };
 			go.AddComponent<Axles>();
 			go.AddComponent<CarDynamics>();
+			go.AddComponent<AttachCargobase>();	// restores a job left running when the game quit
 			T vim = go.AddComponent<T>();
 
 			Transform cabin = Point("Cabin", t, new Vector3(-0.6f, 2.6f, 2.4f));
