@@ -1137,10 +1137,8 @@ public class CTSGameManager : CarGameManager
 
         _vim.enabled = true;
 
-        int reward = (int)arg;
-
-        // Handle Ingame Reward
-        UpdateFunds(reward);
+        // RewardUI.Show has credited the reward: show the funds
+        UpdateFunds(0);
     }
 
     private void OnTakeJob(Job j, IWCargoCenter cc, CargoBase cb, JobDestination jd)
