@@ -67,6 +67,7 @@ public class BuyFuelUI : MonoBehaviour
             {
                 LocalPlayer.Instance().Fuel = (int)newAmount;
                 PlayerPrefs.SetInt("Fuel", (int)newAmount);
+                (GameManager.Instance() as CTSGameManager).BuyFuel(0, toBuy);
             }
             // now hide the window
             Hide();
