@@ -52,7 +52,7 @@ namespace Player
 					case "key": return Key(w[1]);
 					case "axis": Input.SetAxis(w[1], Number(w[2])); return Frame();
 					case "tilt": Input.acceleration = new Vector3(Number(w[1]), 0f, -1f); return Frame();
-					case "click": return Click(w[1]);
+					case "click": return Click(w.Length > 2 ? w[1] + " " + w[2] : w[1]);
 					case "press": return Press(w[1], true);
 					case "release": return Press(w[1], false);
 					case "set": return Set(w[1], w.Length > 2 ? w[2] : string.Empty);
@@ -97,6 +97,7 @@ namespace Player
 		static string Click(string name)
 		{
 			GameObject go = Find(name);
+			if (go == null || go.GetComponent<Collider>() == null) go = Labelled(name) ?? go;
 			if (go == null) return "Nothing to click: " + name;
 			Collider col = go.GetComponent<Collider>();
 			if (col != null && !col.enabled) return "Not clickable: " + name;
@@ -104,6 +105,16 @@ namespace Player
 			UICamera.Notify(go, "OnPress", false);
 			UICamera.Notify(go, "OnClick", null);
 			return Frame();
+		}
+
+		// What a player clicks by what it reads: the nearest object with a collider above a visible label showing text.
+		static GameObject Labelled(string text)
+		{
+			foreach (UILabel l in Object.FindObjectsOfType(typeof(UILabel)))
+				if (l.enabled && l.finalAlpha > 0f && l.text == text)
+					for (Transform t = l.transform; t != null; t = t.parent)
+						if (t.GetComponent<Collider>() != null) return t.gameObject;
+			return null;
 		}
 
 		static string Press(string name, bool pressed)

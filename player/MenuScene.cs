@@ -164,6 +164,8 @@ namespace Player
 		{
 			GameObject item = Make.Object("MenuItem", null);
 			item.AddComponent<Tag>();
+			item.AddComponent<BoxCollider>();
+			item.AddComponent<UICenterOnClick>();
 			Text("MenuItemName", item.transform);
 			Engine.MakePrefab(item);
 

@@ -1,5 +1,5 @@
-// Stand-in for NGUI 3.x: UIScrollView, UICenterOnChild, SpringPanel and UIWrapContent. Plain: centring moves the panel
-// at once (no spring) and then runs onFinished; nothing is dragged or clipped.
+// Stand-in for NGUI 3.x: UIScrollView, UICenterOnChild, UICenterOnClick, SpringPanel and UIWrapContent. Plain: centring
+// moves the panel at once (no spring) and then runs onFinished; nothing is dragged or clipped.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -47,6 +47,15 @@ public class UICenterOnChild : MonoBehaviour
 		pt.localPosition -= offset;
 		panel.clipOffset = new Vector2(panel.clipOffset.x + offset.x, panel.clipOffset.y + offset.y);
 		if (onFinished != null) onFinished();
+	}
+}
+
+public class UICenterOnClick : MonoBehaviour
+{
+	void OnClick()
+	{
+		UICenterOnChild center = NGUITools.FindInParents<UICenterOnChild>(gameObject);
+		if (center != null && center.enabled) center.CenterOn(transform);
 	}
 }
 
