@@ -28,6 +28,7 @@ public class VehiclesSheet : CTSMenuSheet
         VehicleProperties vp = _data.GetVehicle(dictInt);
         vp.Owned = true;
         vp.Fuel = vp.GetEngine(0).Tank;
+        _local.Funds -= vp.Price;
 
         if (_current == vp)
         {
@@ -264,7 +265,6 @@ public class VehiclesSheet : CTSMenuSheet
 			else
 			{
                 (wh.Widgets[0] as UILabel).text = string.Empty;
-				_local.Funds = _local.Funds - vp.Price;
 			}
 		}
 
