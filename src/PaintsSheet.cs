@@ -59,8 +59,6 @@ public class PaintsSheet : CTSMenuSheet {
 
 		_manager.Notification.Add("You bought '" + cip.Name + "'", true);
 		UpdateFunds();
-
-		_manager.Notification.Add("Transaction failed, please try again later!", false);
 	}
 
 	public override void DeactivateSheet() {

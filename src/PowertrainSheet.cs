@@ -45,7 +45,6 @@ public class PowertrainSheet : CTSMenuSheet {
 		}
         _manager.Notification.Add("You bought '" + v.Name + "'", true);
         UpdateFunds();
-        _manager.Notification.Add("Transaction failed, please try again later!",false);
 	}
 
 	public override void DeactivateSheet()
