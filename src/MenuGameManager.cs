@@ -264,6 +264,7 @@ public class MenuGameManager : MonoBehaviour
 				}
 			}
 			newgame = true;
+			_local.SaveGameLoaded = true;
 		}
 		_local.RealGameplay = true;
 		gameObject.GetComponent<TweenVolume>().to = _local.MusicVolume;
