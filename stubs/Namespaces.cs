@@ -2,6 +2,5 @@
 // a type in it, so each holds one internal placeholder.
 namespace FenveTia { internal class Placeholder { } }
 namespace SRVR3 { internal class Placeholder { } }
-namespace unibill { internal class Placeholder { } }
 namespace EasyRoads3D { internal class Placeholder { } }
 namespace UnityEngine.UI { internal class Placeholder { } }
