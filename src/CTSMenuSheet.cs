@@ -57,6 +57,7 @@ public class CTSMenuSheet : MenuSheet
 	protected void DoBuyIAP(string id) {
 		if (!string.IsNullOrEmpty(id)) {
 			_manager.Notification.Add("Please wait...", true);
+			unibill.Unibiller.initiatePurchase(id);
 		}
 	}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using unibill;
 
 public class MenuGameManager : MonoBehaviour 
 {
@@ -61,6 +62,9 @@ public class MenuGameManager : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		Unibiller.onPurchaseComplete -= OnPurchaseComplete;
+		Unibiller.onPurchaseFailed -= OnPurchaseFailed;
+		Unibiller.onTransactionsRestored -= OnTransactionsRestored;
 		SheetManager.Notification.CancelActiveMessage(true);
 		if( _syncStatsTimer != null )
 		{
@@ -140,6 +144,32 @@ public class MenuGameManager : MonoBehaviour
 			ms.UpdateFunds();
 			ms.OnBuyIAPCompleted(r);
 		}
+	}
+	
+	void OnPurchaseComplete(string iapid, string receipt)
+	{
+		Dictionary<string, object> data = IAPRequest();
+		data.Add("iapid", iapid);
+		data.Add("receipt", receipt);
+		_api.SendRequest("/iap/", data, OnIAPServerCompleted);
+	}
+	
+	void OnPurchaseFailed()
+	{
+		SheetManager.Notification.Add("Transaction failed, please try again later!", false);
+	}
+	
+	void OnTransactionsRestored()
+	{
+		_api.SendRequest("/restore/", IAPRequest(), OnIAPRefundedCompleted);
+	}
+	
+	Dictionary<string, object> IAPRequest()
+	{
+		Dictionary<string, object> data = new Dictionary<string, object>();
+		data.Add("id", _local.ActiveProfile.ID);
+		data.Add("token", _local.Token);
+		return data;
 	}
 	
 	/// <summary>
@@ -229,6 +259,9 @@ public class MenuGameManager : MonoBehaviour
 		bool reset = false;
 		_local = LocalPlayer.Instance();
 		_api = gameObject.GetComponent<APIManager>();
+		Unibiller.onPurchaseComplete += OnPurchaseComplete;
+		Unibiller.onPurchaseFailed += OnPurchaseFailed;
+		Unibiller.onTransactionsRestored += OnTransactionsRestored;
 		
 		MenuSheet[] sheets = Sheets.GetComponentsInChildren<MenuSheet>(true);
 		

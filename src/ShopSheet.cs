@@ -96,6 +96,7 @@ public class ShopSheet : CTSMenuSheet
 		
 	public void OnRestorePurchases()
 	{
+		unibill.Unibiller.restoreTransactions();
 	}
 
 	protected override void Update()
