@@ -6,7 +6,7 @@ namespace Server
 	public class Account
 	{
 		public int Id, Funds = 100, Jobs, StatSerial;
-		public string UniqueId, Name, Password, SaveKey, Token, Save;
+		public string UniqueId, Name, Password, SaveKey, Token, Save, SaveSerial;
 		public bool Rated;
 		public readonly List<string> Stats = new List<string>();
 	}

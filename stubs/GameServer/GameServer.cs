@@ -119,12 +119,13 @@ namespace Server
 				"statserial", a.StatSerial, "secure", a.Password != null, "savekey", a.SaveKey);
 		}
 
-		// {save, ss, id}: ss is made with the current save key; each save put gets a new key.
+		// {save, ss, id}: ss is made with the current save key; the save is kept with its serial and a new key.
 		Dictionary<string, object> PutSave(Account a, string save, string ss)
 		{
 			if (string.IsNullOrEmpty(save)) return Fail("errNotAvailable");
 			if (ss != Hash(_offset + a.SaveKey + save + _offset)) return Fail("errSaveSerial");
 			a.Save = save;
+			a.SaveSerial = Hash(_offset + "SS" + save + _offset);
 			a.SaveKey = NewKey();
 			return Reply();
 		}
@@ -180,7 +181,7 @@ namespace Server
 		{
 			if (a.Save == null) return r;
 			r["save"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(a.Save));
-			r["ss"] = Hash(_offset + "SS" + a.Save + _offset);
+			r["ss"] = a.SaveSerial;
 			return r;
 		}
 
