@@ -370,16 +370,17 @@ namespace UnityEngine
 		internal static void Switch(AsyncOperation op)
 		{
 			_loads.Remove(op);
+			string scene = _sceneOrder.Find(delegate(string s) { return string.Equals(s, op._scene, StringComparison.OrdinalIgnoreCase); });
 			if (!op._additive)
 			{
 				foreach (GameObject go in Roots())
 					if (!go._dontDestroy) Kill(go);
 				_coroutines.RemoveAll(delegate(Coroutine co) { return co._owner._destroyed; });
-				LoadedLevelName = op._scene;
+				LoadedLevelName = scene;
 				Time._levelLoad = Time._time;
 			}
-			Build(_scenes[op._scene]);
-			Send("OnLevelWasLoaded", false, _sceneOrder.FindIndex(delegate(string s) { return string.Equals(s, op._scene, StringComparison.OrdinalIgnoreCase); }));
+			Build(_scenes[scene]);
+			Send("OnLevelWasLoaded", false, _sceneOrder.IndexOf(scene));
 		}
 
 		public static void Build(Action build)

@@ -124,8 +124,7 @@ namespace Game.Tests
 				Assert.Contains("Wheel", p.Screen);
 				p.Do("click ControlsNext", "wait 1");
 				Assert.Equal(InputMode.eWheel, Local.InputMode);
-				Assert.Equal("LevelLoader", Engine.LoadedLevelName, true);
-				Assert.Contains("'IW_World'", p.Log);
+				Assert.Equal("IW_World", Engine.LoadedLevelName);
 			}
 		}
 
@@ -244,8 +243,8 @@ namespace Game.Tests
 			using (Play p = Menu(new Play()))
 			{
 				Local.Jobs = 3;
-				p.Do("click Start", "wait 1");
-				Assert.Contains("'IW_World'", p.Log);
+				p.Do("click Start", "wait 2");
+				Assert.Equal("IW_World", Engine.LoadedLevelName);
 			}
 		}
 	}
