@@ -49,7 +49,7 @@ namespace Game.Tests
 			using (Play p = Again(a => a.Funds = 750))
 			{
 				p.Do("wait 4");
-				Assert.Equal(1, _server.Accounts.Count);
+				Assert.Single(_server.Accounts);
 				Assert.Equal("Company 1", Local.ActiveProfile.Name);
 				Assert.Equal(Company.UniqueId, Local.ActiveProfile.UniqueId);
 				Assert.Equal(Company.Token, Local.Token);
@@ -188,21 +188,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J21_StatisticsOfDrivingSessionsReachTheServerBatchByBatch()
+		public void J21_StatisticsOfADrivingSessionReachTheServerBatchByBatch()
 		{
 			using (Play p = new Play())
 			{
 				p.Do("wait 4");
-				Local.ActiveProfile.AddStats().Distance = 12;
-				Local.ActiveProfile.AddStats().Distance = 5;
-				CTSGlobals.NextLevelName = "menu";
-				Application.LoadLevel("LevelLoader");
-				p.Do("wait 2");
-				Assert.Single(Company.Stats);
-				Assert.Equal("{\"distance\":5}", Company.Stats[0]);
+				Local.ActiveProfile.AddStats().Distance = 7;
+				p.Do("click Start", "wait 0.5", "click ControlsNext", "wait 6", "press Accel", "wait 5", "release Accel",
+					"click Exit", "wait 0.5", "click QuitYes", "wait 2.5");
+				Assert.StartsWith("{\"vid\":3,\"time\":", Assert.Single(Company.Stats));
 				p.Do("wait 1");
 				Assert.Equal(2, Company.StatSerial);
-				Assert.Equal("{\"distance\":12}", Company.Stats[1]);
+				Assert.Equal("{\"distance\":7}", Company.Stats[1]);
 				Assert.Empty(Local.ActiveProfile.Stats);
 			}
 		}
