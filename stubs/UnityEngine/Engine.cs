@@ -85,6 +85,7 @@ namespace UnityEngine
 			RunInvokes();
 			Resume(false);
 			Send("LateUpdate", true);
+			Camera.RenderAll();
 			Resume(true);
 			for (int i = _doomed.Count - 1; i >= 0; i--)
 			{

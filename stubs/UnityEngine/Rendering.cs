@@ -1,10 +1,11 @@
-// Stand-in for UnityEngine (Unity 4.x): rendering types. Plain: nothing is drawn; materials keep their properties,
-// textures keep their pixels (real PNG encode/decode), screen and system values are fixed.
+// Stand-in for UnityEngine (Unity 4.x): rendering types. Plain: nothing is drawn (cameras still call their scripts' render
+// messages); materials keep their properties, textures keep their pixels (real PNG encode/decode); fixed screen values.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -35,7 +36,52 @@ namespace UnityEngine
 		void OnEnable() { enabledCameras.Add(this); }
 		void OnDisable() { enabledCameras.Remove(this); }
 
-		public void Render() { }
+		public void Render() { Rendered(); }
+
+		internal static void RenderAll()
+		{
+			foreach (Camera c in enabledCameras.ToArray())
+				if (c != null) c.Rendered();
+		}
+
+		// What Unity's renderer calls on the camera's scripts once it has drawn (nothing, here): OnPostRender, then
+		// OnRenderImage on each image effect in turn, each one's destination the next one's source, the last one's
+		// the camera's target (the screen when none).
+		void Rendered()
+		{
+			List<MonoBehaviour> effects = new List<MonoBehaviour>();
+			foreach (Component c in gameObject._components.ToArray())
+			{
+				MonoBehaviour s = c as MonoBehaviour;
+				if (s == null || !s.isActiveAndEnabled) continue;
+				Engine.Call(s, "OnPostRender");
+				if (OnRenderImage(s) != null) effects.Add(s);
+			}
+			RenderTexture source = RenderTexture.GetTemporary(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 1);
+			for (int i = 0; i < effects.Count; i++)
+			{
+				RenderTexture destination = i == effects.Count - 1 ? targetTexture : RenderTexture.GetTemporary(source.width, source.height, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 1);
+				try
+				{
+					OnRenderImage(effects[i]).Invoke(effects[i], new object[] { source, destination });
+				}
+				catch (TargetInvocationException e)
+				{
+					Debug.LogException(e.InnerException);
+				}
+				source = destination;
+			}
+		}
+
+		static MethodInfo OnRenderImage(MonoBehaviour s)
+		{
+			for (Type t = s.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+				if (m != null) return m;
+			}
+			return null;
+		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
