@@ -19,6 +19,7 @@ namespace Player
 			PlayerPrefs.FilePath = Path.Combine(Setting("PREFS_DIR", home), "prefs.json");
 			Application.persistentDataPath = Setting("DATA_DIR", Path.Combine(home, "data"));
 			Input.SetJoysticks(Setting("JOYSTICK", string.Empty));
+			CTSGlobals.ShowFPS = Setting("SHOW_FPS", string.Empty) == "1";
 		}
 
 		static string Setting(string name, string fallback)
