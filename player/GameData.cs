@@ -190,6 +190,7 @@ namespace Player
 			vim.Horn = horn.gameObject;
 			vim.Horn.SetActive(false);
 			vim.ExteriorObjects = new[] { Make.Add<BlobShadowController>("BlobShadow", t).gameObject };
+			Make.Add<BoxCollider>("EffectSensor", t).tag = "IWTrigger";
 			vim.Accessories = new AccessoryProperties[0];
 
 			TurnSignals signals = go.AddComponent<TurnSignals>();
