@@ -45,6 +45,7 @@ namespace Player
 			box.Message = Text("MessageText", box.transform);
 			box.OkLabel = Make.Label("MessageOkText", Button("MessageOk", box.transform, box.OnOk).transform, "OK");
 			messages.Message = box;
+			Dressing.World(iw, game);
 		}
 
 		public static void Traffic()
