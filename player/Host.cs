@@ -19,6 +19,7 @@ namespace Player
 			PlayerPrefs.FilePath = Path.Combine(Setting("PREFS_DIR", home), "prefs.json");
 			Application.persistentDataPath = Setting("DATA_DIR", Path.Combine(home, "data"));
 			Input.SetJoysticks(Setting("JOYSTICK", string.Empty));
+			CTSGlobals.ShowFPS = Setting("SHOW_FPS", string.Empty) == "1";
 		}
 
 		static string Setting(string name, string fallback)
@@ -56,6 +57,8 @@ namespace Player
 					case "press": return Press(w[1], true);
 					case "release": return Press(w[1], false);
 					case "set": return Set(w[1], w.Length > 2 ? w[2] : string.Empty);
+					case "trigger": return Contacts.Trigger(w[1], w[2]);
+					case "collide": return Contacts.Collide(w[1], w[2]);
 				}
 				return "Unknown command: " + w[0];
 			}
