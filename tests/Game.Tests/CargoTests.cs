@@ -66,8 +66,8 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData(3, "BoxTrailer(Clone)", "HeavyTruck(Clone)")]
-		[InlineData(2, "LightCargo(Clone)", "LightTruck(Clone)")]
+		[InlineData(3, "BoxTrailer(Clone)", "Heavy Truck(Clone)")]
+		[InlineData(2, "LightCargo(Clone)", "Light Truck(Clone)")]
 		public void J34_TakingAJobHitchesOrLoadsTheCargoAndRoutesToTheDestination(int vehicle, string cargo, string truck)
 		{
 			using (Play p = new Play())
@@ -95,7 +95,7 @@ namespace Game.Tests
 			using (Play p = new Play())
 			{
 				CTSGameManager gm = AtCargo(p, 3);
-				TakeJob(p, "BoxTrailer(Clone)", "HeavyTruck(Clone)");
+				TakeJob(p, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
 				ToDestination(p);
 				CTSVehicle truck = (CTSVehicle)gm.VIM;
 				Trailer trailer = truck.Trailer;
@@ -123,7 +123,7 @@ namespace Game.Tests
 		{
 			Play first = new Play();
 			CTSGameManager gm = AtCargo(first, 3);
-			TakeJob(first, "BoxTrailer(Clone)", "HeavyTruck(Clone)");
+			TakeJob(first, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
 			int cargo = gm._job.CargoID;
 			using (Play p = first.Restart())
 			{
@@ -150,7 +150,7 @@ namespace Game.Tests
 				Assert.Equal("5_7", IWManager.Instance.RouteTarget.key);
 				Assert.Contains("18km", p.Screen);
 				ToCargo(p);
-				TakeJob(p, "BoxTrailer(Clone)", "HeavyTruck(Clone)");
+				TakeJob(p, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
 				p.Do("click GPS", "wait 0.5", "click GPSFuel", "wait 0.5", "click GPS", "wait 0.5");
 				Assert.DoesNotContain(p.Screen, s => s.StartsWith("Bremen"));
 				Assert.Contains("Trier: Joe's Machinery", p.Screen);
@@ -181,7 +181,7 @@ namespace Game.Tests
 				Application.LoadLevel("IW_World");
 				p.Do("wait 0.1");
 				((CTSGameManager)GameManager.Instance()).LocalTestVehicle = 2;
-				p.Do("wait 3", "trigger BoxTrailer(Clone) LightTruck(Clone)", "click Trailer", "wait 0.5");
+				p.Do("wait 3", "trigger BoxTrailer(Clone) Light Truck(Clone)", "click Trailer", "wait 0.5");
 				Assert.Contains("You need heavy truck to attach trailers!", p.Screen);
 				Assert.False(GameMenuHelper.Instance.JobDest.gameObject.activeSelf);
 				Assert.Null(((CTSGameManager)GameManager.Instance()).VIM.Cargo);
@@ -196,7 +196,7 @@ namespace Game.Tests
 				CTSGameManager gm = AtCargo(p, 3);
 				Trailer trailer = Host.Find("BoxTrailer(Clone)").GetComponent<Trailer>();
 				Vector3 at = gm.LocalVehicle.transform.position;
-				p.Do("trigger BoxTrailer(Clone) HeavyTruck(Clone)", "click Trailer", "wait 0.5", "click CancelJob", "wait 0.5");
+				p.Do("trigger BoxTrailer(Clone) Heavy Truck(Clone)", "click Trailer", "wait 0.5", "click CancelJob", "wait 0.5");
 				Assert.False(GameMenuHelper.Instance.JobDest.gameObject.activeSelf);
 				Assert.True(gm.VIM.CameraScript.enabled);
 				Assert.Null(gm._job);
@@ -206,7 +206,7 @@ namespace Game.Tests
 				Assert.Equal(0, PlayerPrefs.GetInt("Count"));
 				Assert.False(PlayerPrefs.HasKey("Used_destion_i"));
 				Assert.Equal(100, LocalPlayer.Instance().Funds);
-				p.Do("untrigger BoxTrailer(Clone) HeavyTruck(Clone)", "trigger BoxTrailer(Clone) HeavyTruck(Clone)");
+				p.Do("untrigger BoxTrailer(Clone) Heavy Truck(Clone)", "trigger BoxTrailer(Clone) Heavy Truck(Clone)");
 				Assert.True(GameMenuHelper.Instance.Trailer.gameObject.activeSelf);
 			}
 		}
@@ -218,7 +218,7 @@ namespace Game.Tests
 			using (Play p = new Play())
 			{
 				AtCargo(p, 3);
-				TakeJob(p, "BoxTrailer(Clone)", "HeavyTruck(Clone)");
+				TakeJob(p, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
 				ToDestination(p);
 				p.Do("trigger Parking BoxTrailer(Clone)", "click Trailer", "wait 1.5");
 				int paid = LocalPlayer.Instance().Funds;

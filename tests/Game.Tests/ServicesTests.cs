@@ -10,7 +10,7 @@ namespace Game.Tests
 		{
 			LocalPlayer.Instance().Spawn = "5_7 IWWest";
 			CTSGameManager gm = WorldTests.World(p);
-			p.Do("trigger FuelStation(Clone) HeavyTruck(Clone)", "wait 0.5");
+			p.Do("trigger FuelStation(Clone) Heavy Truck(Clone)", "wait 0.5");
 			return gm;
 		}
 
@@ -32,7 +32,7 @@ namespace Game.Tests
 				p.Do("click FuelStation", "wait 1.5", "click FuelAd", "click FuelAd", "wait 1");
 				Assert.Equal(fuel + 70, gm.VIM.GetFuelLevel(), 0);
 				Assert.Equal(100 - litres, LocalPlayer.Instance().Funds);
-				p.Do("untrigger FuelStation(Clone) HeavyTruck(Clone)");
+				p.Do("untrigger FuelStation(Clone) Heavy Truck(Clone)");
 				Assert.False(GameMenuHelper.Instance.FuelBtn.gameObject.activeSelf);
 			}
 		}
