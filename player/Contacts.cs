@@ -1,5 +1,5 @@
-// The physics stand-in's part of the player: a trigger entered or a collision, reported to both objects as Unity's
-// physics would. Of several objects named NAME, the one nearest OTHER is the one touched.
+// The physics stand-in's part of the player: a trigger entered or left or a collision, reported to both objects as
+// Unity's physics would. Of several objects named NAME, the one nearest OTHER is the one touched.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -9,12 +9,18 @@ namespace Player
 {
 	public static class Contacts
 	{
-		public static string Trigger(string name, string other)
+		// OnTriggerEnter or OnTriggerExit, to NAME with OTHER's collider and to OTHER (and its rigidbody's object) with NAME's.
+		public static string Trigger(string message, string name, string other)
 		{
 			GameObject b = Host.Find(other), a = Nearest(name, b);
 			if (a == null) return "Nothing to trigger: " + name;
-			a.SendMessage("OnTriggerEnter", b.collider, SendMessageOptions.DontRequireReceiver);
-			b.SendMessage("OnTriggerEnter", a.collider, SendMessageOptions.DontRequireReceiver);
+			Collider trigger = a.collider, col = b.collider;
+			if (trigger == null || !trigger.enabled) return "No collider: " + name;
+			if (col == null || !col.enabled) return "No collider: " + other;
+			a.SendMessage(message, col, SendMessageOptions.DontRequireReceiver);
+			b.SendMessage(message, trigger, SendMessageOptions.DontRequireReceiver);
+			Rigidbody body = col.attachedRigidbody;
+			if (body != null && body.gameObject != b) body.gameObject.SendMessage(message, trigger, SendMessageOptions.DontRequireReceiver);
 			Engine.Frame();
 			return null;
 		}

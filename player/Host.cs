@@ -57,8 +57,7 @@ namespace Player
 					case "press": return Press(w[1], true);
 					case "release": return Press(w[1], false);
 					case "set": return Set(w[1], w.Length > 2 ? w[2] : string.Empty);
-					case "trigger": return Contacts.Trigger(w[1], w[2]);
-					case "untrigger": return Triggers.Send("OnTriggerExit", w[1], w[2]);
+					case "trigger": case "untrigger": return Contacts.Trigger(w[0] == "trigger" ? "OnTriggerEnter" : "OnTriggerExit", w[1], w[2]);
 					case "collide": return Contacts.Collide(w[1], w[2]);
 				}
 				return "Unknown command: " + w[0];
