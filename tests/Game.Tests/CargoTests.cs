@@ -15,7 +15,7 @@ namespace Game.Tests
 		}
 
 		// From the spawn east into the cargo centre's cell 7_7, stopped.
-		public static CTSGameManager AtCargo(Play p, int vehicle)
+		static CTSGameManager AtCargo(Play p, int vehicle)
 		{
 			CTSGameManager gm = World(p, vehicle);
 			ToCargo(p);
@@ -27,19 +27,19 @@ namespace Game.Tests
 			p.Do("press Accel", "wait 10", "release Accel", "press Brake", "wait 3", "release Brake");
 		}
 
-		public static void TakeJob(Play p, string cargo, string truck)
+		static void TakeJob(Play p, string cargo, string truck)
 		{
 			p.Do("trigger " + cargo + " " + truck, "click Trailer", "wait 0.5", "click TakeJob", "wait 2");
 		}
 
 		// The hitched truck faces west on the cargo lot: west to the junction, left, and south towards 8_6 until the
 		// destination's cell 7_6 has loaded; stopped.
-		public static void ToDestination(Play p)
+		static void ToDestination(Play p)
 		{
 			p.Do("press Accel", "wait 8", "tilt -0.5", "wait 0.8", "tilt 0", "wait 3", "release Accel", "press Brake", "wait 2", "release Brake");
 		}
 
-		public static IWCargoCenter Centre(string cell)
+		static IWCargoCenter Centre(string cell)
 		{
 			foreach (IWCargoCenter cc in Object.FindObjectsOfType(typeof(IWCargoCenter)))
 				if (cc.GetComponentInParent<IWCell>().name == cell) return cc;
