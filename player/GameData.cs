@@ -72,7 +72,7 @@ namespace Player
 			GameObject go = null;
 			Engine.Build(delegate
 			{
-				go = Make.Object("Light Cargo", null);
+				go = Make.Object("LightCargo", null);
 				go.AddComponent<BoxCollider>();
 				LightCargo lc = go.AddComponent<LightCargo>();
 				lc.CargoRenderer = Part("Boxes", go.transform, lc.DefaultMaterial = Mat("Cargo_Parcels"));
@@ -170,6 +170,7 @@ namespace Player
 			dt.fuelTanks = new[] { go.AddComponent<FuelTank>() };
 			go.AddComponent<Axles>();
 			go.AddComponent<CarDynamics>();
+			go.AddComponent<AttachCargobase>();	// restores a job left running when the game quit
 			T vim = go.AddComponent<T>();
 
 			Transform cabin = Point("Cabin", t, new Vector3(-0.6f, 2.6f, 2.4f));
@@ -190,6 +191,7 @@ namespace Player
 			vim.Horn = horn.gameObject;
 			vim.Horn.SetActive(false);
 			vim.ExteriorObjects = new[] { Make.Add<BlobShadowController>("BlobShadow", t).gameObject };
+			Make.Add<BoxCollider>("EffectSensor", t).tag = "IWTrigger";
 			vim.Accessories = new AccessoryProperties[0];
 
 			TurnSignals signals = go.AddComponent<TurnSignals>();
@@ -217,7 +219,7 @@ namespace Player
 
 		static GameObject BoxTrailer()
 		{
-			GameObject go = Make.Object("Box Trailer", null);
+			GameObject go = Make.Object("BoxTrailer", null);
 			go.AddComponent<Rigidbody>().mass = 6000f;
 			go.AddComponent<BoxCollider>();
 			go.AddComponent<ConfigurableJoint>();
