@@ -24,6 +24,14 @@ namespace Player
 			return l;
 		}
 
+		public static SSNotification Notification(Transform parent)
+		{
+			UILabel l = Label("Notification", parent, string.Empty);
+			l.transform.localPosition = new Vector3(0f, 300f, 0f);
+			l.gameObject.AddComponent<TweenPosition>().enabled = false;
+			return l.gameObject.AddComponent<SSNotification>();
+		}
+
 		public static UIButton Button(string name, Transform parent, EventDelegate.Callback onClick)
 		{
 			UIButton b = Add<UIButton>(name, parent);

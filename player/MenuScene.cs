@@ -36,7 +36,7 @@ namespace Player
 			MenuSheetManager manager = Make.Add<MenuSheetManager>("SheetManager", ui);
 			manager.Overlay = Fader("Overlay", ui, 1f, 0f);
 			manager.BlackOverlay = Fader("BlackOverlay", ui, 1f, 0f);
-			manager.Notification = Notification(ui);
+			manager.Notification = Make.Notification(ui);
 			game.SheetManager = manager;
 			game.Sheets = Make.Object("Sheets", manager.transform);
 
@@ -364,13 +364,6 @@ namespace Player
 			return t;
 		}
 
-		static SSNotification Notification(Transform parent)
-		{
-			UILabel l = Make.Label("Notification", parent, string.Empty);
-			l.transform.localPosition = new Vector3(0f, 300f, 0f);
-			l.gameObject.AddComponent<TweenPosition>().enabled = false;
-			return l.gameObject.AddComponent<SSNotification>();
-		}
 
 		static T Sheet<T>(string name, Transform parent) where T : MenuSheet
 		{

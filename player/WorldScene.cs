@@ -36,7 +36,7 @@ namespace Player
 			game.Night = true;			// headlamps on and the headlights button shown
 			game.TrafficLevel = TrafficLevel;
 			game.MainCamera = MainCamera();
-			game.Notification = Notification(ui);
+			game.Notification = Make.Notification(ui);
 			game.PlayerInput = new PlayerInput[] { Tilt(ui), Buttons(ui), Wheel(ui) };
 			Hud(ui);
 			Overlay(ui);
@@ -298,13 +298,6 @@ namespace Player
 			overlay.Overlay.enabled = false;
 		}
 
-		static SSNotification Notification(Transform ui)
-		{
-			UILabel l = Make.Label("Notification", ui, string.Empty);
-			l.transform.localPosition = new Vector3(0f, 300f, 0f);
-			l.gameObject.AddComponent<TweenPosition>().enabled = false;
-			return l.gameObject.AddComponent<SSNotification>();
-		}
 
 		// A hidden dialog on its own panel, which its TweenAlpha fades in when shown.
 		static T Dialog<T>(string name, Transform parent) where T : MonoBehaviour
