@@ -42,7 +42,14 @@ namespace Player
 				Wheels(heavy, 301, "Alloy Wheels", 60, 0, null);
 				Wheels(heavy, 302, "Chrome Wheels", 300, 1, "iap.wheels.chrome");
 
-				VehicleProperties longhaul = Properties(vehicles, 1, "Long-haul Truck", 1500, 3, "iap.truck.longhaul", Vehicle<CTSVehicle>("Long-haul Truck", 12000f));
+				// A wrapper (ExtractChildObjects): the garage shows its root; the world drives the child it hands on, which the garage hides.
+				CTSVehicle shown = Vehicle<CTSVehicle>("Long-haul Truck", 12000f), driven = Vehicle<CTSVehicle>("Long-haul Truck", 12000f);
+				driven.transform.parent = shown.transform;
+				shown.ExteriorObjects = new[] { shown.ExteriorObjects[0], driven.gameObject };
+				ExtractChildObjects wrapper = shown.gameObject.AddComponent<ExtractChildObjects>();
+				wrapper.MainObject = driven.gameObject;
+				wrapper.Objects = new[] { driven.gameObject, Make.Object("LongHaulExtra", shown.transform) };
+				VehicleProperties longhaul = Properties(vehicles, 1, "Long-haul Truck", 1500, 3, "iap.truck.longhaul", shown);
 				AddEngine(longhaul, 0, "Long-haul Engine", 0, 0, null, 2400, 1300, EightGears, 35f, 600f);
 
 				TrailerProperties trailers = Make.Add<TrailerProperties>("Box Trailer", root.transform);
