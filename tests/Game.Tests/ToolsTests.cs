@@ -36,6 +36,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void J48_TheWrappedLongHaulTruckIsHandedOnAtSpawnAndDriven()
+		{
+			using (Play p = new Play())
+			{
+				LocalPlayer local = LocalPlayer.Instance();
+				local.RealGameplay = true;
+				local.VehicleID = 1;
+				local.AddItem(1);
+				CTSGameManager gm = WorldTests.World(p);
+				GameObject truck = gm.LocalVehicle;
+				Assert.Equal("Long-haul Truck", truck.name);
+				Assert.Null(truck.transform.parent);
+				Assert.NotNull(truck.GetComponent<IWPlayer>());
+				Assert.Same(gm.VIM, Assert.Single(Object.FindObjectsOfType(typeof(VehicleInputManager))));
+				Assert.Equal(600f, truck.GetComponent<FuelTank>().tankCapacity);
+				Assert.Null(GameObject.Find("LongHaulExtra").transform.parent);
+				Vector3 start = truck.transform.position;
+				p.Do("press Accel", "wait 2");
+				Assert.InRange(Vector3.Distance(start, truck.transform.position), 4f, 20f);
+			}
+		}
+
+		[Fact]
 		public void SceneRecorderReplaysTheCameraAlongWhatItRecorded()
 		{
 			using (Play p = new Play())
