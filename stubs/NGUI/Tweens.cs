@@ -91,8 +91,6 @@ public abstract class UITweener : MonoBehaviour
 
 	public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
 	public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
-	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
 
 	public void RemoveOnFinished(EventDelegate del)
 	{

@@ -39,8 +39,6 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { parameters[name] = value; }
 		public float GetFloat(string name) { float v; parameters.TryGetValue(name, out v); return v; }
 
-		// Host API: the bone a rig maps to (Unity reads it from the avatar).
-		public void SetBoneTransform(HumanBodyBones humanBoneId, Transform bone) { bones[(int)humanBoneId] = bone; }
 		public Transform GetBoneTransform(HumanBodyBones humanBoneId) => bones[(int)humanBoneId];
 
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { ikPositions[(int)goal] = goalPosition; }

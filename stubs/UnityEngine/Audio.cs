@@ -11,8 +11,6 @@ namespace UnityEngine
 		[field: SerializeField] public AudioClip clip { get; set; }
 		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
 		public void PlayOneShot(AudioClip clip) { isPlaying = true; }
 	}
 

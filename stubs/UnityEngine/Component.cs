@@ -34,7 +34,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() { return _gameObject.GetComponentInParent<T>(); }
 
 		public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { _gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
 
 		public Rigidbody rigidbody { get { return _gameObject.rigidbody; } }

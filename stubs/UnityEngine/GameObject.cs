@@ -19,8 +19,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name, params Type[] components)
 		{
 			_name = name;
@@ -67,8 +65,6 @@ namespace UnityEngine
 			_activeSelf = value;
 			if (was != activeInHierarchy) Engine.ActiveChanged(this, value);
 		}
-
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 

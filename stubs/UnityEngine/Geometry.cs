@@ -18,12 +18,7 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		Vector3 dir;
-
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get => dir; set => dir = value.normalized; }
+		public Ray(Vector3 origin, Vector3 direction) { }
 	}
 
 	public struct LayerMask

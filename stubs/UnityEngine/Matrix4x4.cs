@@ -17,8 +17,6 @@ namespace UnityEngine
 			set => m[row + column * 4] = value;
 		}
 
-		public static Matrix4x4 identity { get { var r = new Matrix4x4(); r[0, 0] = r[1, 1] = r[2, 2] = r[3, 3] = 1f; return r; } }
-
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
 		{
 			var r = new Matrix4x4();

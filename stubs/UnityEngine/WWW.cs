@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task _task;
@@ -53,7 +53,5 @@ namespace UnityEngine
 			_task.Wait();
 			return true;
 		}
-
-		public void Dispose() { }
 	}
 }
