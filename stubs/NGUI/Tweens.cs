@@ -1,16 +1,12 @@
-// Stand-in for NGUI 3.x: UITweener and the tweens the scripts use. Real: they advance with time (linear), run
+// Stand-in for NGUI 3.x: UITweener and the tweens the scripts use. Real: they play once in unscaled time (linear), run
 // onFinished and disable themselves at the end as NGUI does; the values they drive are plain properties.
 using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
-
 	public static UITweener current;
 
-	public Style style = Style.Once;
-	public bool ignoreTimeScale = true;
 	public float delay = 0f;
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -37,38 +33,19 @@ public abstract class UITweener : MonoBehaviour
 
 	protected void Update()
 	{
-		float time = ignoreTimeScale ? Time.realtimeSinceStartup : Time.time;
+		float time = Time.realtimeSinceStartup;
 		if (!mStarted)
 		{
 			mStarted = true;
 			mStartTime = time + delay;
 			mLastTime = time - Time.unscaledDeltaTime;
 		}
-		float delta = ignoreTimeScale ? time - mLastTime : Time.deltaTime;
+		float delta = time - mLastTime;
 		mLastTime = time;
 		if (time < mStartTime) return;
 
 		mFactor += amountPerDelta * delta;
-		if (style == Style.Loop)
-		{
-			if (mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-		}
-		else if (style == Style.PingPong)
-		{
-			if (mFactor > 1f)
-			{
-				mFactor = 1f - (mFactor - Mathf.Floor(mFactor));
-				mAmountPerDelta = -mAmountPerDelta;
-			}
-			else if (mFactor < 0f)
-			{
-				mFactor = -mFactor;
-				mFactor -= Mathf.Floor(mFactor);
-				mAmountPerDelta = -mAmountPerDelta;
-			}
-		}
-
-		if (style == Style.Once && (duration == 0f || mFactor > 1f || mFactor < 0f))
+		if (duration == 0f || mFactor > 1f || mFactor < 0f)
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			Sample(mFactor, true);

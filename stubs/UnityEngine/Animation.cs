@@ -24,9 +24,6 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-		readonly Vector3[] ikPositions = new Vector3[4];
-		readonly Quaternion[] ikRotations = new Quaternion[4];
-		readonly float[] ikPositionWeights = new float[4], ikRotationWeights = new float[4];
 		string state;
 
 		[SerializeField] Transform[] bones = new Transform[(int)HumanBodyBones.Head + 1];
@@ -41,10 +38,10 @@ namespace UnityEngine
 
 		public Transform GetBoneTransform(HumanBodyBones humanBoneId) => bones[(int)humanBoneId];
 
-		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { ikPositions[(int)goal] = goalPosition; }
-		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeights[(int)goal] = value; }
-		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { ikRotations[(int)goal] = goalRotation; }
-		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeights[(int)goal] = value; }
+		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
 
 		// Root motion: the step this frame's walk takes, handed to the scripts that apply it (OnAnimatorMove).
 		void LateUpdate()

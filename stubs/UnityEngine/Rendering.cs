@@ -270,11 +270,12 @@ namespace UnityEngine
 			s.Write(b);
 		}
 
-		// Reads non-interlaced 8-bit RGB or RGBA PNGs (the ones EncodeToPNG writes).
+		// Reads the PNGs EncodeToPNG writes: 8-bit RGBA, not interlaced, rows unfiltered.
 		public bool LoadImage(byte[] data)
 		{
 			if (data == null || data.Length < 8 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
-			int w = 0, h = 0, bpp = 0;
+			int w = 0, h = 0;
+			bool header = false;
 			MemoryStream idat = new MemoryStream();
 			for (int pos = 8; pos + 8 <= data.Length;)
 			{
@@ -284,39 +285,27 @@ namespace UnityEngine
 				{
 					w = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 8));
 					h = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(pos + 12));
-					byte color = data[pos + 17];
-					if (data[pos + 16] != 8 || data[pos + 20] != 0 || (color != 2 && color != 6)) return false;
-					bpp = color == 6 ? 4 : 3;
+					if (data[pos + 16] != 8 || data[pos + 17] != 6 || data[pos + 20] != 0) return false;
+					header = true;
 				}
 				else if (type == "IDAT") idat.Write(data, pos + 8, len);
 				else if (type == "IEND") break;
 				pos += 12 + len;
 			}
-			if (bpp == 0) return false;
-			int stride = w * bpp;
-			byte[] raw = new byte[h * (stride + 1)];
+			if (!header) return false;
+			int stride = w * 4 + 1;
+			byte[] raw = new byte[h * stride];
 			idat.Position = 0;
 			using (ZLibStream zs = new ZLibStream(idat, CompressionMode.Decompress)) zs.ReadExactly(raw);
 			Color32[] px = new Color32[w * h];
-			byte[] prev = new byte[stride], cur = new byte[stride];
 			for (int y = 0; y < h; y++)
 			{
-				int f = raw[y * (stride + 1)];
-				Array.Copy(raw, y * (stride + 1) + 1, cur, 0, stride);
-				for (int i = 0; i < stride; i++)
-				{
-					int a = i >= bpp ? cur[i - bpp] : 0, b = prev[i], c = i >= bpp ? prev[i - bpp] : 0;
-					int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
-					cur[i] += (byte)(f == 1 ? a : f == 2 ? b : f == 3 ? (a + b) / 2 : f == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0);
-				}
+				if (raw[y * stride] != 0) return false;
 				for (int x = 0; x < w; x++)
 				{
-					int o = x * bpp;
-					px[(h - 1 - y) * w + x] = new Color32(cur[o], cur[o + 1], cur[o + 2], bpp == 4 ? cur[o + 3] : (byte)255);
+					int o = y * stride + 1 + x * 4;
+					px[(h - 1 - y) * w + x] = new Color32(raw[o], raw[o + 1], raw[o + 2], raw[o + 3]);
 				}
-				byte[] t = prev;
-				prev = cur;
-				cur = t;
 			}
 			width = w;
 			height = h;
