@@ -17,15 +17,15 @@ namespace Player
 		public static void World(IWManager iw, CTSGameManager game)
 		{
 			List<GameObject> assets = new List<GameObject>(iw.Assets);
-			Material metal = Mat("Metal", "Diffuse");
+			Material metal = Make.Mat("Metal", "Diffuse");
 			assets.AddRange(new[] { SignPrefab(), StreetLightPrefab(metal), TreePrefab(), TriggerPrefab(), FencePrefab() });
 			iw.Assets = assets.ToArray();
 
 			// The street lights' metal takes the world's shader while the world runs and gets its own back after.
 			MaterialMap map = new MaterialMap();
 			map.Target = metal;
-			map.Source = Mat("MetalWorld", "Mobile/Diffuse");
-			map.Default = Mat("MetalDefault", "Diffuse");
+			map.Source = Make.Mat("MetalWorld", "Mobile/Diffuse");
+			map.Default = Make.Mat("MetalDefault", "Diffuse");
 			map.Source.SetFloat("_Shininess", 0.1f);
 			map.Default.SetFloat("_Shininess", 0.7f);
 			game.MatMaps = new[] { map };
@@ -34,22 +34,11 @@ namespace Player
 			MainCamera(game.MainCamera.gameObject);
 		}
 
-		static Material Mat(string name, string shader) { return new Material(new Shader { name = shader }) { name = name }; }
-
 		static GameObject Prefab(IWAsset asset, int id, IWAssetType type)
 		{
 			asset.PrefabId = id;
 			asset.Type = type;
 			return Engine.MakePrefab(asset.gameObject);
-		}
-
-		// A visible part: a mesh of the given vertices drawn with the given materials.
-		static Renderer Part(GameObject go, Vector3[] vertices, params Material[] materials)
-		{
-			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = go.name, vertices = vertices };
-			Renderer r = go.AddComponent<MeshRenderer>();
-			r.sharedMaterials = materials;
-			return r;
 		}
 
 		static readonly Vector3[] Quad = { Vector3.zero, Vector3.right, new Vector3(1f, 1f, 0f), Vector3.up };
@@ -58,8 +47,8 @@ namespace Player
 		static GameObject SignPrefab()
 		{
 			IWText sign = Make.Add<IWText>("Sign", null);
-			sign.BaseMaterial = Mat("SignBoard", "Unlit/Texture");
-			Part(sign.gameObject, Quad, sign.BaseMaterial);
+			sign.BaseMaterial = Make.Mat("SignBoard", "Unlit/Texture");
+			Make.Part(sign.gameObject, Quad, sign.BaseMaterial);
 			return Prefab(sign, Sign, IWAssetType.IWText);
 		}
 
@@ -69,10 +58,10 @@ namespace Player
 		{
 			IWStreetLight light = Make.Add<IWStreetLight>("StreetLight", null);
 			light.gameObject.AddComponent<CombineChildren>();
-			Part(Make.Object("Pole", light.transform), new[] { Vector3.zero, new Vector3(0f, 6f, 0f) }, metal);
+			Make.Part(Make.Object("Pole", light.transform), new[] { Vector3.zero, new Vector3(0f, 6f, 0f) }, metal);
 			GameObject arm = Make.Object("Arm", light.transform);
 			arm.transform.localPosition = new Vector3(0f, 6f, 0f);
-			Part(arm, new[] { Vector3.zero, new Vector3(1.5f, 0f, 0.5f) }, metal);
+			Make.Part(arm, new[] { Vector3.zero, new Vector3(1.5f, 0f, 0.5f) }, metal);
 			arm.AddComponent<RotatePivot180>();
 			Make.Add<Light>("Lamp", arm.transform).enabled = false;
 			return Prefab(light, StreetLight, IWAssetType.IWStreetLight);
@@ -81,9 +70,9 @@ namespace Player
 		static GameObject TreePrefab()
 		{
 			IWXmasTree tree = Make.Add<IWXmasTree>("XmasTree", null);
-			tree.Mats = new[] { Mat("LightsRed", "Self-Illumin/Diffuse"), Mat("LightsGreen", "Self-Illumin/Diffuse"), Mat("LightsBlue", "Self-Illumin/Diffuse") };
+			tree.Mats = new[] { Make.Mat("LightsRed", "Self-Illumin/Diffuse"), Make.Mat("LightsGreen", "Self-Illumin/Diffuse"), Make.Mat("LightsBlue", "Self-Illumin/Diffuse") };
 			tree.MaterialSlot = 1;
-			tree.LightsRenderer = Part(tree.gameObject, Quad, Mat("Needles", "Diffuse"), tree.Mats[0]);
+			tree.LightsRenderer = Make.Part(tree.gameObject, Quad, Make.Mat("Needles", "Diffuse"), tree.Mats[0]);
 			return Prefab(tree, XmasTree, IWAssetType.IWXmasTree);
 		}
 
@@ -98,14 +87,14 @@ namespace Player
 		static GameObject FencePrefab()
 		{
 			IWAsset row = Make.Add<IWAsset>("Fence", null);
-			Material wood = Mat("Wood", "Diffuse");
+			Material wood = Make.Mat("Wood", "Diffuse");
 			for (int i = 0; i < 3; i++)
 			{
 				Fence panel = Make.Add<Fence>("FencePanel", row.transform);
 				panel.transform.localPosition = new Vector3(2f * i, 0f, 0f);
 				panel.MinImpactForce = 20000f;
 				panel.gameObject.AddComponent<BoxCollider>();
-				Part(panel.gameObject, Quad, wood);
+				Make.Part(panel.gameObject, Quad, wood);
 			}
 			return Prefab(row, FenceRow, IWAssetType.IWGeneric);
 		}

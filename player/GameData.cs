@@ -58,14 +58,14 @@ namespace Player
 
 				Transform cargo = Make.Object("Cargo", root.transform).transform;
 				GameObject crates = Make.Add<Tag>("Crates", null).gameObject;
-				Part("Load", crates.transform, Mat("Crates"));
+				Make.Part("Load", crates.transform, Make.Mat("Crates"));
 				Engine.MakePrefab(crates);
 				for (int i = 0; i < CargoIds.Length; i++)
 				{
 					CargoProperties c = Make.Add<CargoProperties>("Cargo " + CargoIds[i], cargo);
 					c.ID = CargoIds[i];
 					c.Prefab = crates;
-					c.TrailerMaterial = Mat(CargoMaterials[i % CargoMaterials.Length]);
+					c.TrailerMaterial = Make.Mat(CargoMaterials[i % CargoMaterials.Length]);
 					c.TrailerMaterialSlot = 1;
 				}
 				Engine.MakePrefab(root);
@@ -82,7 +82,7 @@ namespace Player
 				go = Make.Object("LightCargo", null);
 				go.AddComponent<BoxCollider>();
 				LightCargo lc = go.AddComponent<LightCargo>();
-				lc.CargoRenderer = Part("Boxes", go.transform, lc.DefaultMaterial = Mat("Cargo_Parcels"));
+				lc.CargoRenderer = Make.Part("Boxes", go.transform, lc.DefaultMaterial = Make.Mat("Cargo_Parcels"));
 				lc.Effect = Make.Object("PickupMarker", go.transform);
 				Engine.MakePrefab(go);
 			});
@@ -137,7 +137,7 @@ namespace Player
 			p.Price = price;
 			p.UnlockValue = unlock;
 			p.IAPId = iap;
-			p.Mat = Mat(name);
+			p.Mat = Make.Mat(name);
 		}
 
 		static void Wheels(VehicleProperties vp, int id, string name, int price, int unlock, string iap)
@@ -150,7 +150,7 @@ namespace Player
 			w.IAPId = iap;
 			w.FrontMesh = new Mesh { name = name + " Front" };
 			w.RearMesh = new Mesh { name = name + " Rear" };
-			w.SecondMaterial = Mat(name + " Rim");
+			w.SecondMaterial = Make.Mat(name + " Rim");
 		}
 
 		static AccessoryProperties Accessory(VehicleInputManager vim, int id, string name, AccessoryType slot, int price, string iap)
@@ -161,7 +161,7 @@ namespace Player
 			a.Slot = slot;
 			a.Price = price;
 			a.IAPId = iap;
-			a.Model = Part("Model", a.transform, Mat(name)).gameObject;
+			a.Model = Make.Part("Model", a.transform, Make.Mat(name)).gameObject;
 			a.Model.SetActive(false);
 			return a;
 		}
@@ -186,8 +186,8 @@ namespace Player
 			Point("LookSideWindow", vim.CabinView, new Vector3(1.2f, 0f, 0f));
 			vim.TopView = Point("TopView", t, new Vector3(0f, 30f, 0f));
 			vim.TopView.localRotation = Quaternion.Euler(90f, 0f, 0f);
-			vim.PaintRenderers = new[] { Part("Body", t, Mat("Body")) };
-			Material tyre = Mat("Tyre"), rim = Mat("Rim");
+			vim.PaintRenderers = new[] { Make.Part("Body", t, Make.Mat("Body")) };
+			Material tyre = Make.Mat("Tyre"), rim = Make.Mat("Rim");
 			vim.FrontWheels = new[] { Wheel("WheelFrontLeft", t, tyre, rim), Wheel("WheelFrontRight", t, tyre, rim) };
 			vim.RearWheels = new[] { Wheel("WheelRearLeft", t, tyre, rim), Wheel("WheelRearRight", t, tyre, rim) };
 			GameObject lamps = Make.Add<Light>("Headlamps", t).gameObject;
@@ -202,13 +202,13 @@ namespace Player
 			vim.Accessories = new AccessoryProperties[0];
 
 			TurnSignals signals = go.AddComponent<TurnSignals>();
-			signals.DirLeftMat = Mat("SignalLeft");
-			signals.DirRightMat = Mat("SignalRight");
+			signals.DirLeftMat = Make.Mat("SignalLeft");
+			signals.DirRightMat = Make.Mat("SignalRight");
 			signals.BlinkAudio = new AudioClip { name = "Blink" };
-			Part("SignalLamps", t, signals.DirLeftMat, signals.DirRightMat);
+			Make.Part("SignalLamps", t, signals.DirLeftMat, signals.DirRightMat);
 			ReverseLights reverse = go.AddComponent<ReverseLights>();
-			reverse.ReverseMat = Mat("ReverseLamps");
-			Part("ReverseLamps", t, reverse.ReverseMat);
+			reverse.ReverseMat = Make.Mat("ReverseLamps");
+			Make.Part("ReverseLamps", t, reverse.ReverseMat);
 
 			CTSVehicle tractor = vim as CTSVehicle;
 			if (tractor != null) tractor.TrailerTowPoint = Point("TowPoint", t, new Vector3(0f, 1.3f, -3f));
@@ -217,7 +217,7 @@ namespace Player
 			{
 				// LightTruck shows its load through a LightCargo of its own; parking finds it from the truck's collider.
 				LightCargo load = go.AddComponent<LightCargo>();
-				load.CargoRenderer = Part("Load", t, load.DefaultMaterial = Mat("LoadCover"));
+				load.CargoRenderer = Make.Part("Load", t, load.DefaultMaterial = Make.Mat("LoadCover"));
 				van.VisualCargo = load.CargoRenderer.gameObject;
 				van.VisualCargo.SetActive(false);
 			}
@@ -234,9 +234,9 @@ namespace Player
 			tr.Type = TrailerType.eTrailer2;
 			tr.Anchor = Point("Anchor", go.transform, new Vector3(0f, 1.3f, 5.5f));
 			tr.Stand = Make.Add<BoxCollider>("Stand", go.transform);
-			tr.DefaultMaterial = Mat("TrailerCover");
+			tr.DefaultMaterial = Make.Mat("TrailerCover");
 			tr.DefaultMaterialSlot = 1;
-			tr.Renderer = Part("Body", go.transform, Mat("TrailerFrame"), tr.DefaultMaterial);
+			tr.Renderer = Make.Part("Body", go.transform, Make.Mat("TrailerFrame"), tr.DefaultMaterial);
 			return Engine.MakePrefab(go);
 		}
 
@@ -247,23 +247,9 @@ namespace Player
 			return t;
 		}
 
-		internal static Renderer Part(string name, Transform parent, params Material[] materials)
-		{
-			GameObject go = Make.Object(name, parent);
-			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
-			Renderer r = go.AddComponent<MeshRenderer>();
-			r.sharedMaterials = materials;
-			return r;
-		}
-
 		static MeshFilter Wheel(string name, Transform parent, Material tyre, Material rim)
 		{
-			return Part(name, parent, tyre, rim).GetComponent<MeshFilter>();
-		}
-
-		internal static Material Mat(string name)
-		{
-			return new Material(new Shader { name = "Diffuse" }) { name = name };
+			return Make.Part(name, parent, tyre, rim).GetComponent<MeshFilter>();
 		}
 	}
 }

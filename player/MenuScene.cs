@@ -34,8 +34,8 @@ namespace Player
 			Transform ui = Make.Add<UIPanel>("UI Root", null).transform;
 			ui.localScale = Vector3.one * (2f / 720f);
 			MenuSheetManager manager = Make.Add<MenuSheetManager>("SheetManager", ui);
-			manager.Overlay = Fader("Overlay", ui, 1f, 0f);
-			manager.BlackOverlay = Fader("BlackOverlay", ui, 1f, 0f);
+			manager.Overlay = Make.Fader("Overlay", ui, 1f, 0f);
+			manager.BlackOverlay = Make.Fader("BlackOverlay", ui, 1f, 0f);
 			manager.Notification = Make.Notification(ui);
 			game.SheetManager = manager;
 			game.Sheets = Make.Object("Sheets", manager.transform);
@@ -54,7 +54,7 @@ namespace Player
 			game.GarageSheet = garage;
 
 			Transform v = View(welcome);
-			welcome.FuelLevel = Text("WelcomeFuel", v);
+			welcome.FuelLevel = Make.Text("WelcomeFuel", v);
 			welcome.FuelBtn = Make.Button("Fuel", v, welcome.OnBuyFuel);
 			Make.Button("Garage", v, welcome.OnGarage);
 			Make.Button("Shop", v, welcome.OnShop);
@@ -72,12 +72,12 @@ namespace Player
 			v = View(garage);
 			LCDVehicle lcd = Make.Add<LCDVehicle>("GarageLCD", v);
 			Transform lt = lcd.transform;
-			lcd.VehicleName = Text("LcdVehicle", lt);
-			lcd.EnginePower = Text("LcdPower", lt);
-			lcd.Property1 = Text("LcdTorque", lt);
-			lcd.Property2 = Text("LcdGears", lt);
-			lcd.Property3 = Text("LcdJobs", lt);
-			lcd.Mileage = Text("LcdMileage", lt);
+			lcd.VehicleName = Make.Text("LcdVehicle", lt);
+			lcd.EnginePower = Make.Text("LcdPower", lt);
+			lcd.Property1 = Make.Text("LcdTorque", lt);
+			lcd.Property2 = Make.Text("LcdGears", lt);
+			lcd.Property3 = Make.Text("LcdJobs", lt);
+			lcd.Mileage = Make.Text("LcdMileage", lt);
 			garage.LCD = lcd;
 			garage.VehicleSpawnLocation = spawn;
 			garage.ToWheelsAnim_ = paths.GarageToWheelsPath;
@@ -122,7 +122,7 @@ namespace Player
 			ProfileSheet company = Sheet<ProfileSheet>("Profile", all);
 			v = View(company);
 			company.ProfileName = Make.Add<UIInput>("CompanyName", v);
-			company.ProfileName.label = Text("CompanyNameText", company.ProfileName.transform);
+			company.ProfileName.label = Make.Text("CompanyNameText", company.ProfileName.transform);
 			company.Password = Make.Add<UIInput>("CompanyPassword", v);
 			company.SaveBtn = Make.Button("CompanySave", v, company.OnSaveButton);
 			Make.Button("CompanyBack", v, company.OnPrevButton);
@@ -143,8 +143,8 @@ namespace Player
 			v = View(controls);
 			controls.PlayerInput = Toggles(v, "Ctl", 4, controls.OnPlayerInputChanged, "Tilt", "Buttons", "Wheel");
 			controls.Gearbox = Toggles(v, "Ctl", 5, controls.OnGearboxChanged, "Automatic", "Semi-automatic", "Manual");
-			controls.SteeringLbl = Text("ControlsSteering", v);
-			controls.GearboxLbl = Text("ControlsGearbox", v);
+			controls.SteeringLbl = Make.Text("ControlsSteering", v);
+			controls.GearboxLbl = Make.Text("ControlsGearbox", v);
 			controls.SelectedColor = Color.green;
 			controls.DeSelectedColor = Color.white;
 			controls.Loadlevel = load;
@@ -166,7 +166,7 @@ namespace Player
 			item.AddComponent<Tag>();
 			item.AddComponent<BoxCollider>();
 			item.AddComponent<UICenterOnClick>();
-			Text("MenuItemName", item.transform);
+			Make.Text("MenuItemName", item.transform);
 			Engine.MakePrefab(item);
 
 			VehiclesSheet vehicles = CtsSheet<VehiclesSheet>("Vehicles", all);
@@ -193,12 +193,12 @@ namespace Player
 			engines.Garage = garage;
 			LCDEngine lcd = Make.Add<LCDEngine>("EngineLCD", View(engines));
 			Transform lt = lcd.transform;
-			lcd.Name = Text("LcdEngine", lt);
-			lcd.Power = Text("LcdEnginePower", lt);
-			lcd.Torque = Text("LcdEngineTorque", lt);
-			lcd.ShiftTime = Text("LcdShiftTime", lt);
-			lcd.FuelConsumption = Text("LcdConsumption", lt);
-			lcd.TankSize = Text("LcdTank", lt);
+			lcd.Name = Make.Text("LcdEngine", lt);
+			lcd.Power = Make.Text("LcdEnginePower", lt);
+			lcd.Torque = Make.Text("LcdEngineTorque", lt);
+			lcd.ShiftTime = Make.Text("LcdShiftTime", lt);
+			lcd.FuelConsumption = Make.Text("LcdConsumption", lt);
+			lcd.TankSize = Make.Text("LcdTank", lt);
 			engines.Engine = lcd;
 			garage.PowerTrain = engines;
 
@@ -273,40 +273,17 @@ namespace Player
 
 		static void Dialogs(WelcomeSheet welcome, Transform ui)
 		{
-			MessageManager messages = Make.Add<MessageManager>("Messages", ui);
-			MessageUI box = Dialog<MessageUI>("MessageBox", messages.transform);
-			Transform d = box.transform;
-			box.Title = Text("MessageTitle", d);
-			box.Message = Text("MessageText", d);
-			box.OkLabel = Make.Label("MessageOkText", Make.Button("MessageOk", d, box.OnOk).transform, "OK");
-			messages.Message = box;
+			Make.MessageBox(ui);
 
-			BuyFuelUI fuel = Dialog<BuyFuelUI>("BuyFuel", ui);
-			d = fuel.transform;
-			fuel.Liters = Text("FuelLiters", d);
-			fuel.Price = Text("FuelPrice", d);
-			fuel.Tank = Slider("FuelTank", d, fuel.OnFuelAmountChanged);
-			UIButton ad = Make.Button("FuelAd", d, fuel.SetAdsValues);
-			ad.gameObject.AddComponent<UISprite>();
-			fuel.PayAdsLbl = Text("FuelAdText", ad.transform);
-			Make.Button("FuelPay", d, fuel.OnBuyMoney);
-			Make.Button("FuelCancel", d, fuel.OnBuyCancel);
+			BuyFuelUI fuel = Make.BuyFuel(ui);
 			fuel.welcomesheet_ = welcome;
 			welcome.BuyFuel = fuel;
 
-			RateUI rate = Dialog<RateUI>("Rate", ui);
-			rate.Description = Text("RateText", rate.transform);
+			RateUI rate = Make.Dialog<RateUI>("Rate", ui);
+			rate.Description = Make.Text("RateText", rate.transform);
 			Make.Button("RateOk", rate.transform, rate.OnOk);
 			Make.Button("RateCancel", rate.transform, rate.OnCancel);
 			welcome.Rate = rate;
-		}
-
-		// A hidden dialog on its own panel, which its TweenAlpha fades in when shown.
-		static T Dialog<T>(string name, Transform parent) where T : MonoBehaviour
-		{
-			T dialog = Fader(name, parent, 0f, 1f).gameObject.AddComponent<T>();
-			dialog.gameObject.SetActive(false);
-			return dialog;
 		}
 
 		sealed class Parts
@@ -323,12 +300,12 @@ namespace Player
 			Transform v = View(s);
 			Parts p = new Parts();
 			p.Grid = Grid(v, name, out p.CoC);
-			p.Price = Text(name + "Price", v);
+			p.Price = Make.Text(name + "Price", v);
 			p.Buy = Make.Button(name + "Buy", v, buy);
-			Text(name + "BuyText", p.Buy.transform);
+			Make.Text(name + "BuyText", p.Buy.transform);
 			s.BuyIAP = Make.Button(name + "IAP", v, iap).gameObject;
 			s.Locked = Make.Object(name + "Locked", v);
-			s.Locked.AddComponent<WidgetHelper>().Widgets = new UIWidget[] { Text(name + "LockedText", s.Locked.transform) };
+			s.Locked.AddComponent<WidgetHelper>().Widgets = new UIWidget[] { Make.Text(name + "LockedText", s.Locked.transform) };
 			Make.Button(name + "Back", v, back);
 			return p;
 		}
@@ -342,8 +319,6 @@ namespace Player
 			return grid;
 		}
 
-		static UILabel Text(string name, Transform parent) { return Make.Label(name, parent, string.Empty); }
-
 		static CameraPathBezierAnimator Path(string name, Transform parent, Transform eye, Vector3 from, Vector3 to)
 		{
 			CameraPathBezierAnimator p = Make.Add<CameraPathBezierAnimator>(name, parent);
@@ -351,17 +326,6 @@ namespace Player
 			p.startPosition = from;
 			p.endPosition = to;
 			return p;
-		}
-
-		// A panel whose alpha a TweenAlpha drives; the scripts play it, so it starts still.
-		static TweenAlpha Fader(string name, Transform parent, float from, float to)
-		{
-			TweenAlpha t = Make.Add<UIPanel>(name, parent).gameObject.AddComponent<TweenAlpha>();
-			t.from = from;
-			t.to = to;
-			t.duration = 0.25f;
-			t.enabled = false;
-			return t;
 		}
 
 

@@ -74,7 +74,7 @@ namespace Player
 			level.gameObject.AddComponent<WaypointContacts>();
 			TrafficSystem ts = level.gameObject.AddComponent<TrafficSystem>();
 			ts.VehicleLimit = 3;
-			ts.BodyColors = new[] { GameData.Mat("Red"), GameData.Mat("Blue"), GameData.Mat("Silver") };
+			ts.BodyColors = new[] { Make.Mat("Red"), Make.Mat("Blue"), Make.Mat("Silver") };
 			ts.Vehicles = new GameObject[ts.VehicleLimit];
 			for (int i = 0; i < ts.Vehicles.Length; i++) ts.Vehicles[i] = Car("Car" + (i + 1), level);
 			SpawnLane(level);
@@ -91,10 +91,10 @@ namespace Player
 			st.RaycastOrigin = GameData.Point("RaycastOrigin", t, Front);
 			st.Raycast1 = GameData.Point("Raycast1", t, Front + Vector3.left);
 			st.Raycast2 = GameData.Point("Raycast2", t, Front + Vector3.right);
-			st.Body = GameData.Part("Body", t, GameData.Mat("Glass"), GameData.Mat("Paint"));
-			st.BrakeLight = GameData.Part("BrakeLamps", t, GameData.Mat("BrakeLamps"));
-			st.TurnLeftLight = GameData.Part("TurnLeftLamp", t, GameData.Mat("TurnLeftLamp"));
-			st.TurnRightLight = GameData.Part("TurnRightLamp", t, GameData.Mat("TurnRightLamp"));
+			st.Body = Make.Part("Body", t, Make.Mat("Glass"), Make.Mat("Paint"));
+			st.BrakeLight = Make.Part("BrakeLamps", t, Make.Mat("BrakeLamps"));
+			st.TurnLeftLight = Make.Part("TurnLeftLamp", t, Make.Mat("TurnLeftLamp"));
+			st.TurnRightLight = Make.Part("TurnRightLamp", t, Make.Mat("TurnRightLamp"));
 			return go;
 		}
 
@@ -159,7 +159,7 @@ namespace Player
 			go.AddComponent<CarDynamics>();
 			go.AddComponent<SoundController>();
 			go.AddComponent<TrafficLogic>().RaycastOrigin = GameData.Point("RaycastOrigin", go.transform, Front);
-			GameData.Part("Body", go.transform, GameData.Mat("Paint"));
+			Make.Part("Body", go.transform, Make.Mat("Paint"));
 			return Engine.MakePrefab(go);
 		}
 
@@ -170,8 +170,8 @@ namespace Player
 			GameObject go = Make.Object(name, parent);
 			go.AddComponent<Animator>();
 			T npc = go.AddComponent<T>();
-			npc.Skins = new[] { GameData.Mat("SkinLight"), GameData.Mat("SkinDark") };
-			npc.Clothes = new[] { GameData.Mat("ClothesBlue"), GameData.Mat("ClothesRed") };
+			npc.Skins = new[] { Make.Mat("SkinLight"), Make.Mat("SkinDark") };
+			npc.Clothes = new[] { Make.Mat("ClothesBlue"), Make.Mat("ClothesRed") };
 			npc.HitTrigger = Make.Add<BoxCollider>("HitTrigger", go.transform);
 			npc.HitTrigger.isTrigger = true;
 			Make.Object("Skeleton", go.transform).tag = "Skeleton";

@@ -29,7 +29,7 @@ namespace Player
 			GameObject gm = Make.Object("_GameManager_", null);
 			CTSGameManager game = gm.AddComponent<CTSGameManager>();
 			gm.AddComponent<APIManager>();
-			gm.AddComponent<PerformanceStats>().StatsLabel = Text("Stats", ui);
+			gm.AddComponent<PerformanceStats>().StatsLabel = Make.Text("Stats", ui);
 			game.GameDataPrefab = GameData.Prefab();
 			game.LightCargoPrefab = GameData.LightCargoPrefab();
 			game.LocalTestVehicle = 3;	// driven when the world is loaded without the menu
@@ -40,19 +40,14 @@ namespace Player
 			game.PlayerInput = new PlayerInput[] { Tilt(ui), Buttons(ui), Wheel(ui) };
 			Hud(ui);
 			Overlay(ui);
-			MessageManager messages = Make.Add<MessageManager>("Messages", ui);
-			MessageUI box = Dialog<MessageUI>("MessageBox", messages.transform);
-			box.Title = Text("MessageTitle", box.transform);
-			box.Message = Text("MessageText", box.transform);
-			box.OkLabel = Make.Label("MessageOkText", Button("MessageOk", box.transform, box.OnOk).transform, "OK");
-			messages.Message = box;
+			Make.MessageBox(ui);
 			Dressing.World(iw, game);
 		}
 
 		static void Scenery()
 		{
 			GameSceneMgr scene = Make.Add<GameSceneMgr>("Scenery", null);
-			scene.SkyBoxes = new[] { Mat("SkyDefault"), Mat("SkyDesert"), Mat("SkySnow") };
+			scene.SkyBoxes = new[] { Make.Mat("SkyDefault", null), Make.Mat("SkyDesert", null), Make.Mat("SkySnow", null) };
 			scene.levels = new GameObject[30];
 			for (int i = 0; i < scene.levels.Length; i++)
 			{
@@ -60,8 +55,6 @@ namespace Player
 				scene.levels[i].SetActive(false);
 			}
 		}
-
-		static Material Mat(string name) { return new Material((Shader)null) { name = name }; }
 
 		static void Minimap(Transform ui)
 		{
@@ -97,8 +90,8 @@ namespace Player
 		{
 			T input = Make.Add<T>(name, ui);
 			Transform t = input.transform;
-			input.DirLeft = Sprite(Button("DirLeft", t, input.OnDirLeft));
-			input.DirRight = Sprite(Button("DirRight", t, input.OnDirRight));
+			input.DirLeft = Sprite(Make.Button("DirLeft", t, input.OnDirLeft));
+			input.DirRight = Sprite(Make.Button("DirRight", t, input.OnDirRight));
 			input.Horn = Pedal("Horn", t);
 			Transform semi = Make.Object("SemiAutomatic", t).transform;
 			input.SemiautoDrive = Gear("Drive", semi, "D", input.OnDrive);
@@ -148,7 +141,7 @@ namespace Player
 
 		static GameObject Gear(string name, Transform parent, string text, EventDelegate.Callback onClick)
 		{
-			UIButton b = Button(name, parent, onClick);
+			UIButton b = Make.Button(name, parent, onClick);
 			Make.Label(name + "Text", b.transform, text);
 			b.gameObject.AddComponent<Tag>();
 			return b.gameObject;
@@ -158,36 +151,36 @@ namespace Player
 		{
 			GameMenuHelper hud = Make.Add<GameMenuHelper>("HUD", ui);
 			Transform h = hud.transform;
-			hud.ExitButton = Button("Exit", h, null);
-			hud.DriverCamera = Button("Camera", Make.Object("CameraGroup", h).transform, null);
-			hud.CameraName = Text("CameraName", hud.DriverCamera.transform);
-			hud.Headlights = Button("Headlights", h, null);
-			hud.GPS = Button("GPS", h, null);
-			hud.CruiseControl = Button("Cruise", h, null);
-			hud.DevCompleteMission = Button("DevComplete", h, null);
-			hud.Trailer = Button("Trailer", h, null);
+			hud.ExitButton = Make.Button("Exit", h, null);
+			hud.DriverCamera = Make.Button("Camera", Make.Object("CameraGroup", h).transform, null);
+			hud.CameraName = Make.Text("CameraName", hud.DriverCamera.transform);
+			hud.Headlights = Make.Button("Headlights", h, null);
+			hud.GPS = Make.Button("GPS", h, null);
+			hud.CruiseControl = Make.Button("Cruise", h, null);
+			hud.DevCompleteMission = Make.Button("DevComplete", h, null);
+			hud.Trailer = Make.Button("Trailer", h, null);
 			hud.Trailer.gameObject.AddComponent<WidgetHelper>().Objects = new[] {
 				Make.Object("TrailerAttach", hud.Trailer.transform), Make.Object("TrailerDetach", hud.Trailer.transform) };
 			hud.Trailer.gameObject.SetActive(false);
-			hud.FuelBtn = Button("FuelStation", h, null);
+			hud.FuelBtn = Make.Button("FuelStation", h, null);
 			hud.FuelBtn.gameObject.SetActive(false);
-			hud.Debug = Text("Debug", h);
-			hud.RouteDistance = Text("RouteDistance", h);
+			hud.Debug = Make.Text("Debug", h);
+			hud.RouteDistance = Make.Text("RouteDistance", h);
 			hud.RouteDistance.gameObject.SetActive(false);
-			hud.Funds = Text("Funds", h);
+			hud.Funds = Make.Text("Funds", h);
 			hud.Funds.gameObject.AddComponent<TweenScale>().enabled = false;
 
 			hud.QuitConfirm = Make.Object("QuitConfirm", h);
 			Transform q = hud.QuitConfirm.transform;
 			Make.Label("QuitTitle", q, "Quit to the menu?");
-			hud.QuitYes = Button("QuitYes", q, null);
-			hud.QuitNo = Button("QuitNo", q, null);
-			hud.QuitApp = Button("QuitApp", q, null);
-			hud.HelpButton = Button("Help", q, null);
+			hud.QuitYes = Make.Button("QuitYes", q, null);
+			hud.QuitNo = Make.Button("QuitNo", q, null);
+			hud.QuitApp = Make.Button("QuitApp", q, null);
+			hud.HelpButton = Make.Button("Help", q, null);
 			hud.QuitConfirm.SetActive(false);
 
 			hud.JobDest = JobDestinations(h);
-			hud.BuyFuel = BuyFuel(h);
+			hud.BuyFuel = Make.BuyFuel(h);
 			hud.SimpleGPS = Gps(h);
 			hud.Help = Help(h);
 			hud.Reward = Reward(h);
@@ -195,18 +188,18 @@ namespace Player
 
 		static JobDestinationUI JobDestinations(Transform parent)
 		{
-			JobDestinationUI jd = Dialog<JobDestinationUI>("JobDestinations", parent);
+			JobDestinationUI jd = Make.Dialog<JobDestinationUI>("JobDestinations", parent);
 			Transform d = jd.transform;
-			jd.Description = Text("JobDescription", d);
-			jd.Weight = Text("JobWeight", d);
+			jd.Description = Make.Text("JobDescription", d);
+			jd.Weight = Make.Text("JobWeight", d);
 			jd.HeavyColor = Color.red;
 			jd.MediumColor = Color.yellow;
 			GameObject list = Make.Add<UIPanel>("DestinationList", d).gameObject;
 			list.AddComponent<UIScrollView>();
 			jd.Grid = Make.Add<UIGrid>("DestinationGrid", list.transform);
 			jd.CacheParent = Make.Object("DestinationCache", d).transform;
-			Button("TakeJob", d, jd.OnTakeJob);
-			Button("CancelJob", d, jd.OnCancelJob);
+			Make.Button("TakeJob", d, jd.OnTakeJob);
+			Make.Button("CancelJob", d, jd.OnCancelJob);
 
 			GameObject row = Make.Object("Destination", null);
 			row.AddComponent<BoxCollider>();
@@ -214,75 +207,61 @@ namespace Player
 			row.AddComponent<UIToggle>().group = 7;
 			Transform r = row.transform;
 			row.AddComponent<WidgetHelper>().Widgets = new UIWidget[] {
-				Make.Add<UISprite>("DestinationIcon", r), Text("DestinationName", r), Text("DestinationDistance", r), Text("DestinationReward", r) };
+				Make.Add<UISprite>("DestinationIcon", r), Make.Text("DestinationName", r), Make.Text("DestinationDistance", r), Make.Text("DestinationReward", r) };
 			Make.Object("Highlight", r).SetActive(false);
 			jd.DestinationPrefab = Engine.MakePrefab(row);
 			return jd;
 		}
 
-		static BuyFuelUI BuyFuel(Transform parent)
-		{
-			BuyFuelUI fuel = Dialog<BuyFuelUI>("BuyFuel", parent);
-			Transform d = fuel.transform;
-			fuel.Liters = Text("FuelLiters", d);
-			fuel.Price = Text("FuelPrice", d);
-			fuel.Tank = Make.Add<UISlider>("FuelTank", d);
-			fuel.Tank.onChange.Add(new EventDelegate(fuel.OnFuelAmountChanged));
-			fuel.PayAdsLbl = Text("FuelAdText", Sprite(Button("FuelAd", d, fuel.SetAdsValues)).transform);
-			Button("FuelPay", d, fuel.OnBuyMoney);
-			Button("FuelCancel", d, fuel.OnBuyCancel);
-			return fuel;
-		}
-
 		static SimpleGPSUI Gps(Transform parent)
 		{
-			SimpleGPSUI gps = Dialog<SimpleGPSUI>("GPSDialog", parent);
+			SimpleGPSUI gps = Make.Dialog<SimpleGPSUI>("GPSDialog", parent);
 			Transform d = gps.transform;
 			gps.NoJobBtn = Make.Object("GPSPickups", d);
 			gps.PUs = new[] { Target("GPSPickup1", gps.NoJobBtn.transform, gps.OnNavigatePU),
 				Target("GPSPickup2", gps.NoJobBtn.transform, gps.OnNavigatePU) };
 			gps.HasJobBtn = Target("GPSJob", d, gps.OnNavigateJob).gameObject;
-			Button("GPSFuel", d, gps.OnNavigateFuel);
-			Button("GPSCancel", d, gps.OnCancel);
+			Make.Button("GPSFuel", d, gps.OnNavigateFuel);
+			Make.Button("GPSCancel", d, gps.OnCancel);
 			return gps;
 		}
 
 		// A GPS choice: a button with its company icon and text.
 		static WidgetHelper Target(string name, Transform parent, EventDelegate.Callback onClick)
 		{
-			UIButton b = Button(name, parent, onClick);
+			UIButton b = Make.Button(name, parent, onClick);
 			b.gameObject.AddComponent<Tag>();
 			WidgetHelper wh = b.gameObject.AddComponent<WidgetHelper>();
-			wh.Widgets = new UIWidget[] { Make.Add<UISprite>(name + "Icon", b.transform), Text(name + "Text", b.transform) };
+			wh.Widgets = new UIWidget[] { Make.Add<UISprite>(name + "Icon", b.transform), Make.Text(name + "Text", b.transform) };
 			return wh;
 		}
 
 		static HelpUI Help(Transform parent)
 		{
-			HelpUI help = Dialog<HelpUI>("HelpDialog", parent);
+			HelpUI help = Make.Dialog<HelpUI>("HelpDialog", parent);
 			Transform d = help.transform;
-			help.PayLbl = Text("HelpPayText", Button("HelpPay", d, help.OnBuyMoney).transform);
-			help.AdLbl = Text("HelpAdText", Sprite(Button("HelpAd", d, help.OnBuyAds)).transform);
-			Button("HelpCancel", d, help.OnBuyCancel);
+			help.PayLbl = Make.Text("HelpPayText", Make.Button("HelpPay", d, help.OnBuyMoney).transform);
+			help.AdLbl = Make.Text("HelpAdText", Sprite(Make.Button("HelpAd", d, help.OnBuyAds)).transform);
+			Make.Button("HelpCancel", d, help.OnBuyCancel);
 			return help;
 		}
 
 		static RewardUI Reward(Transform parent)
 		{
-			RewardUI reward = Dialog<RewardUI>("RewardDialog", parent);
+			RewardUI reward = Make.Dialog<RewardUI>("RewardDialog", parent);
 			Transform d = reward.transform;
 			reward.Reward = Counter("RewardMoney", d);
 			reward.Reward.ShowSign = true;
 			reward.Mileage = Counter("RewardMileage", d);
 			reward.Fuel = Counter("RewardFuel", d);
-			reward.AdLbl = Text("RewardBonusText", Sprite(Button("RewardBonus", d, reward.OnBonus)).transform);
-			Button("RewardOk", d, reward.OnOk);
+			reward.AdLbl = Make.Text("RewardBonusText", Sprite(Make.Button("RewardBonus", d, reward.OnBonus)).transform);
+			Make.Button("RewardOk", d, reward.OnOk);
 			return reward;
 		}
 
 		static ProgressScroller Counter(string name, Transform parent)
 		{
-			UILabel l = Text(name, parent);
+			UILabel l = Make.Text(name, parent);
 			l.gameObject.AddComponent<TweenScale>().enabled = false;
 			return l.gameObject.AddComponent<ProgressScroller>();
 		}
@@ -298,31 +277,11 @@ namespace Player
 			overlay.Overlay.enabled = false;
 		}
 
-
-		// A hidden dialog on its own panel, which its TweenAlpha fades in when shown.
-		static T Dialog<T>(string name, Transform parent) where T : MonoBehaviour
-		{
-			TweenAlpha fade = Make.Add<UIPanel>(name, parent).gameObject.AddComponent<TweenAlpha>();
-			fade.from = 0f;
-			fade.duration = 0.25f;
-			fade.enabled = false;
-			T dialog = fade.gameObject.AddComponent<T>();
-			dialog.gameObject.SetActive(false);
-			return dialog;
-		}
-
-		static UIButton Button(string name, Transform parent, EventDelegate.Callback onClick)
-		{
-			return Make.Button(name, parent, onClick);
-		}
-
 		// Gives a button the widget its label's parent lookups and its colour need.
 		static GameObject Sprite(UIButton b)
 		{
 			b.gameObject.AddComponent<UISprite>();
 			return b.gameObject;
 		}
-
-		static UILabel Text(string name, Transform parent) { return Make.Label(name, parent, string.Empty); }
 	}
 }
