@@ -95,7 +95,6 @@ namespace UnityEngine
 				DestroyNow(o);
 			}
 			Input.EndFrame();
-			PlayerPrefs.Flush();
 			foreach (AsyncOperation op in _loads.ToArray()) op.Step();
 		}
 
@@ -410,11 +409,11 @@ namespace UnityEngine
 
 	internal static class Messages
 	{
-		static readonly Dictionary<string, MethodInfo> _cache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, Type), MethodInfo> _cache = new Dictionary<(Type, string, Type), MethodInfo>();
 
 		internal static MethodInfo Find(Type type, string name, object arg)
 		{
-			string key = type.FullName + ":" + name + ":" + (arg == null ? "" : arg.GetType().FullName);
+			(Type, string, Type) key = (type, name, arg == null ? null : arg.GetType());
 			MethodInfo found;
 			if (_cache.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && found == null; t = t.BaseType)

@@ -11,7 +11,6 @@ namespace UnityEngine
 		static Dictionary<string, float> _floats = new Dictionary<string, float>();
 		static Dictionary<string, string> _strings = new Dictionary<string, string>();
 		static string _path;
-		static bool _dirty;
 
 		sealed class Store
 		{
@@ -30,7 +29,6 @@ namespace UnityEngine
 				_ints = s.ints ?? new Dictionary<string, int>();
 				_floats = s.floats ?? new Dictionary<string, float>();
 				_strings = s.strings ?? new Dictionary<string, string>();
-				_dirty = false;
 			}
 		}
 
@@ -49,19 +47,11 @@ namespace UnityEngine
 			_ints.Remove(key);
 			_floats.Remove(key);
 			_strings.Remove(key);
-			_dirty = true;
 		}
 
 		public static void Save()
 		{
-			_dirty = true;
-			Flush();
-		}
-
-		internal static void Flush()
-		{
-			if (!_dirty || _path == null) return;
-			_dirty = false;
+			if (_path == null) return;
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
 			File.WriteAllText(_path, JsonSerializer.Serialize(new Store { ints = _ints, floats = _floats, strings = _strings }));
 		}

@@ -14,6 +14,7 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		static readonly List<Camera> enabledCameras = new List<Camera>();
+		static readonly Dictionary<Type, MethodInfo> imageEffects = new Dictionary<Type, MethodInfo>();
 
 		[field: SerializeField] public float fieldOfView { get; set; } = 60f;
 		[field: SerializeField] public float farClipPlane { get; set; } = 1000f;
@@ -49,14 +50,15 @@ namespace UnityEngine
 		// the camera's target (the screen when none).
 		void Rendered()
 		{
-			List<MonoBehaviour> effects = new List<MonoBehaviour>();
+			List<MonoBehaviour> effects = null;
 			foreach (Component c in gameObject._components.ToArray())
 			{
 				MonoBehaviour s = c as MonoBehaviour;
 				if (s == null || !s.isActiveAndEnabled) continue;
 				Engine.Call(s, "OnPostRender");
-				if (OnRenderImage(s) != null) effects.Add(s);
+				if (OnRenderImage(s) != null) (effects ??= new List<MonoBehaviour>()).Add(s);
 			}
+			if (effects == null) return;
 			RenderTexture source = RenderTexture.GetTemporary(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 1);
 			for (int i = 0; i < effects.Count; i++)
 			{
@@ -75,12 +77,13 @@ namespace UnityEngine
 
 		static MethodInfo OnRenderImage(MonoBehaviour s)
 		{
-			for (Type t = s.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-			{
-				MethodInfo m = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
-				if (m != null) return m;
-			}
-			return null;
+			Type type = s.GetType();
+			MethodInfo m;
+			if (imageEffects.TryGetValue(type, out m)) return m;
+			for (Type t = type; m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+				m = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+			imageEffects[type] = m;
+			return m;
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)
