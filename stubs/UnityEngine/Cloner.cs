@@ -9,12 +9,6 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		internal static Object Clone(Component original)
-		{
-			GameObject clone = Clone(original.gameObject, null);
-			return Counterpart(original.gameObject, clone, original);
-		}
-
 		internal static Component Counterpart(GameObject original, GameObject clone, Component c)
 		{
 			List<Component> a = new List<Component>(), b = new List<Component>();

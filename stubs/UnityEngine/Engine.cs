@@ -329,27 +329,26 @@ namespace UnityEngine
 				o._destroyed = true;
 				return;
 			}
-			Sleep(c);
-			if (c._awoken) Call(c, "OnDestroy");
-			c._destroyed = true;
+			TearDown(c, true);
 			c._gameObject._components.Remove(c);
-			_components.Remove(c);
 		}
 
 		static void Kill(GameObject go)
 		{
 			foreach (Transform child in go.transform) Kill(child.gameObject);
 			foreach (Component c in go._components.ToArray())
-			{
-				if (c._destroyed) continue;
-				if (go.IsLive) Sleep(c);
-				if (c._awoken) Call(c, "OnDestroy");
-				c._destroyed = true;
-				_components.Remove(c);
-			}
+				if (!c._destroyed) TearDown(c, go.IsLive);
 			go._destroyed = true;
 			_objects.Remove(go);
 			_invokes.RemoveAll(delegate(Invocation i) { return i.target._gameObject == (object)go; });
+		}
+
+		static void TearDown(Component c, bool sleep)
+		{
+			if (sleep) Sleep(c);
+			if (c._awoken) Call(c, "OnDestroy");
+			c._destroyed = true;
+			_components.Remove(c);
 		}
 
 		// Scenes

@@ -33,18 +33,18 @@ namespace UnityEngine
 			return (Object)MemberwiseClone();
 		}
 
-		public static Object Instantiate(Object original)
-		{
-			if (original is GameObject) return Cloner.Clone((GameObject)original, null);
-			if (original is Component) return Cloner.Clone((Component)original);
-			return original.CloneAsset();
-		}
+		public static Object Instantiate(Object original) { return Clone(original, null); }
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
+			return Clone(original, new Pose { position = position, rotation = rotation });
+		}
+
+		static Object Clone(Object original, Pose? pose)
+		{
 			GameObject go = original is Component ? ((Component)original).gameObject : original as GameObject;
 			if (go == null) return original.CloneAsset();
-			GameObject clone = Cloner.Clone(go, new Pose { position = position, rotation = rotation });
+			GameObject clone = Cloner.Clone(go, pose);
 			return original is Component ? (Object)Cloner.Counterpart(go, clone, (Component)original) : clone;
 		}
 
