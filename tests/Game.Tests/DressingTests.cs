@@ -10,8 +10,6 @@ namespace Game.Tests
 	{
 		const string Truck = "Heavy Truck(Clone)";
 
-		static T Live<T>() where T : Object { return (T)Object.FindObjectsOfType(typeof(T))[0]; }
-
 		static Material Made(object script, string field)
 		{
 			for (System.Type t = script.GetType(); ; t = t.BaseType)
@@ -39,8 +37,8 @@ namespace Game.Tests
 				Assert.Equal(new object[] { "Trier", 32, trier.BackColor }, new object[] { tm.TextLabel.text, tm.TextLabel.fontSize, tm.TextCamera.backgroundColor });
 				Assert.Equal(Vector3.one * 2f, trier.transform.localScale);
 
-				Assert.True(Live<IWStreetLight>().GetComponentInChildren<Light>().enabled);
-				IWXmasTree tree = Live<IWXmasTree>();
+				Assert.True(TrafficTests.Live<IWStreetLight>()[0].GetComponentInChildren<Light>().enabled);
+				IWXmasTree tree = TrafficTests.Live<IWXmasTree>()[0];
 				int lit = System.Array.IndexOf(tree.Mats, tree.LightsRenderer.sharedMaterials[1]);
 				p.Do("wait 1");
 				Assert.Same(tree.Mats[(lit + 1) % 3], tree.LightsRenderer.sharedMaterials[1]);

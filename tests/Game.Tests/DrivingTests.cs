@@ -101,6 +101,7 @@ namespace Game.Tests
 				Assert.True(gm.VIM.Headlamps[0].activeSelf);
 				p.Do("press Brake", "wait 1");
 				Assert.Equal(Gears(gm).firstReverse, Gears(gm).gear);
+				Assert.True(gm.VIM.Velocity < 0f);
 				Assert.True(reverse.GetFloat("_Intensity") >= 1f);
 				p.Do("release Brake", "press Accel", "wait 1");
 				Assert.True(reverse.GetFloat("_Intensity") <= 0f);
@@ -155,7 +156,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AutomaticShiftsDownWhenSlowingAndReversesOnAFreshBrakeAtAStop()
+		public void AutomaticShiftsDownWhenSlowingAndStaysStoppedUnderAHeldBrake()
 		{
 			using (Play p = new Play())
 			{
@@ -166,9 +167,6 @@ namespace Game.Tests
 				p.Do("release Accel", "press Brake", "wait 3");
 				Assert.Equal(dt.first, dt.gear);
 				Assert.Equal(0f, gm.VIM.Velocity);
-				p.Do("release Brake", "wait 0.5", "press Brake", "wait 1");
-				Assert.Equal(dt.firstReverse, dt.gear);
-				Assert.True(gm.VIM.Velocity < 0f);
 				p.Do("release Brake", "press Accel", "wait 2");
 				Assert.True(gm.VIM.Velocity > 0f);
 			}

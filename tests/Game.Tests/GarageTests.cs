@@ -10,10 +10,10 @@ namespace Game.Tests
 	{
 		const string Failed = "Transaction failed, please try again later!";
 
-		// Plays to the Welcome sheet (closing the offline login's box, if any), then into the garage's part sheet.
+		// Plays to the Welcome sheet (MenuTests.Menu), then into the garage's part sheet.
 		static Play Sheet(Play p, string part)
 		{
-			p.Do("wait 4", "click MessageOk", "wait 0.5", "click Garage", "wait 2.3", "click Garage" + part, "wait 2.3");
+			MenuTests.Menu(p).Do("click Garage", "wait 2.3", "click Garage" + part, "wait 2.3");
 			return p;
 		}
 

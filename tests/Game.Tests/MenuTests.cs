@@ -7,7 +7,7 @@ namespace Game.Tests
 	public class MenuTests
 	{
 		// Plays from the start to the Welcome sheet and closes the box the offline login opens there.
-		static Play Menu(Play p)
+		internal static Play Menu(Play p)
 		{
 			p.Do("wait 4", "click MessageOk", "wait 0.5");
 			return p;
@@ -115,12 +115,12 @@ namespace Game.Tests
 		{
 			using (Play p = new Play())
 			{
-				PlayerPrefs.SetInt("cur_complete_lv", 1);
+				PlayerPrefs.SetInt("cur_complete_lv", 11);
 				Menu(p).Do("click Levels", "wait 0.6");
-				Assert.Equal("Not clickable: Item3\n", p.Do("click Item3"));
-				Click(p, "Item2");
+				Assert.Equal("Not clickable: Item13\n", p.Do("click Item13"));
+				Click(p, "Item12");
 				p.Do("wait 0.5", "set CtlWheel true");
-				Assert.Equal(1, PlayerPrefs.GetInt("cur_sel_lv"));
+				Assert.Equal(11, PlayerPrefs.GetInt("cur_sel_lv"));
 				Assert.Contains("Wheel", p.Screen);
 				p.Do("click ControlsNext", "wait 1");
 				Assert.Equal(InputMode.eWheel, Local.InputMode);
@@ -219,21 +219,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LevelPagesStopAtBothEndsAndLevelsFrom10SelectThemselves()
+		public void LevelPagesStopAtBothEnds()
 		{
-			using (Play p = new Play())
+			using (Play p = Menu(new Play()))
 			{
-				PlayerPrefs.SetInt("cur_complete_lv", 11);
-				Menu(p).Do("click Levels", "wait 0.6", "click LevelsRight", "click LevelsRight", "wait 0.6");
+				p.Do("click Levels", "wait 0.6", "click LevelsRight", "click LevelsRight", "wait 0.6");
 				Transform pages = GameObject.Find("LevelPages").transform;
 				Assert.Equal(-1280f, pages.localPosition.x, 2);
 				p.Do("click LevelsRight", "wait 0.6", "click LevelsRight", "wait 0.6");
 				Assert.Equal(-2560f, pages.localPosition.x, 2);
 				p.Do("click LevelsLeft", "wait 0.6", "click LevelsLeft", "wait 0.6", "click LevelsLeft", "wait 0.6");
 				Assert.Equal(0f, pages.localPosition.x, 2);
-				Assert.Equal("Not clickable: Item13\n", p.Do("click Item13"));
-				Click(p, "Item12");
-				Assert.Equal(11, PlayerPrefs.GetInt("cur_sel_lv"));
 			}
 		}
 

@@ -5,7 +5,7 @@ namespace Game.Tests
 {
 	public class TrafficTests
 	{
-		static T[] Live<T>() where T : Object
+		internal static T[] Live<T>() where T : Object
 		{
 			Object[] found = Object.FindObjectsOfType(typeof(T));
 			T[] all = new T[found.Length];

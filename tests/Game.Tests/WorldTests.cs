@@ -14,12 +14,7 @@ namespace Game.Tests
 			return (CTSGameManager)GameManager.Instance();
 		}
 
-		static IWCell Live(string key)
-		{
-			foreach (IWCell c in Object.FindObjectsOfType(typeof(IWCell)))
-				if (c.name == key) return c;
-			return null;
-		}
+		static IWCell Live(string key) { return System.Array.Find(TrafficTests.Live<IWCell>(), c => c.name == key); }
 
 		[Fact]
 		public void J22_TruckStandsOnTheSpawnRoadWithItsControls()
