@@ -184,7 +184,11 @@ public class VehicleInputManager : CarController
 	public int TravelDistance
 	{
 		get { return (int)_distance; }
-		set { _distance = value; }
+		set
+		{
+			_distance = value;
+			ResetDistancePosition();
+		}
 	}
 
 	public void ResetDistancePosition()
@@ -198,7 +202,8 @@ public class VehicleInputManager : CarController
 	}
 
 	/// <summary>
-	/// The nearest waypoint ahead that points the way the vehicle faces, looked up twice a second.
+	/// The nearest waypoint under or ahead of the vehicle that points the way it faces, looked up twice a second;
+	/// the last one found stays until another is found.
 	/// </summary>
 	public TrafficWaypoint Waypoint
 	{
@@ -207,7 +212,9 @@ public class VehicleInputManager : CarController
 			if (Time.time >= _waypointTime)
 			{
 				_waypointTime = Time.time + 0.5f;
-				_waypoint = FindWaypoint();
+				TrafficWaypoint w = FindWaypoint();
+				if (w != null)
+					_waypoint = w;
 			}
 			return _waypoint;
 		}
@@ -404,7 +411,7 @@ public class VehicleInputManager : CarController
 		foreach (TrafficWaypoint w in FindObjectsOfType(typeof(TrafficWaypoint)))
 		{
 			Vector3 d = w.Transf.position - pos;
-			if (d.sqrMagnitude < bestDist && Vector3.Dot(d, fwd) > 0 && Vector3.Angle(fwd, w.Transf.forward) < 90f)
+			if (d.sqrMagnitude < bestDist && Vector3.Dot(d, fwd) >= 0 && Vector3.Angle(fwd, w.Transf.forward) < 90f)
 			{
 				best = w;
 				bestDist = d.sqrMagnitude;

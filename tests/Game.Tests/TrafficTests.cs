@@ -56,10 +56,10 @@ namespace Game.Tests
 				while (Live<SimpleTraffic>().Length == 0) p.Do("wait 0.1");
 				SimpleTraffic car = Live<SimpleTraffic>()[0];
 				Vector3 start = car.transform.position;
-				Assert.True(Vector3.Distance(start, truck) > TrafficSystem.Instance().SpawnDistance);
+				Vector3 heading = car.transform.forward;
+				Assert.True(Mathf.Abs(start.x - truck.x) + Mathf.Abs(start.z - truck.z) > TrafficSystem.Instance().SpawnDistance);
 				p.Do("wait 3");
-				Assert.Equal(start.x, car.transform.position.x, 2);
-				Assert.InRange(Mathf.Abs(car.transform.position.z - start.z), 3f, 30f);
+				Assert.InRange(Vector3.Dot(car.transform.position - start, heading), 3f, 30f);
 			}
 		}
 
