@@ -177,6 +177,7 @@ namespace Player
 			dt.fuelTanks = new[] { go.AddComponent<FuelTank>() };
 			go.AddComponent<Axles>();
 			go.AddComponent<CarDynamics>();
+			go.AddComponent<IWPlayer>();		// before AttachCargobase, so the truck's cell is known when a restored job routes
 			go.AddComponent<AttachCargobase>();	// restores a job left running when the game quit
 			T vim = go.AddComponent<T>();
 

@@ -118,19 +118,23 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void J36_AJobRunningAtQuitIsRestoredAndHitchedInTheNextSession()
+		[Theory]
+		[InlineData(3, "BoxTrailer(Clone)", "Heavy Truck(Clone)")]
+		[InlineData(2, "LightCargo(Clone)", "Light Truck(Clone)")]
+		public void J36_AJobRunningAtQuitIsRestoredAndHitchedInTheNextSession(int vehicle, string cargo, string truck)
 		{
 			Play first = new Play();
-			CTSGameManager gm = AtCargo(first, 3);
-			TakeJob(first, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
-			int cargo = gm._job.CargoID;
+			CTSGameManager gm = AtCargo(first, vehicle);
+			TakeJob(first, cargo, truck);
+			int id = gm._job.CargoID;
 			using (Play p = first.Restart())
 			{
-				gm = WorldTests.World(p);
-				CTSVehicle truck = (CTSVehicle)gm.VIM;
-				Assert.True(Vector3.Distance(truck.TrailerTowPoint.position, truck.Trailer.Anchor.position) < 0.01f);
-				Assert.Equal(cargo, gm._job.CargoID);
+				gm = World(p, vehicle);
+				CTSVehicle heavy = gm.VIM as CTSVehicle;
+				if (heavy != null) Assert.True(Vector3.Distance(heavy.TrailerTowPoint.position, heavy.Trailer.Anchor.position) < 0.01f);
+				else Assert.Equal(3500f + gm._job.Weight * .75f, gm.VIM.rigidbody.mass);
+				Assert.DoesNotContain("Exception", p.Log);
+				Assert.Equal(id, gm._job.CargoID);
 				Assert.Equal("7_6", gm._job.Destination);
 			}
 		}
