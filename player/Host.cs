@@ -56,6 +56,7 @@ namespace Player
 					case "click": return Click(w.Length > 2 ? w[1] + " " + w[2] : w[1]);
 					case "press": return Press(w[1], true);
 					case "release": return Press(w[1], false);
+					case "touch": return Touch(w[1], w[2].Split(' '));
 					case "set": return Set(w[1], w.Length > 2 ? w[2] : string.Empty);
 					case "trigger": case "untrigger": return Contacts.Trigger(w[0] == "trigger" ? "OnTriggerEnter" : "OnTriggerExit", w[1], w[2]);
 					case "collide": return Contacts.Collide(w[1], w[2]);
@@ -125,6 +126,21 @@ namespace Player
 			GameObject go = Find(name);
 			if (go == null) return "Nothing to press: " + name;
 			UICamera.Notify(go, "OnPress", pressed);
+			return Frame();
+		}
+
+		// A finger on a control at X Y of the control's own units from its centre: the first touch presses it there, the next
+		// ones drag it there, `release` lifts it.
+		static string Touch(string name, string[] at)
+		{
+			GameObject go = Find(name);
+			if (go == null) return "Nothing to touch: " + name;
+			RaycastHit hit = UICamera.lastHit;
+			Vector3 from = hit.point;
+			hit.point = go.transform.TransformPoint(new Vector3(Number(at[0]), Number(at[1]), 0f));
+			UICamera.lastHit = hit;
+			if (UICamera.IsPressed(go)) UICamera.Notify(go, "OnDrag", new Vector2(hit.point.x - from.x, hit.point.y - from.y));
+			else UICamera.Notify(go, "OnPress", true);
 			return Frame();
 		}
 

@@ -101,7 +101,7 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Vector3 point { get; }
+		public Vector3 point { get; set; }
 		public Vector3 normal { get; }
 		public float distance { get; }
 		public Collider collider { get; }

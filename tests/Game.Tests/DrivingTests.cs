@@ -21,7 +21,7 @@ namespace Game.Tests
 		[Theory]
 		[InlineData(InputMode.eTilt, null, "press Accel", "tilt 0.5")]
 		[InlineData(InputMode.eButtons, null, "press Accel", "press SteerRight")]
-		[InlineData(InputMode.eWheel, null, "press Accel", null)]
+		[InlineData(InputMode.eWheel, null, "press Accel", "touch Wheel 0 50|touch Wheel 50 0|touch Wheel 1 -50|touch Wheel -50 0")]
 		[InlineData(InputMode.eTilt, "Pad", "axis ThrottleAxis 1", "axis SteeringAxis 1")]
 		public void J23_EachInputDrivesTheTruckAndCountsDistanceAndFuel(InputMode input, string pad, string throttle, string steer)
 		{
@@ -39,7 +39,8 @@ namespace Game.Tests
 				Assert.Equal(100f - gm.VIM.GetFuelLevel(), gm.VIM.GetFuelConsumed(), 3);
 				if (steer != null)
 				{
-					p.Do(steer, "wait 1");
+					p.Do(steer.Split('|'));
+					p.Do("wait 1");
 					Assert.True(truck.eulerAngles.y > 200f);
 				}
 				Assert.Equal(pad == null, GameObject.Find("TiltInput") != null || GameObject.Find("ButtonInput") != null || GameObject.Find("WheelInput") != null);
