@@ -39,7 +39,7 @@ namespace Game.Tests
 		{
 			using (Play p = new Play())
 			{
-				LocalPlayer.Instance().Spawn = "5_7 IWEast";
+				LocalPlayer.Instance().Spawn = "3_7 IWWest";
 				Application.LoadLevel("IW_World");
 				p.Do("wait 0.3");
 				Assert.Null(((CTSGameManager)GameManager.Instance()).LocalVehicle);
@@ -47,8 +47,9 @@ namespace Game.Tests
 				CTSGameManager gm = World(p);
 				Assert.Equal(17, IWManager.Instance.Cells.Count);
 				Assert.True(File.Exists(Path.Combine(p.Folder, "data", "map0_0-1.png")));
-				Assert.Equal("5_7", IWPlayer.Instance.Cell.GetKey());
-				Assert.Equal(IWPlayer.Instance.Cell.TrafficEastEntries[0].transform.position, gm.LocalVehicle.transform.position);
+				Assert.Equal("3_7", IWPlayer.Instance.Cell.GetKey());
+				Assert.Equal(IWPlayer.Instance.Cell.TrafficWestEntries[0].transform.position, gm.LocalVehicle.transform.position);
+				Assert.NotNull(IWManager.Instance.RouteTarget);
 				Assert.False(OverlayManager.Instance.IsPlaying());
 				Assert.NotNull(GameObject.Find("IW_Traffic"));
 			}
