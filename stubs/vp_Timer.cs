@@ -61,6 +61,8 @@ public class vp_Timer : Object
 					continue;
 				t._due += t._interval;
 				t._done = t._left == 1;
+				if (t._done)
+					DestroyImmediate(t);
 				if (t._left > 0)
 					t._left--;
 				if (t._callback != null)

@@ -17,9 +17,11 @@ namespace Game.Tests
 		[Fact]
 		public void J38_AtAFuelStationTheFuelButtonSellsFuelWhileStoppedAndAnAdFillsUpForFree()
 		{
-			using (Play p = new Play())
+			using (Play p = MenuTests.Menu(new Play()))
 			{
-				CTSGameManager gm = AtFuel(p);
+				LocalPlayer.Instance().Spawn = "5_7 IWWest";
+				p.Do("click Start", "wait 2", "click ControlsNext", "wait 4", "trigger FuelStation(Clone) Heavy Truck(Clone)", "wait 0.5");
+				CTSGameManager gm = (CTSGameManager)GameManager.Instance();
 				p.Do("press Accel", "wait 1", "click FuelStation");
 				Assert.Contains("You have to Stop!", p.Screen);
 				p.Do("release Accel", "press Brake", "wait 2", "release Brake", "click FuelStation", "wait 1.5", "set FuelTank 0.5");
@@ -31,6 +33,8 @@ namespace Game.Tests
 				fuel = gm.VIM.GetFuelLevel();
 				p.Do("click FuelStation", "wait 1.5", "click FuelAd", "click FuelAd", "wait 1");
 				Assert.Equal(fuel + 70, gm.VIM.GetFuelLevel(), 0);
+				Assert.Contains("Fuel added!", p.Screen);
+				Assert.DoesNotContain("You have to Stop!", p.Screen);
 				Assert.Equal(100 - litres, LocalPlayer.Instance().Funds);
 				p.Do("untrigger FuelStation(Clone) Heavy Truck(Clone)");
 				Assert.False(GameMenuHelper.Instance.FuelBtn.gameObject.activeSelf);
