@@ -110,10 +110,10 @@ namespace UnityEngine
 				if (!go._destroyed && go.transform.parent == null && !go._asset) yield return go;
 		}
 
-		internal static IEnumerable<Component> LiveComponents()
+		internal static IEnumerable<Component> LiveComponents(Type type)
 		{
 			foreach (Component c in _components.ToArray())
-				if (c._awoken && c._gameObject.IsLive) yield return c;
+				if (type.IsInstanceOfType(c) && c._awoken && c._gameObject.IsLive) yield return c;
 		}
 
 		internal static void Register(GameObject go)

@@ -188,8 +188,8 @@ namespace UnityEngine
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
-			foreach (Component c in Engine.LiveComponents())
-				if (c is Transform && c.gameObject.tag == tag) return c.gameObject;
+			foreach (Component c in Engine.LiveComponents(typeof(Transform)))
+				if (c.gameObject.tag == tag) return c.gameObject;
 			return null;
 		}
 

@@ -62,8 +62,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = new List<Object>();
-			foreach (Component c in Engine.LiveComponents())
-				if (type.IsInstanceOfType(c)) found.Add(c);
+			foreach (Component c in Engine.LiveComponents(type)) found.Add(c);
 			return found.ToArray();
 		}
 	}
