@@ -199,6 +199,7 @@ namespace Player
 			vim.Horn.SetActive(false);
 			vim.ExteriorObjects = new[] { Make.Add<BlobShadowController>("BlobShadow", t).gameObject };
 			Make.Add<BoxCollider>("EffectSensor", t).tag = "IWTrigger";
+			TrafficScene.Hull(t, new Vector3(0f, 0.5f, 0f), new Vector3(2.5f, 3.6f, 7f));	// the truck stands 0.8 above the road
 			vim.Accessories = new AccessoryProperties[0];
 
 			TurnSignals signals = go.AddComponent<TurnSignals>();

@@ -66,6 +66,8 @@ namespace Player
 	public static class TrafficScene
 	{
 		static readonly Vector3 Front = new Vector3(0f, 0f, 2f);
+		// The layer of the traffic cars and the truck, which a car looks ahead for.
+		public const int CarLayer = 13;
 		static readonly string[] SideNames = { "North", "South", "West", "East" };
 
 		public static void Build()
@@ -87,15 +89,26 @@ namespace Player
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			SimpleTraffic st = go.AddComponent<SimpleTraffic>();
+			st.Traffic = 1 << CarLayer;
 			Transform t = go.transform;
 			st.RaycastOrigin = GameData.Point("RaycastOrigin", t, Front);
 			st.Raycast1 = GameData.Point("Raycast1", t, Front + Vector3.left);
 			st.Raycast2 = GameData.Point("Raycast2", t, Front + Vector3.right);
+			Hull(t, new Vector3(0f, 0.5f, 0f), new Vector3(1.8f, 1.4f, 3.8f));
 			st.Body = Make.Part("Body", t, Make.Mat("Glass"), Make.Mat("Paint"));
 			st.BrakeLight = Make.Part("BrakeLamps", t, Make.Mat("BrakeLamps"));
 			st.TurnLeftLight = Make.Part("TurnLeftLamp", t, Make.Mat("TurnLeftLamp"));
 			st.TurnRightLight = Make.Part("TurnRightLamp", t, Make.Mat("TurnRightLamp"));
 			return go;
+		}
+
+		// The body the cars behind look ahead for: a box on the car layer from just under the road to the roof.
+		internal static void Hull(Transform car, Vector3 centre, Vector3 size)
+		{
+			Transform hull = Make.Add<BoxCollider>("Hull", car).transform;
+			hull.gameObject.layer = CarLayer;
+			hull.localPosition = centre;
+			hull.localScale = size;
 		}
 
 		// The lane 5 km off the map: four waypoints with a bend and a stop line at the end, TrafficSpawn at its start,
@@ -158,7 +171,9 @@ namespace Player
 			go.AddComponent<Axles>();
 			go.AddComponent<CarDynamics>();
 			go.AddComponent<SoundController>();
-			go.AddComponent<TrafficLogic>().RaycastOrigin = GameData.Point("RaycastOrigin", go.transform, Front);
+			TrafficLogic tl = go.AddComponent<TrafficLogic>();
+			tl.RaycastOrigin = GameData.Point("RaycastOrigin", go.transform, Front);
+			tl.Layer = 1 << CarLayer;
 			Make.Part("Body", go.transform, Make.Mat("Paint"));
 			return Engine.MakePrefab(go);
 		}

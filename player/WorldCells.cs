@@ -1,6 +1,6 @@
 // The world's prefabs for IWManager and IWMinimap: the map cells (IWCell and its subclasses with their lanes of
-// TrafficWaypoints, destinations and arrow objects), the assets the map places, the direction arrows and the minimap
-// tile; and Sheet_913_manager's destination table for the map in src/Resources/map.json.
+// TrafficWaypoints, destinations, arrow objects and road), the assets the map places, the direction arrows and the
+// minimap tile; and Sheet_913_manager's destination table for the map in src/Resources/map.json.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -17,6 +17,8 @@ namespace Player
 			Overpass = 12, CargoCell = 20, FuelCell = 21;
 		// Asset prefab ids; 204 is a cargo centre whose name DebugCellData files under destination 0 and up.
 		const int House = 100, CargoCenter = 204, FuelStation = 300;
+		// The layer of the roads, which Help and the truck's spawn cast down onto (mask 4096).
+		const int RoadLayer = 12;
 
 		public static GameObject[] Cells()
 		{
@@ -82,6 +84,11 @@ namespace Player
 			}
 			foreach (FieldInfo f in typeof(T).GetFields())
 				if (f.FieldType == typeof(GameObject)) f.SetValue(c, Arrow(f.Name, c.transform));
+			// The road: a flat box over the whole cell, its top at the cell's height.
+			GameObject road = Make.Add<BoxCollider>("Road", c.transform).gameObject;
+			road.layer = RoadLayer;
+			road.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+			road.transform.localScale = new Vector3(108f, 1f, 108f);
 			return c;
 		}
 

@@ -18,7 +18,10 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		public Ray(Vector3 origin, Vector3 direction) { }
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+
+		public Vector3 origin { get; }
+		public Vector3 direction { get; }
 	}
 
 	public struct LayerMask

@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine (Unity 4.x): physics types. Plain: bodies move by their velocity with no gravity or
-// collisions, raycasts hit nothing; collisions and triggers reach scripts only when the host delivers them.
+// collisions, raycasts meet the bounds of the enabled colliders; collisions and triggers reach scripts only when the
+// host delivers them.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
@@ -101,32 +104,67 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		public Vector3 point { get; }
-		public Vector3 normal { get; }
-		public float distance { get; }
-		public Collider collider { get; }
-		public Transform transform { get; }
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get; internal set; }
+		public Transform transform { get; internal set; }
 	}
 
+	// A collider's bounds are the axis-aligned box around its transform's unit cube. A ray meets the colliders on the
+	// mask's layers, triggers too (as Unity 4's do), but not one it starts inside.
 	public static class Physics
 	{
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			RaycastHit[] hits = RaycastAll(origin, direction, distance, layerMask);
+			hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+			return hits.Length > 0;
 		}
 
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
+		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) => RaycastAll(origin, direction, distance, layerMask).Length > 0;
+		public static RaycastHit[] RaycastAll(Ray ray) => RaycastAll(ray.origin, ray.direction, float.PositiveInfinity, ~(1 << 2));	// all but Ignore Raycast
+
+		// Nearest first.
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layermask)
 		{
-			hitInfo = default(RaycastHit);
-			return false;
+			List<RaycastHit> hits = new List<RaycastHit>();
+			Vector3 d = direction.normalized;
+			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
+			{
+				if (!c.enabled || (1 << c.gameObject.layer & layermask) == 0) continue;
+				Matrix4x4 m = c.transform.localToWorldMatrix;
+				Vector3 from = origin - m.MultiplyPoint3x4(Vector3.zero), normal = Vector3.zero;
+				float near = float.NegativeInfinity, far = distance;
+				if (!Slab(from.x, d.x, Half(m, 0), Vector3.right, ref near, ref far, ref normal) || !Slab(from.y, d.y, Half(m, 1), Vector3.up, ref near, ref far, ref normal)
+					|| !Slab(from.z, d.z, Half(m, 2), Vector3.forward, ref near, ref far, ref normal) || near < 0f) continue;
+				Rigidbody body = c.attachedRigidbody;
+				hits.Add(new RaycastHit { point = origin + d * near, normal = normal, distance = near, collider = c, transform = body != null ? body.transform : c.transform });
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits.ToArray();
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) => false;
-		public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layermask) => new RaycastHit[0];
+		static float Half(Matrix4x4 m, int row) => 0.5f * (Mathf.Abs(m[row, 0]) + Mathf.Abs(m[row, 1]) + Mathf.Abs(m[row, 2]));
+
+		// Narrows [near, far] to where the ray runs between the box's two faces across one axis, `from` being the origin's
+		// offset from the box's centre along it; false when it never does.
+		static bool Slab(float from, float d, float half, Vector3 axis, ref float near, ref float far, ref Vector3 normal)
+		{
+			if (d == 0f) return Mathf.Abs(from) <= half;
+			float enter = (-half * Mathf.Sign(d) - from) / d, exit = (half * Mathf.Sign(d) - from) / d;
+			if (enter > near)
+			{
+				near = enter;
+				normal = axis * -Mathf.Sign(d);
+			}
+			far = Mathf.Min(far, exit);
+			return near <= far;
+		}
+
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore) { }
 	}
 }

@@ -37,8 +37,8 @@ namespace Game.Tests
 			}
 		}
 
-		// From the pause menu the truck, off the road, is paid back onto the spawn cell's road; out of fuel, a video
-		// tops it up where it stands.
+		// From the pause menu the truck, off the road, is paid back onto the road at the spawn cell's entry; out of fuel,
+		// a video tops it up where it stands.
 		[Theory]
 		[InlineData(100, "click Exit|click Help", "click HelpPay", 30)]
 		[InlineData(0, "click MessageOk", "click HelpAd", 100)]
@@ -51,6 +51,7 @@ namespace Game.Tests
 				Transform truck = gm.LocalVehicle.transform;
 				p.Do("press Accel", "tilt 0.5", "wait 3", "release Accel", "tilt 0", "press Brake", "wait 3", "release Brake");
 				float before = gm.VIM.GetFuelLevel();
+				Vector3 at = truck.position;
 				p.Do(open.Split('|'));
 				Assert.Contains("Pay $70", p.Screen);
 				p.Do(choice, "wait 2");
@@ -58,7 +59,7 @@ namespace Game.Tests
 				Assert.Equal(funds, LocalPlayer.Instance().Funds);
 				Assert.Equal(1f, Time.timeScale);
 				Assert.Equal(180f, truck.eulerAngles.y, 0);
-				Assert.InRange(truck.position.x, -2f, 0f);
+				Assert.Equal(fuel > 0 ? IWPlayer.Instance.Cell.TrafficWestEntries[0].transform.position + 0.8f * Vector3.up : at, truck.position);
 			}
 		}
 

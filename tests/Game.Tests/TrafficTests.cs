@@ -144,6 +144,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACarStopsBehindTheCarAheadAtARedLight()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				TrafficWaypoint entry = IWPlayer.Instance.Cell.TrafficEastEntries[0];
+				SimpleTraffic first = Place(0, entry);
+				p.Do("wait 3");
+				SimpleTraffic second = Place(1, entry);
+				p.Do("wait 2");
+				Assert.InRange(Gap(first, entry.Destinations[0]), 0f, 1f);
+				Assert.InRange(second.rigidbody.velocity.magnitude, 0f, 0.1f);
+				Assert.InRange(Vector3.Distance(first.transform.position, second.transform.position), 4f, 8f);
+			}
+		}
+
+		[Fact]
 		public void SideRoadCarsGiveWayToTheMainRoadAtTheRoundabout()
 		{
 			using (Play p = new Play())

@@ -25,7 +25,7 @@ namespace Game.Tests
 				GameObject truck = gm.LocalVehicle;
 				Assert.NotNull(truck.GetComponent<IWPlayer>());
 				Assert.Equal("8_7", IWPlayer.Instance.Cell.GetKey());
-				Assert.Equal(IWPlayer.Instance.Cell.TrafficWestEntries[0].Destinations[0].transform.position, truck.transform.position);
+				Assert.Equal(IWPlayer.Instance.Cell.TrafficWestEntries[0].Destinations[0].transform.position + 0.8f * Vector3.up, truck.transform.position);
 				Assert.NotNull(GameObject.Find("TiltInput"));
 				Assert.Null(GameObject.Find("ButtonInput"));
 				Assert.Equal("3", GameMenuHelper.Instance.CameraName.text);
@@ -48,7 +48,7 @@ namespace Game.Tests
 				Assert.Equal(17, IWManager.Instance.Cells.Count);
 				Assert.True(File.Exists(Path.Combine(p.Folder, "data", "map0_0-1.png")));
 				Assert.Equal("5_7", IWPlayer.Instance.Cell.GetKey());
-				Assert.Equal(IWPlayer.Instance.Cell.TrafficEastEntries[0].transform.position, gm.LocalVehicle.transform.position);
+				Assert.Equal(IWPlayer.Instance.Cell.TrafficEastEntries[0].transform.position + 0.8f * Vector3.up, gm.LocalVehicle.transform.position);
 				Assert.False(OverlayManager.Instance.IsPlaying());
 				Assert.NotNull(GameObject.Find("IW_Traffic"));
 			}
