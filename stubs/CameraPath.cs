@@ -1,12 +1,11 @@
 // Stand-in for the Camera Path animators (CameraPathAnimator and the older CameraPathBezierAnimator).
-// Plain: the path is a straight move between a start and an end pose held in fields, played over the duration.
+// Plain: the path is a straight move between a start and an end position held in fields, played over the duration.
 using UnityEngine;
 
 public abstract class CameraPathPlayer : MonoBehaviour
 {
 	public Transform animationObject;   // the transform moved; this object's own (its camera's) when null
 	public Vector3 startPosition, endPosition;
-	public Quaternion startRotation = Quaternion.identity, endRotation = Quaternion.identity;
 
 	protected float _time;
 	protected int _direction;           // +1 forward, -1 backward, 0 stopped
@@ -25,7 +24,6 @@ public abstract class CameraPathPlayer : MonoBehaviour
 		float f = Length > 0 ? _time / Length : 1;
 		Transform target = animationObject != null ? animationObject : transform;
 		target.position = Vector3.Lerp(startPosition, endPosition, f);
-		target.rotation = Quaternion.Slerp(startRotation, endRotation, f);
 	}
 
 	void Update()

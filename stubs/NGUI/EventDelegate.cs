@@ -9,7 +9,6 @@ public class EventDelegate
 {
 	public delegate void Callback();
 
-	public bool oneShot;
 	[SerializeField] MonoBehaviour mTarget;
 	[SerializeField] string mMethodName;
 	Callback mCallback;
@@ -60,7 +59,6 @@ public class EventDelegate
 				catch (Exception ex) { Debug.LogError(ex); }
 				if (i >= list.Count) break;
 				if (list[i] != del) continue;
-				if (del.oneShot) { list.RemoveAt(i); continue; }
 			}
 			++i;
 		}

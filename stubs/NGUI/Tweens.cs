@@ -57,7 +57,7 @@ public abstract class UITweener : MonoBehaviour
 			onFinished = new List<EventDelegate>();
 			EventDelegate.Execute(mTemp);
 			foreach (EventDelegate ed in mTemp)
-				if (ed != null && !ed.oneShot) EventDelegate.Add(onFinished, ed);
+				if (ed != null) EventDelegate.Add(onFinished, ed);
 			mTemp = null;
 			current = before;
 		}

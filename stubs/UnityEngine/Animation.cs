@@ -17,8 +17,7 @@ namespace UnityEngine
 
 	public struct AnimatorTransitionInfo
 	{
-		internal string name;
-		public bool IsName(string name) => this.name == name;
+		public bool IsName(string name) => false;
 	}
 
 	public class Animator : Behaviour
