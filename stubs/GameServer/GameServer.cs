@@ -1,5 +1,5 @@
 // Stand-in for the game's server, on HttpListener at 127.0.0.1, state in memory. Wire as APIManager sends it: POST of a
-// JSON object, Dux-Sign = Base64(MD5(API_OFFSET + path + Dux + body)) with '/' as '~'; reply a JSON object, "error" absent on success.
+// JSON object; reply a JSON object, "error" absent on success.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ namespace Server
 	public class GameServer : IDisposable
 	{
 		public const int AdValue = 70;
-		static readonly string[] Paths = { "/save/", "/introduce/", "/getsave/", "/putsave/", "/rate/", "/stats/", "/ad/", "/iap/", "/restore/" };
+		static readonly string[] Paths = { "/save/", "/introduce/", "/getsave/", "/putsave/", "/rate/", "/stats/", "/iap/", "/restore/" };
 		public readonly List<Account> Accounts = new List<Account>();
 		public readonly string Url;
 		readonly HttpListener _listener = new HttpListener();
@@ -56,7 +56,7 @@ namespace Server
 				catch (Exception) { return; }
 				string path = c.Request.Url.AbsolutePath;
 				string body = new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				Dictionary<string, object> reply = Answer(path, c.Request.Headers["Dux"], c.Request.Headers["Dux-Sign"], body);
+				Dictionary<string, object> reply = Answer(path, body);
 				Console.Error.WriteLine(path + " " + (reply.ContainsKey("error") ? reply["error"] : "ok"));
 				byte[] bytes = JsonSerializer.SerializeToUtf8Bytes(reply);
 				c.Response.ContentType = "application/json";
@@ -65,17 +65,17 @@ namespace Server
 			}
 		}
 
-		Dictionary<string, object> Answer(string path, string dux, string sign, string body)
+		Dictionary<string, object> Answer(string path, string body)
 		{
 			_offset = Environment.GetEnvironmentVariable("API_OFFSET") ?? string.Empty;
 			Dictionary<string, JsonElement> q = null;
 			try { q = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(body); }
 			catch (JsonException) { }
-			if (q == null || Array.IndexOf(Paths, path) < 0 || sign != Hash(_offset + path + dux + body).Replace('/', '~'))
+			if (q == null || Array.IndexOf(Paths, path) < 0)
 				return Fail("errSystem");
 			if (path == "/save/") return Save(q);
 			Account a;
-			string key = path == "/introduce/" ? "uniqueid" : path == "/rate/" || path == "/ad/" || path == "/iap/" || path == "/restore/" ? "token" : null;
+			string key = path == "/introduce/" ? "uniqueid" : path == "/rate/" || path == "/iap/" || path == "/restore/" ? "token" : null;
 			string error = Check(q, key, out a);
 			if (error != null) return Fail(error);
 			switch (path)
@@ -85,7 +85,6 @@ namespace Server
 				case "/putsave/": return PutSave(a, Str(q, "save"), Str(q, "ss"));
 				case "/rate/": return Rate(a);
 				case "/stats/": return Stats(a, q);
-				case "/ad/": return Ad(a);
 				// Garage (J16): /iap/ {id, token, iapid, receipt} -> errIAPReceipt {iapid}; /restore/ {id, token} -> {} (nothing bought).
 				case "/iap/": return Reply("error", "errIAPReceipt", "iapid", Str(q, "iapid"));
 			}
@@ -149,14 +148,6 @@ namespace Server
 			if (stats.TryGetProperty("jobs", out jobs) && jobs.ValueKind == JsonValueKind.Number && jobs.TryGetInt32(out n)) a.Jobs += n;
 			a.Stats.Add(stats.GetRawText());
 			return Reply("serial", ++a.StatSerial);
-		}
-
-		// {id, token}: pays one ad value, new token.
-		Dictionary<string, object> Ad(Account a)
-		{
-			a.Funds += AdValue;
-			a.Token = NewKey();
-			return Reply("funds", a.Funds, "token", a.Token);
 		}
 
 		// errNoProfile for an unknown id, else errNoAccess or errToken when the unique id or token (key) differs.
