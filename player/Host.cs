@@ -1,5 +1,5 @@
 // The host's part of Unity's player: settings from the environment, the scenes, the frame loop and the typed
-// commands of a player (design.md).
+// commands of a player (README.md).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -85,7 +85,7 @@ namespace Server
 				case "/putsave/": return PutSave(a, Str(q, "save"), Str(q, "ss"));
 				case "/rate/": return Rate(a);
 				case "/stats/": return Stats(a, q);
-				// Garage (J16): /iap/ {id, token, iapid, receipt} -> errIAPReceipt {iapid}; /restore/ {id, token} -> {} (nothing bought).
+				// Garage: /iap/ {id, token, iapid, receipt} -> errIAPReceipt {iapid}; /restore/ {id, token} -> {} (nothing bought).
 				case "/iap/": return Reply("error", "errIAPReceipt", "iapid", Str(q, "iapid"));
 			}
 			return Reply();
