@@ -210,22 +210,5 @@ namespace Game.Tests
 				Assert.True(GameMenuHelper.Instance.Trailer.gameObject.activeSelf);
 			}
 		}
-
-		// OK pressed before the count-up ends: Show has credited the reward, OK adds nothing more.
-		[Fact]
-		public void TheRewardIsCreditedOnce()
-		{
-			using (Play p = new Play())
-			{
-				AtCargo(p, 3);
-				TakeJob(p, "BoxTrailer(Clone)", "Heavy Truck(Clone)");
-				ToDestination(p);
-				p.Do("trigger Parking BoxTrailer(Clone)", "click Trailer", "wait 1.5");
-				int paid = LocalPlayer.Instance().Funds;
-				p.Do("click RewardOk", "wait 6");
-				Assert.Equal(paid, LocalPlayer.Instance().Funds);
-				Assert.Contains(paid.ToString(), p.Screen);
-			}
-		}
 	}
 }

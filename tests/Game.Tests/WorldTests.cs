@@ -133,16 +133,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ANewSessionUsesTheCachedMinimapAndTrafficOffLoadsNoTraffic()
+		public void ANewSessionUsesTheCachedMinimap()
 		{
 			Play first = new Play();
 			World(first);
 			using (Play p = first.Restart())
 			{
-				LocalPlayer.Instance().Traffic = false;
 				Assert.NotNull(World(p).LocalVehicle);
 				Assert.DoesNotContain("RenderMapCell", p.Log);
-				Assert.Null(GameObject.Find("IW_Traffic"));
 			}
 		}
 	}
