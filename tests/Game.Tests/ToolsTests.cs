@@ -41,9 +41,9 @@ namespace Game.Tests
 			using (Play p = new Play())
 			{
 				LocalPlayer local = LocalPlayer.Instance();
-				local.RealGameplay = true;
-				local.VehicleID = 1;
-				local.AddItem(1);
+				local.Funds = 1500;
+				local.Jobs = 3;
+				MenuTests.Menu(p).Do("click Garage", "wait 2.3", "click GarageVehicles", "wait 2.3", "click Long-haul Truck", "click VehiclesBuy");
 				CTSGameManager gm = WorldTests.World(p);
 				GameObject truck = gm.LocalVehicle;
 				Assert.Equal("Long-haul Truck", truck.name);
