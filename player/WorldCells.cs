@@ -173,6 +173,7 @@ namespace Player
 			List<Vector2> des = new List<Vector2>(new Vector2[54]);
 			des[0] = new Vector2(7f, 7f);
 			des[1] = new Vector2(7f, 6f);
+			des[2] = new Vector2(5f, 8f);
 			return des;
 		}
 	}

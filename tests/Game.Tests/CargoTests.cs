@@ -39,6 +39,14 @@ namespace Game.Tests
 			p.Do("press Accel", "wait 8", "tilt -0.5", "wait 0.8", "tilt 0", "wait 3", "release Accel", "press Brake", "wait 2", "release Brake");
 		}
 
+		// The hitched truck faces west on the lot at Trier (7_6): west, right at the curve, right at the junction, east
+		// through 7_7, left at the roundabout and north until the destination's cell 5_8 has loaded; stopped.
+		static void FromTrier(Play p)
+		{
+			p.Do("press Accel", "wait 8", "tilt 0.5", "wait 0.9", "tilt 0", "wait 4.5", "tilt 0.5", "wait 0.6", "tilt 0", "wait 7",
+				"tilt -0.5", "wait 0.5", "tilt 0", "wait 5", "release Accel", "press Brake", "wait 3", "release Brake");
+		}
+
 		static IWCargoCenter Centre(string cell)
 		{
 			foreach (IWCargoCenter cc in Object.FindObjectsOfType(typeof(IWCargoCenter)))
@@ -115,6 +123,26 @@ namespace Game.Tests
 				Assert.Equal(0, PlayerPrefs.GetInt("Count"));
 				Assert.Contains(1, LocalPlayer.Instance().Used_destion_i);
 				Assert.True(gm.Stats.Distance > 200);
+			}
+		}
+
+		[Fact]
+		public void AtTrierADestinationIsOfferedAndTheJobTakenThereIsDelivered()
+		{
+			using (Play p = new Play())
+			{
+				LocalPlayer.Instance().Spawn = "7_6 IWWest";
+				CTSGameManager gm = World(p, 3);
+				p.Do("trigger BoxTrailer(Clone) Heavy Truck(Clone)", "click Trailer", "wait 0.5");
+				Assert.Contains("Bremen: Flints Food & Drinks", p.Screen);
+				p.Do("click TakeJob", "wait 2");
+				Assert.Equal("5_8", gm._job.Destination);
+				Trailer trailer = ((CTSVehicle)gm.VIM).Trailer;
+				FromTrier(p);
+				p.Do("trigger Parking BoxTrailer(Clone)", "click Trailer", "wait 1.5");
+				Assert.True(LocalPlayer.Instance().Funds > 100);
+				Assert.Null(gm._job);
+				Assert.Same(Centre("5_8").transform, trailer.transform.parent);
 			}
 		}
 

@@ -100,7 +100,7 @@ namespace Game.Tests
 				LocalPlayer.Instance().Spawn = "6_7 IWWest";
 				World(p);
 				Assert.Contains("12km", p.Screen);
-				Assert.True(((IWRoundabout)IWPlayer.Instance.Cell).Arrows[0].activeSelf);
+				Assert.True(((IWRoundabout)IWPlayer.Instance.Cell).Arrows[2].activeSelf);
 			}
 		}
 
