@@ -108,7 +108,7 @@ namespace Player
 			options.Music = Slider("OptMusic", v, options.OnMusicVolumeChanged);
 			options.SoundFx = Slider("OptSound", v, options.OnSoundFXVolumeChanged);
 			options.PlayerInput = Toggles(v, "Opt", 1, options.OnPlayerInputChanged, "Tilt", "Buttons", "Wheel");
-			options.Quality = Toggles(v, "Opt", 2, options.OnGameQualityChanged, "Low quality", "High quality");
+			options.Quality = Toggles(v, "Opt", 2, options.OnGameQualityChanged, "High quality", "Low quality");
 			options.Gearbox = Toggles(v, "Opt", 3, options.OnGearboxChanged, "Automatic", "Semi-automatic", "Manual");
 			options.Traffic = Toggles(v, "Opt", 0, options.OnTrafficChanged, "Traffic off")[0];
 			options.Development = Make.Object("Development", v);

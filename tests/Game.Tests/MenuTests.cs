@@ -91,8 +91,9 @@ namespace Game.Tests
 		{
 			using (Play p = Menu(new Play()))
 			{
-				p.Do("click Options", "wait 0.5", "set OptMusic 0.4", "set OptSound 0.5", "set OptButtons true", "set OptHigh true",
-					"set OptManual true", "set OptTraffic true");
+				p.Do("click Options", "wait 0.5");
+				Assert.True(GameObject.Find("OptHigh").GetComponent<UIToggle>().value);
+				p.Do("set OptMusic 0.4", "set OptSound 0.5", "set OptButtons true", "set OptLow true", "set OptManual true", "set OptTraffic true");
 				Assert.Equal(0.4f, GameObject.Find("_GameManager_").audio.volume);
 				Assert.Equal(InputMode.eButtons, Local.InputMode);
 				p.Do("click OptionsBack", "wait 0.5");
@@ -101,7 +102,7 @@ namespace Game.Tests
 					Assert.Equal(0.4f, Local.MusicVolume);
 					Assert.Equal(0.5f, Local.SoundFxVolume);
 					Assert.Equal(InputMode.eButtons, Local.InputMode);
-					Assert.Equal(CTSQuality.eHigh, Local.GameQuality);
+					Assert.Equal(CTSQuality.eLow, Local.GameQuality);
 					Assert.Equal(GearboxType.eClutch, Local.Gearbox);
 					Assert.False(Local.Traffic);
 					q.Do("click Options", "wait 0.5");
