@@ -220,6 +220,7 @@ public class WheelsSheet : CTSMenuSheet
 			// size.
 			NGUITools.FindInParents<UIPanel>(Grid.gameObject).UpdateAnchors();
 			Grid.Reposition();
+			CoC.CenterOn(_initialCenterOn);
 		}
 	}
 

@@ -59,10 +59,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J13_WheelsArePreviewedBoughtAndFitted()
+		public void J13_WheelsOpenOnTheFittedOneAndArePreviewedBoughtAndFitted()
 		{
 			using (Play p = Sheet(new Play(), "Wheels"))
 			{
+				Assert.Equal("Not clickable: WheelsBuy\n", p.Do("click WheelsBuy"));
 				p.Do("click Alloy Wheels");
 				Assert.Equal("Alloy Wheels Front", Shown.FrontWheels[0].sharedMesh.name);
 				Assert.Equal(0, Vehicle(3).ActiveWheel);
