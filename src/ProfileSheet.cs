@@ -20,7 +20,7 @@ public class ProfileSheet : MenuSheet
 
 	private string _pwdvalue = null;
 
-	private string _validchars = "abcdefghijklmnoprstuvxyzwABCDEFGHIJKLMNOPRSTUVXYZW 1234567890.,[]!<>=_+-*@#$%^&()";
+	private string _validchars = "abcdefghijklmnopqrstuvxyzwABCDEFGHIJKLMNOPQRSTUVXYZW 1234567890.,[]!<>=_+-*@#$%^&()";
 
 	public override void ActivateSheet()
 	{

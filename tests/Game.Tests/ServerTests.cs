@@ -112,14 +112,14 @@ namespace Game.Tests
 		{
 			using (Play p = new Play())
 			{
-				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 0.5");
-				Assert.Equal("Alpha", Company.Name);
+				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Quick Cargo", "click CompanySave", "wait 0.5");
+				Assert.Equal("Quick Cargo", Company.Name);
 				Assert.Contains("Success!", p.Screen);
 			}
 			using (Play p = new Play())
 			{
-				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 6");
-				Assert.Contains("Sorry 'Alpha' is taken!", p.Screen);
+				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Quick Cargo", "click CompanySave", "wait 6");
+				Assert.Contains("Sorry 'Quick Cargo' is taken!", p.Screen);
 				Assert.Equal("Company 2", Local.ActiveProfile.Name);
 				p.Do("set CompanyPassword pw", "click CompanySave", "wait 0.5");
 				Assert.Equal("pw", _server.Accounts[1].Password);
