@@ -113,6 +113,7 @@ public class RewardUI : MonoBehaviour
 		LocalPlayer.Instance().Jobs ++;
 		PlayerPrefs.SetInt("Jobs", LocalPlayer.Instance().Jobs);
 		LocalPlayer.Instance().Funds += Reward.ValueEnd;
+		LevelControl.SetCompleteLv();
 	}
 	
 	public void UpdateAdStatus(bool ads, int adValue, bool reward)

@@ -90,7 +90,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J35_DeliveringAtTheParkingBayPaysTheRewardAndTheBonusAndSavesJobAndStats()
+		public void J35_DeliveringAtTheParkingBayPaysTheRewardAndTheBonusAndSavesJobStatsAndTheCompletedLevel()
 		{
 			using (Play p = new Play())
 			{
@@ -112,6 +112,7 @@ namespace Game.Tests
 				Assert.Null(gm._job);
 				Assert.Same(Centre("7_6").transform, trailer.transform.parent);
 				Assert.Equal(1, PlayerPrefs.GetInt("Jobs"));
+				Assert.Equal(1, PlayerPrefs.GetInt("cur_complete_lv"));
 				Assert.Equal(0, PlayerPrefs.GetInt("Count"));
 				Assert.Contains(1, LocalPlayer.Instance().Used_destion_i);
 				Assert.True(gm.Stats.Distance > 200);
