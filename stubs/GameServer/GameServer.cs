@@ -139,14 +139,13 @@ namespace Server
 			return Reply("funds", a.Funds);
 		}
 
-		// {id, serial, stats}: a batch must carry the current serial.
+		// {id, serial, stats}: a batch must carry the current serial; each (a session played) counts as a job.
 		Dictionary<string, object> Stats(Account a, Dictionary<string, JsonElement> q)
 		{
-			JsonElement stats, jobs;
+			JsonElement stats;
 			if (Int(q, "serial") != a.StatSerial || !q.TryGetValue("stats", out stats) || stats.ValueKind != JsonValueKind.Object)
 				return Fail("errStat");
-			int n;
-			if (stats.TryGetProperty("jobs", out jobs) && jobs.ValueKind == JsonValueKind.Number && jobs.TryGetInt32(out n)) a.Jobs += n;
+			a.Jobs++;
 			a.Stats.Add(stats.GetRawText());
 			return Reply("serial", ++a.StatSerial);
 		}

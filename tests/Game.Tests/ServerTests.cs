@@ -157,9 +157,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J20_RatingAfterFiveJobsPaysOnce()
+		public void J20_RatingAfterFiveSessionsPlayedPaysOnce()
 		{
-			using (Play p = Again(a => a.Jobs = 5))
+			Play first = new Play();
+			first.Do("wait 4");
+			for (int i = 0; i < 5; i++)
+				first.Do("click Start", "wait 0.5", "click ControlsNext", "wait 6", "click Exit", "wait 0.5", "click QuitYes", "wait 4");
+			using (Play p = first.Restart())
 			{
 				p.Do("wait 4");
 				Assert.Contains("Like the game? Please rate us and get $210 in game funds!", p.Screen);
