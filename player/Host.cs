@@ -12,10 +12,13 @@ namespace Player
 {
 	public static class Host
 	{
+		public static string ApiOffset;
+
 		public static void Configure()
 		{
 			string home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "truck-player");
 			CTSGlobals.API_URL = Setting("API_URL", string.Empty);
+			ApiOffset = Setting("API_OFFSET", string.Empty);
 			PlayerPrefs.FilePath = Path.Combine(Setting("PREFS_DIR", home), "prefs.json");
 			Application.persistentDataPath = Setting("DATA_DIR", Path.Combine(home, "data"));
 			Input.SetJoysticks(Setting("JOYSTICK", string.Empty));

@@ -17,7 +17,7 @@ namespace Player
 
 			GameObject gm = Make.Object("_GameManager_", null);
 			MenuGameManager game = gm.AddComponent<MenuGameManager>();
-			gm.AddComponent<APIManager>();
+			gm.AddComponent<APIManager>().Offset = Host.ApiOffset;
 			AudioSource music = gm.AddComponent<AudioSource>();
 			TweenVolume fade = gm.AddComponent<TweenVolume>();
 			game.GameDataPrefab = GameData.Prefab();

@@ -28,7 +28,7 @@ namespace Player
 
 			GameObject gm = Make.Object("_GameManager_", null);
 			CTSGameManager game = gm.AddComponent<CTSGameManager>();
-			gm.AddComponent<APIManager>();
+			gm.AddComponent<APIManager>().Offset = Host.ApiOffset;
 			gm.AddComponent<PerformanceStats>().StatsLabel = Make.Text("Stats", ui);
 			game.GameDataPrefab = GameData.Prefab();
 			game.LightCargoPrefab = GameData.LightCargoPrefab();

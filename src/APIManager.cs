@@ -15,10 +15,7 @@ public class APIManager : MonoBehaviour
 	// Requests sent since the last ResetDux (the session handshake); the next one carries _dux + 1.
 	private int _dux;
 
-	public string Offset
-	{
-		get { return System.Environment.GetEnvironmentVariable("API_OFFSET") ?? string.Empty; }
-	}
+	public string Offset;
 
 	public void ResetDux()
 	{

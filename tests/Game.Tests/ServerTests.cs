@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs J17 to J21 against the game server stand-in, started for each test on a free loopback port.
+	// Jobs J17 to J21 against the game server stand-in, started for each test on a free loopback port; both sides take the
+	// salt from API_OFFSET.
 	public class ServerTests : IDisposable
 	{
 		readonly GameServer _server = GameServer.Start(0);
@@ -13,11 +14,13 @@ namespace Game.Tests
 		public ServerTests()
 		{
 			Environment.SetEnvironmentVariable("API_URL", _server.Url);
+			Environment.SetEnvironmentVariable("API_OFFSET", "salt");
 		}
 
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("API_URL", null);
+			Environment.SetEnvironmentVariable("API_OFFSET", null);
 			_server.Dispose();
 		}
 
