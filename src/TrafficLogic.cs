@@ -371,7 +371,7 @@ public class TrafficLogic : CarController {
         TravelDistance += _totalDistance;
         Vector3 totalDirection = _next.transform.position - _transf.position;
         _totalDistance = totalDirection.magnitude;
-        if ( _forward.SpeedLimit < _next.SpeedLimit ) {
+        if ( _forward != null && _forward.SpeedLimit < _next.SpeedLimit ) {
             Vector3 directionForward = _forward.transform.position-_transf.position;
             float forwardSqrMagnitude = directionForward.sqrMagnitude;
             if ( forwardSqrMagnitude < 50 ) { //<= 1/2 vehicle length

@@ -97,6 +97,7 @@ namespace Game.Tests
 				p.Do("wait 25");
 				Assert.InRange(Vector3.Distance(car.RaycastOrigin.position, end.position), 0f, 1.5f);
 				Assert.Equal(0f, car.Speed);
+				Assert.DoesNotContain("Exception", p.Log);
 			}
 		}
 
