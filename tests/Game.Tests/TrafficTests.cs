@@ -33,13 +33,10 @@ namespace Game.Tests
 			return car;
 		}
 
-		// A second session: the first renders the minimap, which makes and releases every cell once, and a released cell's
-		// pedestrian targets stay marked as used (IWManager.ReleaseCell), so the spawn cell would get fewer pedestrians.
-		static Play SecondSession()
+		// The world with the spawn cell's pedestrians out.
+		static Play Pedestrians()
 		{
-			Play first = new Play();
-			WorldTests.World(first);
-			Play p = first.Restart();
+			Play p = new Play();
 			WorldTests.World(p);
 			p.Do("wait 2");
 			return p;
@@ -102,10 +99,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J44_PedestriansWalkTheCellsTargetsAndAnAgentRoams()
+		public void J44_PedestriansTakeTheTargetsOfARevisitedCellWalkThemAndAnAgentRoams()
 		{
-			using (Play p = SecondSession())
+			using (Play p = Pedestrians())
 			{
+				// The minimap made and released the cell once: its targets came back free, one taken for each pedestrian.
+				int used = 0;
+				foreach (IWNPCTarget t in IWPlayer.Instance.Cell.NPCTargets) if (t.Used) used++;
+				Assert.Equal(IWPlayer.Instance.Cell.NpcTargetPositions.size, used);
 				IWNPCMovement npc = Live<IWNPCMovement>()[0];
 				Assert.Equal(IWPlayer.Instance.Cell.transform, npc.transform.parent);
 				NPCMovementTarget target = npc.LastTarget;
@@ -201,7 +202,7 @@ namespace Game.Tests
 		[Fact]
 		public void PedestriansPauseWithTheirCellAndReturnToThePoolWhenItIsReleased()
 		{
-			using (Play p = SecondSession())
+			using (Play p = Pedestrians())
 			{
 				IWNPCMovement[] npcs = Live<IWNPCMovement>();
 				CTSGameManager gm = (CTSGameManager)GameManager.Instance();
