@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs J17 to J21 against the game server stand-in, started for each test on a free loopback port.
+	// Jobs J17 to J21 against the game server stand-in, started for each test on a free loopback port; both sides take the
+	// salt from API_OFFSET.
 	public class ServerTests : IDisposable
 	{
 		readonly GameServer _server = GameServer.Start(0);
@@ -13,11 +14,13 @@ namespace Game.Tests
 		public ServerTests()
 		{
 			Environment.SetEnvironmentVariable("API_URL", _server.Url);
+			Environment.SetEnvironmentVariable("API_OFFSET", "salt");
 		}
 
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("API_URL", null);
+			Environment.SetEnvironmentVariable("API_OFFSET", null);
 			_server.Dispose();
 		}
 
@@ -112,14 +115,14 @@ namespace Game.Tests
 		{
 			using (Play p = new Play())
 			{
-				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 0.5");
-				Assert.Equal("Alpha", Company.Name);
+				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Quick Cargo", "click CompanySave", "wait 0.5");
+				Assert.Equal("Quick Cargo", Company.Name);
 				Assert.Contains("Success!", p.Screen);
 			}
 			using (Play p = new Play())
 			{
-				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 6");
-				Assert.Contains("Sorry 'Alpha' is taken!", p.Screen);
+				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Quick Cargo", "click CompanySave", "wait 6");
+				Assert.Contains("Sorry 'Quick Cargo' is taken!", p.Screen);
 				Assert.Equal("Company 2", Local.ActiveProfile.Name);
 				p.Do("set CompanyPassword pw", "click CompanySave", "wait 0.5");
 				Assert.Equal("pw", _server.Accounts[1].Password);
@@ -157,9 +160,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J20_RatingAfterFiveJobsPaysOnce()
+		public void J20_RatingAfterFiveSessionsPlayedPaysOnce()
 		{
-			using (Play p = Again(a => a.Jobs = 5))
+			Play first = new Play();
+			first.Do("wait 4");
+			for (int i = 0; i < 5; i++)
+				first.Do("click Start", "wait 0.5", "click ControlsNext", "wait 6", "click Exit", "wait 0.5", "click QuitYes", "wait 4");
+			using (Play p = first.Restart())
 			{
 				p.Do("wait 4");
 				Assert.Contains("Like the game? Please rate us and get $210 in game funds!", p.Screen);
