@@ -1,5 +1,5 @@
 // Stand-in for Unity's Instantiate: clones a GameObject hierarchy, creating each component with its constructor
-// and copying its serialized fields, with references into the hierarchy pointed at the clone.
+// and copying its serialized fields (a null array as an empty one), with references into the hierarchy pointed at the clone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +82,7 @@ namespace UnityEngine
 		{
 			result = v;
 			if (typeof(Delegate).IsAssignableFrom(type) || type.IsInterface) return false;
+			if (v == null && type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
 			if (v == null || type.IsPrimitive || type.IsEnum || type == typeof(string)) return true;
 			if (v is Object)
 			{
