@@ -89,6 +89,7 @@ namespace Game.Tests
 				Assert.Same(cb.Job, gm._job);
 				Assert.Equal("7_6", gm._job.Destination);
 				Assert.Equal("7_6", IWManager.Instance.RouteTarget.key);
+				Assert.InRange(gm.VIM.TravelDistance, 0, 1);
 				Assert.Contains("Job received!\n'" + gm._job.Name + "'", p.Screen);
 				Assert.Equal(vehicle == 3, cb.gameObject.activeSelf);
 				if (vehicle == 3) Assert.Same(gm.LocalVehicle.rigidbody, ((Trailer)cb).Joint.connectedBody);
