@@ -31,6 +31,7 @@ public class vp_Timer : Object
 	public void Cancel()
 	{
 		_done = true;
+		DestroyImmediate(this);
 	}
 
 	static vp_Timer Schedule(vp_Timer t, float time, int iterations, float interval)
@@ -60,9 +61,8 @@ public class vp_Timer : Object
 				if (t._done || Time.time < t._due)
 					continue;
 				t._due += t._interval;
-				t._done = t._left == 1;
-				if (t._done)
-					DestroyImmediate(t);
+				if (t._left == 1)
+					t.Cancel();
 				if (t._left > 0)
 					t._left--;
 				if (t._callback != null)
@@ -70,9 +70,6 @@ public class vp_Timer : Object
 				else
 					t._argCallback(t._args);
 			}
-			foreach (vp_Timer t in timers)
-				if (t._done)
-					DestroyImmediate(t);
 			timers.RemoveAll(t => t._done);
 		}
 	}
