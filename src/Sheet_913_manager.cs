@@ -136,6 +136,7 @@ public class Sheet_913_manager : MonoBehaviour {
 			case Sheet.Option:
 					ExamplePath = WelcomeToOptionsPath;
 					ExamplePath.mode = CameraPathBezierAnimator.modes.once;
+                    ExamplePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
 					break;
@@ -220,7 +221,8 @@ public class Sheet_913_manager : MonoBehaviour {
                     break;
                 case Sheet.Option:
                     ExamplePath = WelcomeToOptionsPath;
-
+                    ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
+                    ExamplePath.Play();
                     CurrentSheet_ = Sheet.Welcome;
                     NextSheet_ = Sheet.None;
                     break;

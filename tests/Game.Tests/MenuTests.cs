@@ -76,13 +76,18 @@ namespace Game.Tests
 				foreach (string sheet in new[] { "Shop", "Company", "Options" })
 				{
 					Click(p, "MessageOk");
-					p.Do("wait 0.5");
+					p.Do("wait 2.3");
+					Assert.Equal(new Vector3(0f, 2f, -10f), eye.position);
 					Click(p, sheet);
 					p.Do("wait 2.3");
+					Assert.NotEqual(new Vector3(0f, 2f, -10f), eye.position);
 					Click(p, sheet + "Back");
 					p.Do("wait 2.3");
 					Assert.Contains(FuelShown(100), p.Screen);
 				}
+				Click(p, "MessageOk");
+				p.Do("wait 2.3");
+				Assert.Equal(new Vector3(0f, 2f, -10f), eye.position);
 			}
 		}
 
