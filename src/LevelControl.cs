@@ -91,7 +91,7 @@ public class LevelControl : MonoBehaviour
 	{
 		int cur_sel_lv = GetSelectedLv ();
 		cur_sel_lv ++;
-		PlayerPrefs.SetInt (TAG_COMPLETE_LV, cur_sel_lv);
+		PlayerPrefs.SetInt (TAG_COMPLETE_LV, Mathf.Max (cur_sel_lv, PlayerPrefs.GetInt (TAG_COMPLETE_LV, 0)));
 	}
 
 	int GetCompleteLv()

@@ -134,6 +134,7 @@ namespace Game.Tests
 			using (Play p = new Play())
 			{
 				LocalPlayer.Instance().Spawn = "7_6 IWWest";
+				PlayerPrefs.SetInt("cur_complete_lv", 5);
 				CTSGameManager gm = World(p, 3);
 				p.Do("trigger BoxTrailer(Clone) Heavy Truck(Clone)", "click Trailer", "wait 0.5");
 				Assert.Contains("Bremen: Flints Food & Drinks", p.Screen);
@@ -144,6 +145,7 @@ namespace Game.Tests
 				p.Do("trigger Parking BoxTrailer(Clone)", "click Trailer", "wait 1.5");
 				Assert.True(LocalPlayer.Instance().Funds > 100);
 				Assert.Null(gm._job);
+				Assert.Equal(5, PlayerPrefs.GetInt("cur_complete_lv"));
 				Assert.Same(Centre("5_8").transform, trailer.transform.parent);
 			}
 		}
