@@ -35,7 +35,7 @@ public class VehiclesSheet : CTSMenuSheet
             _local.VehicleID = _current.ID;
 			List<int> temp = LocalPlayer.Instance().Used_destion_i;
 
-			temp.Remove( temp.Count - 1 );
+			if( temp.Count > 0 ) temp.RemoveAt( temp.Count - 1 );
 			LocalPlayer.Instance().Used_destion_i = temp;
 
 			PlayerPrefs.SetInt( "Count", 0 );

@@ -30,9 +30,11 @@ namespace Game.Tests
 				Assert.Contains("3 jobs, $1500", p.Screen);
 				p.Do("click Light Truck");
 				Assert.Contains("90", p.Screen);
+				PlayerPrefs.SetString("Used_destion_i", "0,4");
 				Assert.Equal("\n", p.Do("click VehiclesBuy"));
 				Assert.Equal(10, Local.Funds);
 				Assert.Equal(2, Local.VehicleID);
+				Assert.Equal("0", PlayerPrefs.GetString("Used_destion_i"));
 				p.Do("click Heavy Truck", "click VehiclesBack", "wait 2.3");
 				Assert.Equal(3, Local.VehicleID);
 				Assert.Contains("Heavy Truck", p.Screen);
