@@ -179,6 +179,7 @@ public class VehiclesSheet : CTSMenuSheet
 	{
 		VehicleProperties vp = _data.GetVehicle (dictInt);
 		vp.Owned = false;
+		_local.RemoveItem (vp.ID);
 		
 		if (_current == vp)
 		{
