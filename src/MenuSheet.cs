@@ -96,7 +96,7 @@ public class MenuSheet : MonoBehaviour {
 	{
 		// Set on every press, even when no sheet switch follows.
 		Sheet_913_manager._instance.Back_bool = 1;
-		if( PrevSheet != null && PrevAnim_ != null )
+		if( PrevSheet != null )
 		{
 			_manager.ActivateSheet(PrevSheet,false, 0);
 		}
