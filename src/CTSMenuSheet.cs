@@ -169,7 +169,7 @@ public class CTSMenuSheet : MenuSheet
 
 	public CTSMenuSheet ReturnSheet {
 		get { return _returnSheet; }
-		set { _returnSheet = value; }
+		set { _returnSheet = value; if (value != null) value.SaveCamera(); }
 	}
 
 	public bool SnapCamera {
