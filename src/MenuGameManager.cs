@@ -376,8 +376,7 @@ public class MenuGameManager : MonoBehaviour
 				SheetManager.ActivateSheet(_firstSheet, true, 0);
 			}
 		}
-		// GetKey is true on every frame the key is held, so OnQuitGame can be called repeatedly.
-		if( Input.GetKey(KeyCode.Escape) )
+		if( Input.GetKeyDown(KeyCode.Escape) )
 		{
 			if( SheetManager.ActiveSheet == WelcomeSheet )
 			{
