@@ -64,7 +64,7 @@ public class RewardUI : MonoBehaviour
 		if (_bonus > 0) 
 		{
 			Reward.ValueBegin = _baseReward;
-			Reward.ValueEnd = LocalPlayer.Instance().Traffic ? ((int)((_bonus + _baseReward) * 2f)) : _bonus + _baseReward;
+			Reward.ValueEnd = _bonus + _baseReward;
 			_bonus = 0;
 			_animDone = false;
 			Reward.PlayProgress(OnRewardCompleted);

@@ -114,6 +114,7 @@ namespace Game.Tests
 				Assert.True(paid > 100);
 				p.Do("wait 6");
 				Assert.Contains(p.Screen, s => s.StartsWith("+") && s != "+$70");
+				Assert.Contains("+" + (paid - 100), p.Screen);
 				p.Do("click RewardBonus", "click RewardOk", "wait 1");
 				Assert.Equal(paid + 70, LocalPlayer.Instance().Funds);
 				Assert.Contains((paid + 70).ToString(), p.Screen);
