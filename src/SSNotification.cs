@@ -57,6 +57,7 @@ public class SSNotification : MonoBehaviour
             // Snaps straight back to the off-screen start position with no slide-out animation.
             _tween.ResetToBeginning();
             gameObject.SetActive(false);
+            _label.text = string.Empty;
         }
 
         if (clearQueue)
@@ -125,8 +126,8 @@ public class SSNotification : MonoBehaviour
             gameObject.SetActive(true);
             _label.text = message;
             _tween.onFinished.Clear();
-            // The slide-in waits 5 seconds before moving. This delay is set again on every show.
-            _tween.delay = 5f;
+            // The slide-in starts at once. This delay is set again on every show.
+            _tween.delay = 0f;
             _tween.PlayForward();
         }
         return true;
@@ -144,10 +145,10 @@ public class SSNotification : MonoBehaviour
         // point.
         _displayPosition = _transf.localPosition;
 
-        if (Placement == ENotificationPlacement.TOP)
+        if (Placement == ENotificationPlacement.BOTTOM)
         {
-            // For TOP the start is half a label height below corner 3's y. Otherwise it is half a
-            // label height above corner 1's y.
+            // For BOTTOM the start is half a label height below corner 3's (bottom) y. Otherwise it is
+            // half a label height above corner 1's (top) y.
             float posy = _panel.localCorners[3].y - _label.localSize.y / 2f;
             _transf.localPosition = new Vector3(_transf.localPosition.x,posy,_transf.localPosition.z);
         }

@@ -165,9 +165,14 @@ namespace Game.Tests
 				Assert.Contains("HTTP Error", p.Screen);
 				p.Do("click Fuel", "wait 0.5", "click FuelAd", "click FuelAd", "wait 0.5");
 				Assert.DoesNotContain("Fuel added!", p.Screen);
-				p.Do("wait 12");
+				p.Do("wait 8");
 				Assert.Contains("Fuel added!", p.Screen);
 				Assert.DoesNotContain("HTTP Error", p.Screen);
+				Transform banner = GameObject.Find("Notification").transform;
+				p.Do("wait 6", "click Options", "wait 0.5", "set OptLow true", "wait 0.5");
+				Assert.InRange(banner.localPosition.y, 301f, 400f);
+				p.Do("wait 1");
+				Assert.Equal(300f, banner.localPosition.y);
 			}
 		}
 
