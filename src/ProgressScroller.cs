@@ -48,17 +48,17 @@ public class ProgressScroller : MonoBehaviour
 	{
 		_current += _step;
 		
-		if (_current > ValueEnd)
+		if (_step > 0 ? _current > ValueEnd : _current < ValueEnd)
 			_current = ValueEnd;
 		
-		ActiveValue.text = (ShowSign ? (_current >= 0 ? "+" : "-") : string.Empty) + _current.ToString();
+		ActiveValue.text = (ShowSign && _current >= 0 ? "+" : string.Empty) + _current.ToString();
 		
 		UpdateProgress();
 		
 		_tws.ResetToBeginning();
 		_tws.PlayForward();
 		
-		if (_current + ValueBegin == ValueEnd)
+		if (_current == ValueEnd)
 		{
 			if (_onCompleted != null)
 			{
@@ -79,13 +79,15 @@ public class ProgressScroller : MonoBehaviour
 		
 		_tws.duration = StepDuration;
 		
-		_step = Mathf.Clamp(Mathf.CeilToInt((float)diff / (float)steps), 1, int.MaxValue);
+		_step = Mathf.Clamp(Mathf.CeilToInt((float)Mathf.Abs(diff) / (float)steps), 1, int.MaxValue);
 
 		if (diff < 0)
 			_step = -_step;
 
 		_current = ValueBegin;
 
+		if (_timer != null)
+			_timer.Cancel();
 		_timer = vp_Timer.In(StepDuration, OnStepCompleted, Mathf.CeilToInt((float)diff / (float)_step), StepDuration);
 	}
 
@@ -95,10 +97,12 @@ public class ProgressScroller : MonoBehaviour
 		ValueBegin = 0;
 		ValueEnd = 0;
 
+		if (_timer != null)
+			_timer.Cancel();
 		ActiveValue.text = string.Empty;
 		_tws.ResetToBeginning();
 
-		if (Progress != null)
+		if (Progress != null && ProgressEnd != 0)
 			Progress.value = Mathf.Clamp01((float)(ProgressBegin + _current) / (float)ProgressEnd);
 	}
 
