@@ -294,6 +294,11 @@ public class SSTools
 			return (long)val;
 		}
 		
+		if (val is int)
+		{
+			return (int)val;
+		}
+		
 		float f;
 		if (float.TryParse(val as string, out f))
 		{
