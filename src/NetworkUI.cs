@@ -45,7 +45,7 @@ public class NetworkUI : UnityEngine.MonoBehaviour
 					}
 				}
 				_idx--;
-				if (_idx == CycleSize - 1)
+				if (_idx <= CycleSize - 1)
 				{
 					_reverse = false;
 					_idx = 0;

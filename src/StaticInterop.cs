@@ -55,6 +55,7 @@ public class StaticInterop {
 
     public static void ClearBannerAds()
     {
+        _onBannerAdClosed = null;
         _onBannerAdReady = null;
     }
 
