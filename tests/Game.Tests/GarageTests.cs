@@ -47,7 +47,7 @@ namespace Game.Tests
 			{
 				p.Do("click Red");
 				Assert.Equal("Red", Shown.PaintRenderers[0].material.name);
-				p.Do("click PaintsBuy", "wait 6");
+				p.Do("click PaintsBuy", "wait 1");
 				Assert.Contains("You bought 'Red'", p.Screen);
 				Assert.DoesNotContain(Failed, p.Screen);
 				Assert.Equal(50, Local.Funds);
@@ -81,7 +81,7 @@ namespace Game.Tests
 			{
 				p.Do("click Strong Engine");
 				Assert.Contains(LCDEngine.GetMaxPower(Vehicle(3).GetEngine(101)) + "HP", p.Screen);
-				p.Do("click PowertrainBuy", "wait 6");
+				p.Do("click PowertrainBuy", "wait 1");
 				Assert.Contains("You bought 'Strong Engine'", p.Screen);
 				Assert.DoesNotContain(Failed, p.Screen);
 				Assert.Equal(10, Local.Funds);

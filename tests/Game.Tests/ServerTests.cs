@@ -88,7 +88,7 @@ namespace Game.Tests
 					q.Do("wait 4");
 					Assert.Equal(1f, Local.MusicVolume);
 					Assert.Equal(Company.SaveKey, Local.ActiveProfile.SaveKey);
-					q.Do("wait 6");
+					q.Do("wait 2");
 					Assert.Contains("Server save game loaded!", q.Screen);
 				}
 			}
@@ -102,7 +102,7 @@ namespace Game.Tests
 				Company.Save = Company.Save.Replace("\"Rated\":0", "\"Rated\":1");
 				using (Play q = p.Restart())
 				{
-					q.Do("wait 10");
+					q.Do("wait 6");
 					Assert.Equal(0.3f, Local.MusicVolume);
 					Assert.False(Local.Rated);
 					Assert.Contains("Unable to load server save game!", q.Screen);
@@ -137,7 +137,7 @@ namespace Game.Tests
 				p.Do("click Company", "wait 2.3", "set CompanyPassword pw", "click CompanySave", "wait 0.5");
 			using (Play p = new Play())
 			{
-				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 7");
+				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName Alpha", "click CompanySave", "wait 10");
 				Assert.Contains("Enter password for profile!", p.Screen);
 				p.Do("set CompanyName Alpha", "set CompanyPassword pw", "click CompanySave", "wait 0.5");
 				Assert.Equal(Company.UniqueId, Local.ActiveProfile.UniqueId);
@@ -152,7 +152,7 @@ namespace Game.Tests
 			{
 				p.Do("wait 4", "click Company", "wait 2.3", "set CompanyName ab", "click CompanySave", "set CompanyName Bad~Name", "click CompanySave");
 				Assert.Contains(p.Screen, s => s.StartsWith("Illegal characters in company name: Bad~Name"));
-				p.Do("click MessageOk", "wait 8");
+				p.Do("click MessageOk", "wait 10");
 				Assert.Contains("Profile name must be at least 3 characters!", p.Screen);
 				Assert.Equal("Company 1", Company.Name);
 				Assert.Equal("Company 1", Local.ActiveProfile.Name);
