@@ -121,7 +121,7 @@ public class CameraFreeView : MonoBehaviour {
 						// reset for next round..
 						_lastTouchPos = t.position;
 					}
-				} else if (t.phase == TouchPhase.Ended) {
+				} else if (t.phase == TouchPhase.Ended && t.fingerId == _fingerId) {
 					_fingerId = -1;
 				}
 			}

@@ -123,7 +123,7 @@ public class CameraSmoothFollow : MonoBehaviour {
 						}
 
 						// uvolneny dotyk
-						if (touch.phase == TouchPhase.Ended)
+						if (touch.phase == TouchPhase.Ended && touch.fingerId == _orbitFingerId)
 						{
 							_orbitActive = false;
 							_orbitFingerId = -1;

@@ -18,6 +18,25 @@ namespace Game.Tests
 
 		static Color Colour(string name) { return GameObject.Find(name).GetComponentInChildren<UIWidget>().color; }
 
+		static Touch Finger(int id, float x, TouchPhase phase) { return new Touch { fingerId = id, position = new Vector2(x, 360f), phase = phase }; }
+
+		// A look swipe of a fifth of the screen across its middle (45 degrees) while a finger on the left edge, as on a
+		// pedal, lifts.
+		static void Swipe(Play p)
+		{
+			Input.touches = new[] { Finger(0, 640f, TouchPhase.Began), Finger(1, 100f, TouchPhase.Began) };
+			p.Do("wait 0.04");
+			Input.touches = new[] { Finger(0, 640f, TouchPhase.Stationary), Finger(1, 100f, TouchPhase.Ended) };
+			p.Do("wait 0.04");
+			Input.touches = new[] { Finger(0, 832f, TouchPhase.Moved) };
+			p.Do("wait 0.04");
+			Input.touches = new[] { Finger(0, 832f, TouchPhase.Stationary) };
+			p.Do("wait 1");
+			Input.touches = new[] { Finger(0, 832f, TouchPhase.Ended) };
+			p.Do("wait 0.04");
+			Input.touches = null;
+		}
+
 		[Theory]
 		[InlineData(InputMode.eTilt, null, "press Accel", "tilt 0.5")]
 		[InlineData(InputMode.eButtons, null, "press Accel", "press SteerRight")]
@@ -145,8 +164,14 @@ namespace Game.Tests
 				p.Do("press Accel", "wait 2");
 				Assert.InRange(Vector3.Distance(cam.position, truck.position), 8f, 14f);
 				Assert.True(cam.position.z > truck.position.z);
+				float look = cam.eulerAngles.y;
+				Swipe(p);
+				Assert.InRange(Mathf.Repeat(cam.eulerAngles.y - look, 360f), 35f, 55f);
 				p.Do("click Camera");
 				Assert.Equal(gm.VIM.CabinView.parent, cam.parent);
+				look = cam.localEulerAngles.y;
+				Swipe(p);
+				Assert.InRange(Mathf.Repeat(cam.localEulerAngles.y - look, 360f), 35f, 55f);
 				p.Do("click Camera");
 				Assert.Equal(gm.VIM.TopView, cam.parent);
 				p.Do("click GPS");
