@@ -173,7 +173,7 @@ public class IWMinimap : MonoBehaviour
                     IWMinimapTextureData txdata = new IWMinimapTextureData(null, false, (Application.persistentDataPath + "/" + landname + texkey + "-" + _iw.LevelVersion + ".png"));
                     string filename = landname + texkey;
                     foreach (string filepath in _cacheFiles) {
-                        if (filepath.ToLower().IndexOf(filename) >= 0) {
+                        if (Path.GetFileName(filepath).ToLower().StartsWith(filename + "-")) {
                             int lastIndex = filepath.LastIndexOf("-");
                             string version = filepath.Substring(lastIndex + 1, filepath.LastIndexOf(".") - lastIndex - 1);
                             if (IWManager.Instance.LevelVersion == int.Parse(version)) {

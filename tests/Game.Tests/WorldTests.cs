@@ -40,6 +40,8 @@ namespace Game.Tests
 			using (Play p = new Play())
 			{
 				LocalPlayer.Instance().Spawn = "3_7 IWWest";
+				string otherLand = Path.Combine(Application.persistentDataPath, "seamap0_0-0.png");
+				File.WriteAllBytes(otherLand, new byte[0]);
 				Application.LoadLevel("IW_World");
 				p.Do("wait 0.3");
 				Assert.Null(((CTSGameManager)GameManager.Instance()).LocalVehicle);
@@ -47,6 +49,7 @@ namespace Game.Tests
 				CTSGameManager gm = World(p);
 				Assert.Equal(17, IWManager.Instance.Cells.Count);
 				Assert.True(File.Exists(Path.Combine(p.Folder, "data", "map0_0-1.png")));
+				Assert.True(File.Exists(otherLand));
 				Assert.Equal("3_7", IWPlayer.Instance.Cell.GetKey());
 				Assert.Equal(IWPlayer.Instance.Cell.TrafficWestEntries[0].transform.position + 0.8f * Vector3.up, gm.LocalVehicle.transform.position);
 				Assert.NotNull(IWManager.Instance.RouteTarget);
