@@ -47,9 +47,10 @@ public class IWTextManager : MonoBehaviour
 
         RenderTexture.active = rend;
         
-        // The material's existing Texture2D is reused when present; otherwise a 256x64 texture is
-        // created.
-        Texture2D tempTexture = mat.mainTexture as Texture2D;
+        // The material's Texture2D is reused once the renderer shows that material, as when a sign is
+        // drawn again; otherwise, as for a copy still holding its base material's texture, a 256x64
+        // texture is created.
+        Texture2D tempTexture = r.sharedMaterial == mat ? mat.mainTexture as Texture2D : null;
 
         if ( tempTexture == null)
         {

@@ -109,6 +109,7 @@ namespace UnityEngine
 		[field: SerializeField] public bool enabled { get; set; } = true;
 		[field: SerializeField] public bool useLightProbes { get; set; }
 
+		public Material sharedMaterial => mats.Length > 0 ? mats[0] : null;
 		public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = (Material[])value.Clone(); }
 
 		public Material material
