@@ -57,8 +57,9 @@ public class TurnSignals : MonoBehaviour
     {
         _left = left;
         _right = right;
-        // The steering at switch-on is the reference for the auto-off check.
+        // The steering at switch-on is the reference for the auto-off check, which starts disarmed.
         _turnStart = _controller.steerInput;
+        _autooff = false;
         _phaseTime = Time.time;
 
 		DirLeftMat.SetFloat("_Intensity",InitialIntensity);

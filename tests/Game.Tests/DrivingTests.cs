@@ -104,6 +104,8 @@ namespace Game.Tests
 				p.Do("tilt -0.5", "wait 1", "tilt 0", "wait 1");
 				Assert.False(signals.Left);
 				Assert.Equal(Color.white, Colour("DirLeft"));
+				p.Do("click DirLeft", "tilt -0.5", "wait 1", "click DirLeft", "click DirLeft", "wait 0.5");
+				Assert.True(signals.Left);
 				p.Do("press Horn");
 				Assert.True(gm.VIM.Horn.activeSelf);
 				p.Do("release Horn");
