@@ -154,21 +154,22 @@ public class CameraSmoothFollow : MonoBehaviour {
 
 			Vector3 diffVector = rayPos - Target.position;
 
-			// The first non-trigger hit pulls the camera in to it; if every hit is a trigger, the
-			// previous wanted values stay.
+			// The nearest non-trigger hit, in whatever order the hits come, pulls the camera in to it;
+			// with none, as when every hit is a trigger, the camera goes back out.
+			bool blocked = false;
 			var raycast = Physics.RaycastAll(Target.position, diffVector, diffVector.magnitude, CollisionLayers);
 			if (raycast.Length > 0)
 			{
 				foreach (RaycastHit hit in raycast)
 				{
-					if (hit.collider.isTrigger) continue;
+					if (hit.collider.isTrigger || (blocked && hit.distance >= _wantedDistance)) continue;
 
 					_wantedHeight = hit.point.y;
 					_wantedDistance = hit.distance;
-					break;
+					blocked = true;
 				}
 			}
-			else
+			if (!blocked)
 			{
 				_wantedDistance = Distance;
 
