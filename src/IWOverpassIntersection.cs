@@ -69,8 +69,8 @@ public class IWOverpassIntersection : IWCell
             dir = ArrowStraightL;
 
         if (dir != null) {
-            dir.SetActive(true);
             if (_activeDirectionArrow != null) _activeDirectionArrow.SetActive(false);
+            dir.SetActive(true);
             _activeDirectionArrow = dir;
         }
     }
