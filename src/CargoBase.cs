@@ -75,7 +75,8 @@ public class CargoBase : MonoBehaviour
 	
     void OnTriggerExit(Collider other)
     {
-        if (other.GetComponentInParent<IWPlayer>() != null) {
+        // A collider that entered before the count was reset is not counted out.
+        if (other.GetComponentInParent<IWPlayer>() != null && _count > 0) {
             _count--;
             if (_count == 0 && _job != null) {
                 CGM.OnCargoTriggered(false);
