@@ -26,6 +26,7 @@ public class IWAssetData {
         rot = a.rot;
         RotationY = a.RotationY;
         RotationZ = a.RotationZ;
+        custom = a.custom;
     }
 
     public override bool Equals(object obj)

@@ -664,7 +664,7 @@ public class IWManager : MonoBehaviour {
 	
 	public void ClearRoute()
 	{
-		_route.Clear();
+		if (_route != null) _route.Clear();
 		_routeTarget = null;
 		_routeIdx = 0;
 	}

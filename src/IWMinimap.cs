@@ -63,7 +63,7 @@ public class IWMinimap : MonoBehaviour
             _cacheFiles = UnifiedIO.Directory.EnumerateFiles(Application.persistentDataPath);
         }
 
-        void OnDestory()
+        void OnDestroy()
         {
             _instance = null;
         }
