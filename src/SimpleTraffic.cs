@@ -241,12 +241,12 @@ public class SimpleTraffic : MonoBehaviour
 				_transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(nextdir), Time.deltaTime * Vector3.Angle(nextdir, forward) * (_speed <= 20 ? 2.0f  : _speed / 10.0f));
 			}
 
-			if (desiredspeed > _desiredSpeed && _brakeIntensity != 1.0f)
+			if (_brakeMat != null && desiredspeed > _desiredSpeed && _brakeIntensity != 1.0f)
 			{
 				_brakeIntensity = 1.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
-			else if (desiredspeed <= _desiredSpeed && _brakeIntensity != 0.0f)
+			else if (_brakeMat != null && desiredspeed <= _desiredSpeed && _brakeIntensity != 0.0f)
 			{
 				_brakeIntensity = 0.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);

@@ -146,6 +146,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACarWithoutBrakeLampsStillStopsAtARedLight()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				TrafficWaypoint entry = IWPlayer.Instance.Cell.TrafficEastEntries[0];
+				TrafficSystem.Instance().Vehicles[0].GetComponent<SimpleTraffic>().BrakeLight = null;
+				SimpleTraffic car = Place(0, entry);
+				p.Do("wait 5");
+				Assert.InRange(Gap(car, entry.Destinations[0]), 0f, 1f);
+				Assert.DoesNotContain("Exception", p.Log);
+			}
+		}
+
+		[Fact]
 		public void ACarStopsBehindTheCarAheadAtARedLight()
 		{
 			using (Play p = new Play())
