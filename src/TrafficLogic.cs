@@ -143,7 +143,7 @@ public class TrafficLogic : CarController {
                     float speed_y = hit_object.rigidbody.velocity.magnitude;
                     Vector3 sub = look * speed_x - speed_y * dir_hit_object;
                     float speed = sub.magnitude;
-                    float tti = GetTimeToImpact( dir_direction ? speed - speed_y : speed, distanceToHitAndOffset );
+                    float tti = GetTimeToImpact( dir_direction ? speed_x - speed_y : speed, distanceToHitAndOffset );
 
                     _control.motorInput = Math.Min( Mathf.Lerp(0, 1, tti - 0.4f ), _control.motorInput );
                     _control.brakeInput = Mathf.Lerp(1, 0, tti - 0.5f );

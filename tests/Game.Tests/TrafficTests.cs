@@ -178,6 +178,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APhysicsCarBrakesEarlyForASlowerCarAhead()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				while (Live<TrafficLogic>().Length == 0) p.Do("wait 0.1");
+				TrafficLogic car = Live<TrafficLogic>()[0];
+				TrafficWaypoint bend = GameObject.Find("Lane1").GetComponent<TrafficWaypoint>();
+				while (Vector3.Distance(car.transform.position, bend.transform.position) > 14f) p.Do("wait 0.02");
+				// A car pulls away from the bend as the physics car comes on at full speed.
+				SimpleTraffic ahead = Place(0, bend);
+				for (int i = 0; i < 50 && Vector3.Distance(car.transform.position, ahead.transform.position) > 9f; i++) p.Do("wait 0.1");
+				Assert.InRange(car.Speed, 0f, 19f);
+			}
+		}
+
+		[Fact]
 		public void SideRoadCarsGiveWayToTheMainRoadAtTheRoundabout()
 		{
 			using (Play p = new Play())
