@@ -97,7 +97,7 @@ public class NPCAgent : UnityEngine.MonoBehaviour
 			{
 				return null;
 			}
-			while (!destination.IsAvailable() && tries < 100)
+			while (destination != null && !destination.IsAvailable() && tries < 100)
 			{
 				destination = GetRandomDestination();
 				tries++;

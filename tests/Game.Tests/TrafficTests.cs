@@ -249,6 +249,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnAgentDrawingFromAGroupWithOtherThingsInItKeepsLookingForAFreeSpot()
+		{
+			using (Play p = new Play())
+			{
+				Application.LoadLevel("IW_World");
+				while (Live<NPCAgent>().Length == 0) p.Do("wait 0.1");
+				NPCAgent walker = Live<NPCAgent>()[0];
+				Transform[] spots = walker.Destinations;
+				foreach (Transform spot in spots) spot.GetComponent<NPCAgentTarget>().AgentLimit = 0;
+				// The lane's children: its two spots, both full, among waypoints and crossings.
+				walker.Destinations = new[] { spots[0].parent };
+				walker.DestinationDelayMin = walker.DestinationDelayMax = 0f;
+				p.Do("wait 5");
+				Assert.Null(walker.Target);
+				foreach (Transform spot in spots) spot.GetComponent<NPCAgentTarget>().AgentLimit = 1;
+				p.Do("wait 5");
+				Assert.NotNull(walker.Target);
+				Assert.DoesNotContain("Exception", p.Log);
+			}
+		}
+
+		[Fact]
 		public void PedestriansPauseWithTheirCellAndReturnToThePoolWhenItIsReleased()
 		{
 			using (Play p = Pedestrians())
