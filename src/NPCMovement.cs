@@ -274,7 +274,12 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 			RH.Ragdolled = true;
 			RH.SkeletonRoot.SetActive(true);
 			Animator.enabled = false;
-			// Cancelled so the unstick timer cannot teleport the body after death.
+			// Cancelled so neither a pending start nor the unstick timer can move the body after death.
+			if (_startTimer != null)
+			{
+				_startTimer.Cancel();
+				_startTimer = null;
+			}
 			if (_lockTimer != null)
 			{
 				_lockTimer.Cancel();

@@ -271,6 +271,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APedestrianStruckDeadTakesNoTargetSetJustBefore()
+		{
+			using (Play p = Pedestrians())
+			{
+				IWNPCMovement npc = Live<IWNPCMovement>()[0];
+				NPCMovementTarget last = npc.LastTarget;
+				foreach (IWNPCTarget t in IWPlayer.Instance.Cell.NPCTargets) if (t != last) npc.SetTarget(t);
+				npc.SetDead(true);
+				p.Do("wait 2");
+				Assert.Equal(last, npc.LastTarget);
+			}
+		}
+
+		[Fact]
 		public void PedestriansPauseWithTheirCellAndReturnToThePoolWhenItIsReleased()
 		{
 			using (Play p = Pedestrians())
