@@ -392,14 +392,16 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 					}
 					_transf.rotation = UnityEngine.Quaternion.RotateTowards(_transf.rotation, _target.transform.rotation, UnityEngine.Time.deltaTime * TurnSpeed);
 					// Finishes only when within 2 degrees of the target's facing and in position,
-					// then fires the finish callback once and clears it from _target.
+					// then clears _target and the finish callback and fires that callback once.
 					if (UnityEngine.Quaternion.Angle(_transf.rotation, _target.transform.rotation) < 2f && inPosition)
 					{
 						_target.Finish(this);
 						_target = null;
 						if (_finishCallback != null)
 						{
-							_finishCallback(_finishArg);
+							SSTools.CallbackArg finished = _finishCallback;
+							_finishCallback = null;
+							finished(_finishArg);
 						}
 					}
 				}
@@ -454,7 +456,7 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 			{
 				_loco.Do(0f, 0f);
 			}
-			if (Wave && !_waving && UnityEngine.Camera.main != null)
+			if (Wave && !_waving && _waveTimer == null && UnityEngine.Camera.main != null)
 			{
 				UnityEngine.Vector3 toCamera = UnityEngine.Camera.main.transform.position - _transf.position;
 				if (toCamera.sqrMagnitude <= IdleWaveDistance * IdleWaveDistance)

@@ -285,6 +285,36 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APedestrianAtItsLastTargetWavesNoMoreOnceStoppedAndFinishesOnce()
+		{
+			using (Play p = Pedestrians())
+			{
+				IWNPCMovement npc = Live<IWNPCMovement>()[0];
+				NPCMovementTarget last = npc.LastTarget;
+				// The target it heads for made its last, with no way back.
+				last.NextTargets = new NPCMovementTarget[0];
+				npc.PrevTarget = null;
+				int finished = 0;
+				npc.SetTarget(last, a => finished++, null);
+				for (int i = 0; i < 100 && finished == 0; i++) p.Do("wait 0.1");
+				npc.Wave = true;
+				npc.IdleWaveDistance = 1000f;
+				p.Do("wait 0.3");
+				npc.StopWave();
+				bool waved = false;
+				for (int i = 0; i < 25; i++)
+				{
+					p.Do("wait 0.1");
+					waved |= npc.Animator.GetFloat("Wave") > 0f;
+				}
+				Assert.False(waved);
+				npc.SetTarget(last);
+				p.Do("wait 3");
+				Assert.Equal(1, finished);
+			}
+		}
+
+		[Fact]
 		public void PedestriansPauseWithTheirCellAndReturnToThePoolWhenItIsReleased()
 		{
 			using (Play p = Pedestrians())
