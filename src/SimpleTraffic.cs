@@ -119,7 +119,7 @@ public class SimpleTraffic : MonoBehaviour
 			float desiredtargetspeed = _speedLimit / 3.6f;
 			
 			//Let the speed decrease if needed easier then increase (drift)
-			if (_desiredSpeed > _speedLimit)
+			if (_desiredSpeed > desiredtargetspeed)
 				_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, desiredtargetspeed, Time.deltaTime * 4.0f);
 			else
 				_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, desiredtargetspeed, Time.deltaTime * 2.0f);
