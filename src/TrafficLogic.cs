@@ -264,6 +264,7 @@ public class TrafficLogic : CarController {
                     _forward = temp.GetNextWaypoint();
                     UpdateNextWaypoint( temp );
                 } else {
+                    _next.RemovePriorityVehicle( this );
                     _next = temp;
                 }
             }

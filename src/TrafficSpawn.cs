@@ -35,6 +35,7 @@ public class TrafficSpawn : MonoBehaviour {
             if ( tl != null ) {
                 tl.SetSpawn( this );
             } else {
+                _vehicleLifeTime.Remove( vehicle );
                 DestroyObject( vehicle );
             }
         }
