@@ -91,7 +91,7 @@ public class RagdollHelper : MonoBehaviour {
 					Vector3 newPos = ((Component)this).transform.position + animationGroundedPositionCorrection;
 					
 					RaycastHit[] hits = Physics.RaycastAll(new Ray(newPos, Vector3.down));
-					newPos.y = 0;
+					newPos.y = float.MinValue;
 					
 					foreach(RaycastHit hit in hits)
 					{
@@ -101,6 +101,8 @@ public class RagdollHelper : MonoBehaviour {
 							newPos.y = Mathf.Max(newPos.y, hit.point.y);
 						}
 					}
+					if(newPos.y == float.MinValue)
+						newPos.y = 0;
 					transform.position = newPos;
 					
 					Vector3 ragdolledDirection = _ragdolledHeadPosition - _ragdolledFeetPosition;
