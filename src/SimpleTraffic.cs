@@ -119,7 +119,7 @@ public class SimpleTraffic : MonoBehaviour
 			float desiredtargetspeed = _speedLimit / 3.6f;
 			
 			//Let the speed decrease if needed easier then increase (drift)
-			if (_desiredSpeed > _speedLimit)
+			if (_desiredSpeed > desiredtargetspeed)
 				_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, desiredtargetspeed, Time.deltaTime * 4.0f);
 			else
 				_desiredSpeed = Mathf.MoveTowards(_desiredSpeed, desiredtargetspeed, Time.deltaTime * 2.0f);
@@ -241,12 +241,12 @@ public class SimpleTraffic : MonoBehaviour
 				_transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(nextdir), Time.deltaTime * Vector3.Angle(nextdir, forward) * (_speed <= 20 ? 2.0f  : _speed / 10.0f));
 			}
 
-			if (desiredspeed > _desiredSpeed && _brakeIntensity != 1.0f)
+			if (_brakeMat != null && desiredspeed > _desiredSpeed && _brakeIntensity != 1.0f)
 			{
 				_brakeIntensity = 1.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
-			else if (desiredspeed <= _desiredSpeed && _brakeIntensity != 0.0f)
+			else if (_brakeMat != null && desiredspeed <= _desiredSpeed && _brakeIntensity != 0.0f)
 			{
 				_brakeIntensity = 0.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
@@ -417,6 +417,8 @@ public class SimpleTraffic : MonoBehaviour
 	
 	public void Reset()
 	{
+		if (_next != null)
+			_next.RemoveSimpleVehicle(this);
 		_next = null;
 		_forward = null;
 	}

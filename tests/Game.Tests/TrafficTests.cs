@@ -146,6 +146,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACarWithoutBrakeLampsStillStopsAtARedLight()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				TrafficWaypoint entry = IWPlayer.Instance.Cell.TrafficEastEntries[0];
+				TrafficSystem.Instance().Vehicles[0].GetComponent<SimpleTraffic>().BrakeLight = null;
+				SimpleTraffic car = Place(0, entry);
+				p.Do("wait 5");
+				Assert.InRange(Gap(car, entry.Destinations[0]), 0f, 1f);
+				Assert.DoesNotContain("Exception", p.Log);
+			}
+		}
+
+		[Fact]
 		public void ACarStopsBehindTheCarAheadAtARedLight()
 		{
 			using (Play p = new Play())
@@ -159,6 +174,23 @@ namespace Game.Tests
 				Assert.InRange(Gap(first, entry.Destinations[0]), 0f, 1f);
 				Assert.InRange(second.rigidbody.velocity.magnitude, 0f, 0.1f);
 				Assert.InRange(Vector3.Distance(first.transform.position, second.transform.position), 4f, 8f);
+			}
+		}
+
+		[Fact]
+		public void APhysicsCarBrakesEarlyForASlowerCarAhead()
+		{
+			using (Play p = new Play())
+			{
+				Quiet(p);
+				while (Live<TrafficLogic>().Length == 0) p.Do("wait 0.1");
+				TrafficLogic car = Live<TrafficLogic>()[0];
+				TrafficWaypoint bend = GameObject.Find("Lane1").GetComponent<TrafficWaypoint>();
+				while (Vector3.Distance(car.transform.position, bend.transform.position) > 14f) p.Do("wait 0.02");
+				// A car pulls away from the bend as the physics car comes on at full speed.
+				SimpleTraffic ahead = Place(0, bend);
+				for (int i = 0; i < 50 && Vector3.Distance(car.transform.position, ahead.transform.position) > 9f; i++) p.Do("wait 0.1");
+				Assert.InRange(car.Speed, 0f, 19f);
 			}
 		}
 
@@ -213,6 +245,72 @@ namespace Game.Tests
 				p.Do("wait 5");
 				Assert.Null(TrafficSystem.Instance());
 				Assert.Empty(Live<SimpleTraffic>());
+			}
+		}
+
+		[Fact]
+		public void AnAgentDrawingFromAGroupWithOtherThingsInItKeepsLookingForAFreeSpot()
+		{
+			using (Play p = new Play())
+			{
+				Application.LoadLevel("IW_World");
+				while (Live<NPCAgent>().Length == 0) p.Do("wait 0.1");
+				NPCAgent walker = Live<NPCAgent>()[0];
+				Transform[] spots = walker.Destinations;
+				foreach (Transform spot in spots) spot.GetComponent<NPCAgentTarget>().AgentLimit = 0;
+				// The lane's children: its two spots, both full, among waypoints and crossings.
+				walker.Destinations = new[] { spots[0].parent };
+				walker.DestinationDelayMin = walker.DestinationDelayMax = 0f;
+				p.Do("wait 5");
+				Assert.Null(walker.Target);
+				foreach (Transform spot in spots) spot.GetComponent<NPCAgentTarget>().AgentLimit = 1;
+				p.Do("wait 5");
+				Assert.NotNull(walker.Target);
+				Assert.DoesNotContain("Exception", p.Log);
+			}
+		}
+
+		[Fact]
+		public void APedestrianStruckDeadTakesNoTargetSetJustBefore()
+		{
+			using (Play p = Pedestrians())
+			{
+				IWNPCMovement npc = Live<IWNPCMovement>()[0];
+				NPCMovementTarget last = npc.LastTarget;
+				foreach (IWNPCTarget t in IWPlayer.Instance.Cell.NPCTargets) if (t != last) npc.SetTarget(t);
+				npc.SetDead(true);
+				p.Do("wait 2");
+				Assert.Equal(last, npc.LastTarget);
+			}
+		}
+
+		[Fact]
+		public void APedestrianAtItsLastTargetWavesNoMoreOnceStoppedAndFinishesOnce()
+		{
+			using (Play p = Pedestrians())
+			{
+				IWNPCMovement npc = Live<IWNPCMovement>()[0];
+				NPCMovementTarget last = npc.LastTarget;
+				// The target it heads for made its last, with no way back.
+				last.NextTargets = new NPCMovementTarget[0];
+				npc.PrevTarget = null;
+				int finished = 0;
+				npc.SetTarget(last, a => finished++, null);
+				for (int i = 0; i < 100 && finished == 0; i++) p.Do("wait 0.1");
+				npc.Wave = true;
+				npc.IdleWaveDistance = 1000f;
+				p.Do("wait 0.3");
+				npc.StopWave();
+				bool waved = false;
+				for (int i = 0; i < 25; i++)
+				{
+					p.Do("wait 0.1");
+					waved |= npc.Animator.GetFloat("Wave") > 0f;
+				}
+				Assert.False(waved);
+				npc.SetTarget(last);
+				p.Do("wait 3");
+				Assert.Equal(1, finished);
 			}
 		}
 
