@@ -1,4 +1,4 @@
-// The Menu scene, built from MenuGameManager, MenuSheetManager, Sheet_913_manager, the sheets, the level select and the
+// The Menu scene, built from MenuGameManager, MenuSheetManager, SheetPathManager, the sheets, the level select and the
 // dialogs, with the objects and fields their scripts read; each handler the scene wires to a button has a named button.
 using UnityEngine;
 
@@ -22,7 +22,7 @@ namespace Player
 			TweenVolume fade = gm.AddComponent<TweenVolume>();
 			game.GameDataPrefab = GameData.Prefab();
 
-			Sheet_913_manager paths = Make.Add<Sheet_913_manager>("CameraPaths", null);
+			SheetPathManager paths = Make.Add<SheetPathManager>("CameraPaths", null);
 			Transform pt = paths.transform;
 			paths.WelcomeToGaragePath = Path("WelcomeToGarage", pt, eye, WelcomeView, GarageView);
 			paths.WelcomeToShopPath = Path("WelcomeToShop", pt, eye, WelcomeView, new Vector3(-4f, 2f, -6f));
@@ -45,7 +45,7 @@ namespace Player
 			Sheets(game, paths, spawn, music, fade, ui);
 		}
 
-		static void Sheets(MenuGameManager game, Sheet_913_manager paths, Transform spawn, AudioSource music, TweenVolume fade, Transform ui)
+		static void Sheets(MenuGameManager game, SheetPathManager paths, Transform spawn, AudioSource music, TweenVolume fade, Transform ui)
 		{
 			Transform all = game.Sheets.transform;
 			WelcomeSheet welcome = CtsSheet<WelcomeSheet>("Welcome", all);
@@ -160,7 +160,7 @@ namespace Player
 			Dialogs(welcome, ui);
 		}
 
-		static void GarageParts(GarageSheet garage, Transform all, Sheet_913_manager paths)
+		static void GarageParts(GarageSheet garage, Transform all, SheetPathManager paths)
 		{
 			GameObject item = Make.Object("MenuItem", null);
 			item.AddComponent<Tag>();

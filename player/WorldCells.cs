@@ -1,6 +1,6 @@
 // The world's prefabs for IWManager and IWMinimap: the map cells (IWCell and its subclasses with their lanes of
 // TrafficWaypoints, destinations, arrow objects and road), the assets the map places, the direction arrows and the
-// minimap tile; and Sheet_913_manager's destination table for the map in src/Resources/map.json.
+// minimap tile; and SheetPathManager's destination table for the map in src/Resources/map.json.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;

@@ -1,5 +1,5 @@
 // The IW_World scene, built from CTSGameManager (with its APIManager and PerformanceStats), IWManager, IWMinimap,
-// Sheet_913_manager, GameSceneMgr, the main camera's three views, the player inputs, the HUD (GameMenuHelper) with its
+// SheetPathManager, GameSceneMgr, the main camera's three views, the player inputs, the HUD (GameMenuHelper) with its
 // dialogs, the overlay and the messages, with the objects and fields their scripts read.
 using UnityEngine;
 
@@ -9,11 +9,11 @@ namespace Player
 	{
 		public const string TrafficLevel = "IW_Traffic";
 
-		// Sheet_913_manager comes first and IWManager before IWMinimap: the first Start sets the instance whose table
+		// SheetPathManager comes first and IWManager before IWMinimap: the first Start sets the instance whose table
 		// IWManager's Start fills, and IWMinimap's first Update reads the map IWManager's Start loads.
 		public static void Build()
 		{
-			Make.Add<Sheet_913_manager>("Destinations", null).gameDes = WorldCells.Destinations();
+			Make.Add<SheetPathManager>("Destinations", null).DestinationCells = WorldCells.Destinations();
 			Scenery();
 			IWManager iw = Make.Add<IWManager>("IW", null);
 			iw.LoadMap = true;

@@ -13,7 +13,7 @@ public class AttachCargobase : MonoBehaviour
     {
         // Restoring runs only when "Count" is 1 and GarageToWheelsPath is null; otherwise nothing
         // spawns and Update never attaches anything.
-        if (PlayerPrefs.GetInt("Count", 0) == 1 && Sheet_913_manager._instance.GarageToWheelsPath==null)
+        if (PlayerPrefs.GetInt("Count", 0) == 1 && SheetPathManager._instance.GarageToWheelsPath==null)
         {
                 yanchi_Attach();
         }

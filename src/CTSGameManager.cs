@@ -765,10 +765,10 @@ public class CTSGameManager : CarGameManager
         // Destinations offered to the player
         List<JobDestination> desListNew = new List<JobDestination>();
 
-        int desCount = Sheet_913_manager.gameDes3.Length;
+        int desCount = SheetPathManager.DestinationNames.Length;
 
-        List<Vector2> desCache = Sheet_913_manager._instance.gameDes;
-        string[] desName = Sheet_913_manager.gameDes3;
+        List<Vector2> desCache = SheetPathManager._instance.DestinationCells;
+        string[] desName = SheetPathManager.DestinationNames;
 
         int simulationI = 0;
 
@@ -1296,7 +1296,7 @@ public class CTSGameManager : CarGameManager
 
                     Job j = cb.Job;
                     IWCargoCenter cc = cb.CargoCenter;
-                    Sheet_913_manager._instance.CargoCenter = cc;
+                    SheetPathManager._instance.CargoCenter = cc;
                     if (cc != null)
                     {
                         Dictionary<string, object> obj = new Dictionary<string, object>();

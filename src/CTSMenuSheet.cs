@@ -137,7 +137,7 @@ public class CTSMenuSheet : MenuSheet
 			ReturnSheet = null;
 		} else if (PrevAnim_ != null) {
 			_manager.ActivateSheet(PrevSheet, false, PrevAnim_.pathTime);
-			Sheet_913_manager._instance.Back_bool = 1;
+			SheetPathManager._instance.BackRequest = 1;
 		} else {
 			_manager.ActivateSheet(PrevSheet, false, TransitionTime);
 		}

@@ -33,7 +33,7 @@ public class GarageSheet : CTSMenuSheet {
 	/// </summary>
 	public void OnWheels (){
 		this.Wheels.VIM = this._activeVehicle.GetComponent<VehicleInputManager>();
-		Sheet_913_manager._instance.NextSheet_ = Sheet.Wheel;
+		SheetPathManager._instance.NextSheet_ = Sheet.Wheel;
 		if (this._manager.ActivateSheet(this.Wheels, false, this.ToWheelsAnim_.pathTime)) {
 		}
 	}
@@ -46,7 +46,7 @@ public class GarageSheet : CTSMenuSheet {
 	
 	public void OnAccessories (){
 		this.Accessories.VIM = this._activeVehicle.GetComponent<VehicleInputManager>();
-		Sheet_913_manager._instance.NextSheet_ = Sheet.Accessory;
+		SheetPathManager._instance.NextSheet_ = Sheet.Accessory;
 		if (this._manager.ActivateSheet(this.Accessories, false, this.ToAccessoriesAnim_.pathTime)) {
 		}
 	}

@@ -1507,8 +1507,8 @@ public class IWManager : MonoBehaviour {
 		int ads3Idx = 47;
 		
 			List<string> temp = new List<string>();
-			temp = Sheet_913_manager._instance.gameDes2;
-		string[] arr = Sheet_913_manager.gameDes3;
+			temp = SheetPathManager._instance.DestinationNameList;
+		string[] arr = SheetPathManager.DestinationNames;
 		
 		foreach (var o in _cells)
 		{

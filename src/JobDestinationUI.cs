@@ -191,11 +191,11 @@ public class JobDestinationUI : MonoBehaviour
 
         var rdID = _id_;
         Debug.Log("RD: " + rdID);
-        Vector2 getDes = Sheet_913_manager._instance.gameDes[rdID];
+        Vector2 getDes = SheetPathManager._instance.DestinationCells[rdID];
         while (getDes == Vector2.zero)
         {
             rdID++;
-            getDes = Sheet_913_manager._instance.gameDes[rdID];
+            getDes = SheetPathManager._instance.DestinationCells[rdID];
         }
         
         string newDes = getDes.x + "_" + getDes.y;

@@ -95,7 +95,7 @@ public class MenuSheet : MonoBehaviour {
 	public virtual void OnPrevButton()
 	{
 		// Set on every press, even when no sheet switch follows.
-		Sheet_913_manager._instance.Back_bool = 1;
+		SheetPathManager._instance.BackRequest = 1;
 		if( PrevSheet != null )
 		{
 			_manager.ActivateSheet(PrevSheet,false, 0);

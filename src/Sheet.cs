@@ -1,4 +1,4 @@
-// Menu camera paths played by Sheet_913_manager.
+// Menu camera paths played by SheetPathManager.
 public enum Sheet
 {
 	None,

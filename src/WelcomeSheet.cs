@@ -362,7 +362,7 @@ public class WelcomeSheet : CTSMenuSheet
 
     public void OnGarage()
     {
-        Sheet_913_manager._instance.NextSheet_ = Sheet.Garage;
+        SheetPathManager._instance.NextSheet_ = Sheet.Garage;
 
         if (_manager.ActivateSheet(Garage, false, GarageAnim_.pathTime))
         {
@@ -411,7 +411,7 @@ public class WelcomeSheet : CTSMenuSheet
     {
 		CytarenSdk.Instance.ShowInterstitial();
 		
-        Sheet_913_manager._instance.NextSheet_ = Sheet.Option;
+        SheetPathManager._instance.NextSheet_ = Sheet.Option;
 
         if (_manager.ActivateSheet(OptionsSheet, false, 0f))
         {
@@ -420,7 +420,7 @@ public class WelcomeSheet : CTSMenuSheet
 
     public void OnProfileChange()
     {
-        Sheet_913_manager._instance.NextSheet_ = Sheet.Company;
+        SheetPathManager._instance.NextSheet_ = Sheet.Company;
 
         if (_manager.ActivateSheet(ProfileSheet, false, ProfileAnim_.pathTime))
         {
@@ -457,7 +457,7 @@ public class WelcomeSheet : CTSMenuSheet
 
     public void OnShop()
     {
-        Sheet_913_manager._instance.NextSheet_ = Sheet.Shop;
+        SheetPathManager._instance.NextSheet_ = Sheet.Shop;
 
         if (_manager.ActivateSheet(ShopSheet, false, ShopAnim_.pathTime))
         {

@@ -1,43 +1,43 @@
 using UnityEngine;
 using System.Collections.Generic;
 [System.Serializable]
-class Des_game
+class Destination
 {
 	public Vector2 Position;
 	string _name;
-	public Des_game(Vector2 vs, string _name)
+	public Destination(Vector2 position, string _name)
 	{
-		Position = vs;
+		Position = position;
 		this._name = _name;
 	}
 }
 
 
 /// <summary>
-/// Drives the menu camera. A sheet set in NextSheet_ plays its path forward once. Setting Back_bool
+/// Drives the menu camera. A sheet set in NextSheet_ plays its path forward once. Setting BackRequest
 /// to 1 plays the current sheet's path in reverse.
 /// </summary>
-public class Sheet_913_manager : MonoBehaviour {
-	public static Sheet_913_manager _instance;
+public class SheetPathManager : MonoBehaviour {
+	public static SheetPathManager _instance;
 	public Sheet CurrentSheet_ = Sheet.None;
 	public Sheet NextSheet_ = Sheet.None;
-	public int Back_bool = 0;
+	public int BackRequest = 0;
     public CameraPathBezierAnimator GarageToWheelsPath;
     public CameraPathBezierAnimator WelcomeToOptionsPath;
     public CameraPathBezierAnimator GarageToAcessoriesPath;
     public CameraPathBezierAnimator WelcomeToGaragePath;
     public CameraPathBezierAnimator WelcomeToShopPath;
     public CameraPathBezierAnimator welcomeToProfilePath;
-    CameraPathBezierAnimator ExamplePath;
+    CameraPathBezierAnimator ActivePath;
 
-	public List<Vector2> gameDes = new List<Vector2>();
+	public List<Vector2> DestinationCells = new List<Vector2>();
 
-	public List<string> gameDes2 = new List<string>();
+	public List<string> DestinationNameList = new List<string>();
 
 	public Dictionary<int, string> SharedMaterials_ = new Dictionary<int, string>();
 
 	CTSGameManager _cgm = null;
-	public static string[] gameDes3 = new string[54];
+	public static string[] DestinationNames = new string[54];
 
 	public IWCargoCenter CargoCenter;
 
@@ -51,9 +51,9 @@ public class Sheet_913_manager : MonoBehaviour {
         // GetKey fires every frame the key is held, so holding F adds 13 once per frame.
         if (Input.GetKey(KeyCode.F))
         {
-            List<int> Taco = LocalPlayer.Instance().Used_destion_i;
-            Taco.Add(13);
-            LocalPlayer.Instance().Used_destion_i = Taco;
+            List<int> usedDestinations = LocalPlayer.Instance().Used_destion_i;
+            usedDestinations.Add(13);
+            LocalPlayer.Instance().Used_destion_i = usedDestinations;
         }
         if (Input.GetKey(KeyCode.E))
         {
@@ -113,52 +113,52 @@ public class Sheet_913_manager : MonoBehaviour {
 			case Sheet.Welcome:
 					break;
 			case Sheet.Garage:
-                    ExamplePath = WelcomeToGaragePath;
-                    ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                    ExamplePath.Play();
+                    ActivePath = WelcomeToGaragePath;
+                    ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                    ActivePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
 					break;
 			case Sheet.Company:
-				ExamplePath = welcomeToProfilePath;
-                ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                ExamplePath.Play();
+				ActivePath = welcomeToProfilePath;
+                ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                ActivePath.Play();
                 CurrentSheet_ = NextSheet_;
                 NextSheet_ = Sheet.None;
 				break;
 			case Sheet.Shop:
-                    ExamplePath = WelcomeToShopPath;
-                    ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                    ExamplePath.Play();
+                    ActivePath = WelcomeToShopPath;
+                    ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                    ActivePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
                     break;
 			case Sheet.Option:
-					ExamplePath = WelcomeToOptionsPath;
-					ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                    ExamplePath.Play();
+					ActivePath = WelcomeToOptionsPath;
+					ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                    ActivePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
 					break;
 			case Sheet.Wheel:
-					ExamplePath = GarageToWheelsPath;
-                    ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                    ExamplePath.Play();
+					ActivePath = GarageToWheelsPath;
+                    ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                    ActivePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
 					break;
 			case Sheet.Accessory:
-					ExamplePath = GarageToAcessoriesPath;
-                    ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                    ExamplePath.Play();
+					ActivePath = GarageToAcessoriesPath;
+                    ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                    ActivePath.Play();
                     CurrentSheet_ = NextSheet_;
                     NextSheet_ = Sheet.None;
 					break;
 			}
 
         // This runs after the forward switch. A back request in the same frame therefore uses the
-        // sheet just entered. Back_bool is reset below, so each request acts once.
-        if (Back_bool == 1)
+        // sheet just entered. BackRequest is reset below, so each request acts once.
+        if (BackRequest == 1)
         {
             switch (CurrentSheet_)
             {
@@ -170,73 +170,73 @@ public class Sheet_913_manager : MonoBehaviour {
                     break;
                 case Sheet.Garage:
 
-                    ExamplePath = WelcomeToGaragePath;
+                    ActivePath = WelcomeToGaragePath;
 
-                    if (Back_bool == 0)
+                    if (BackRequest == 0)
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                        ActivePath.Play();
                     }
                     else
                     {
                         // Reverse mode plays the same path backwards, so one path serves both
                         // directions.
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                        ActivePath.Play();
                     }
                     CurrentSheet_ = Sheet.Welcome;
                     NextSheet_ = Sheet.None;
                     break;
                 case Sheet.Company:
-                    ExamplePath = welcomeToProfilePath;
+                    ActivePath = welcomeToProfilePath;
 
-                    if (Back_bool == 0)
+                    if (BackRequest == 0)
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                        ActivePath.Play();
                     }
                     else
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                        ActivePath.Play();
                     }
                     CurrentSheet_ = Sheet.Welcome;
                     NextSheet_ = Sheet.None;
                     break;
                 case Sheet.Shop:
-                    ExamplePath = WelcomeToShopPath;
+                    ActivePath = WelcomeToShopPath;
 
-                    if (Back_bool == 0)
+                    if (BackRequest == 0)
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                        ActivePath.Play();
                     }
                     else
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                        ActivePath.Play();
                     }
                     CurrentSheet_ = Sheet.Welcome;
                     NextSheet_ = Sheet.None;
                     break;
                 case Sheet.Option:
-                    ExamplePath = WelcomeToOptionsPath;
-                    ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                    ExamplePath.Play();
+                    ActivePath = WelcomeToOptionsPath;
+                    ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                    ActivePath.Play();
                     CurrentSheet_ = Sheet.Welcome;
                     NextSheet_ = Sheet.None;
                     break;
                 case Sheet.Wheel:
-                    ExamplePath = GarageToWheelsPath;
-                    if (Back_bool == 0)
+                    ActivePath = GarageToWheelsPath;
+                    if (BackRequest == 0)
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                        ActivePath.Play();
                     }
                     else
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                        ActivePath.Play();
                     }
                     // Wheel and Accessory are entered from the garage, so going back lands on
                     // Garage rather than Welcome.
@@ -244,24 +244,24 @@ public class Sheet_913_manager : MonoBehaviour {
                     NextSheet_ = Sheet.None;
                     break;
                 case Sheet.Accessory:
-                    ExamplePath = GarageToAcessoriesPath;
+                    ActivePath = GarageToAcessoriesPath;
 
-                    if (Back_bool == 0)
+                    if (BackRequest == 0)
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.once;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.once;
+                        ActivePath.Play();
                     }
                     else
                     {
-                        ExamplePath.mode = CameraPathBezierAnimator.modes.reverse;
-                        ExamplePath.Play();
+                        ActivePath.mode = CameraPathBezierAnimator.modes.reverse;
+                        ActivePath.Play();
                     }
                     CurrentSheet_ = Sheet.Garage;
                     NextSheet_ = Sheet.None;
                     break;
             }
 
-            Back_bool = 0;
+            BackRequest = 0;
         }
 
 
