@@ -147,13 +147,13 @@ public class WelcomeSheet : CTSMenuSheet
                 var found = false;
                 VehicleProperties first = null;
 
-                foreach (var dict in vehicles)
+                foreach (var item in vehicles)
                 {
-                    var keys = dict as IList;
+                    var vehicle = item as IList;
 
-                    var id = (int)(long)keys[0];
-                    var jobs = (int)(long)keys[1];
-                    var mileage = (int)(long)keys[2];
+                    var id = (int)(long)vehicle[0];
+                    var jobs = (int)(long)vehicle[1];
+                    var mileage = (int)(long)vehicle[2];
                     var vp = _data.GetVehicle(id);
 
                     if (id == _local.VehicleID)
@@ -281,29 +281,29 @@ public class WelcomeSheet : CTSMenuSheet
         BuyFuel.Show(ep.Tank, vp.Fuel, _local.FuelPrice, _local.AdValue, true);
     }
 	
-    public void OnBuyFuelCallback(float engine_Tank, float ehicle_Fuel, float FuelPrice)
+    public void OnBuyFuelCallback(float litres, float fuel, float price)
     {
-		print("engine_Tank= ="+ engine_Tank     +"  :  ehicle_Fuel"+ehicle_Fuel);
-		ehicle_Fuel =(int)engine_Tank;
-		FuelPrice = (int)ehicle_Fuel* FuelPrice*1.05f ;
-        if (LocalPlayer.Instance().Funds>= FuelPrice) 
+		print("litres= ="+ litres     +"  :  fuel"+fuel);
+		fuel =(int)litres;
+		price = (int)fuel* price*1.05f ;
+        if (LocalPlayer.Instance().Funds>= price) 
 		{
-        DoBuyFuel(true, (int)ehicle_Fuel, (int)FuelPrice);
+        DoBuyFuel(true, (int)fuel, (int)price);
 		}
         
     }
-    void OnBuyFuelComplete(int dictInt,int Funds)
+    void OnBuyFuelComplete(int amount,int price)
     {
       
 		
-        if (_local.Funds - Funds < 0) {
+        if (_local.Funds - price < 0) {
             _local.Funds = 0;
         }
         else {
-          _local.Funds -= Funds;
+          _local.Funds -= price;
         }
         var vp = _data.GetVehicle(_local.VehicleID);
-        vp.Fuel += dictInt;
+        vp.Fuel += amount;
         if (vp.Fuel > vp.GetEngine(vp.ActiveEngine).Tank) {
             vp.Fuel = vp.GetEngine(vp.ActiveEngine).Tank;
         }
