@@ -41,23 +41,23 @@ public class PaintsSheet : CTSMenuSheet {
 	protected override void Awake() {
 		base.Awake();
 
-		CoC.onFinished = (SpringPanel.OnFinished)Delegate.Combine(CoC.onFinished, new SpringPanel.OnFinished(OnCenterFinished));
+		CoC.onFinished += OnCenterFinished;
 	}
 
-	private void BuyItemCallback(int dictInt) {
+	private void BuyItemCallback(int id) {
 
-		PaintProperties cip = _vehicle.GetPaint( dictInt );
-		cip.Owned = true;
+		PaintProperties paint = _vehicle.GetPaint( id );
+		paint.Owned = true;
 
-		if (_current == cip) {
-			UpdateBuySellInfo( cip );
-			_local.Funds = _local.Funds - cip.Price;
+		if (_current == paint) {
+			UpdateBuySellInfo( paint );
+			_local.Funds = _local.Funds - paint.Price;
 
 			_vehicle.ActivePaint = _current.ID;
 			_local.Save(_data);
 		}
 
-		_manager.Notification.Add("You bought '" + cip.Name + "'", true);
+		_manager.Notification.Add("You bought '" + paint.Name + "'", true);
 		UpdateFunds();
 	}
 
@@ -157,21 +157,20 @@ public class PaintsSheet : CTSMenuSheet {
 			go.transform.SetParent(Grid.transform);
 			go.transform.localScale = Vector3.one;
 			
-			GameObject tile = go;
-			tile.transform.GetChild(0).GetComponent<UILabel>().text = item.Name;
-			tile.GetComponent<Tag>().ObjectValue = item;
+			go.transform.GetChild(0).GetComponent<UILabel>().text = item.Name;
+			go.GetComponent<Tag>().ObjectValue = item;
 
 			if (_current.ID == item.ID) {
-				_initialCenterOn = tile.transform;
+				_initialCenterOn = go.transform;
 			}
 		}
 
 		_init = true;
 	}
 
-	private void SellItemCallback(int cip) {
+	private void SellItemCallback(int id) {
 
-		PaintProperties itemClicked = _vehicle.GetPaint( cip );
+		PaintProperties itemClicked = _vehicle.GetPaint( id );
 		itemClicked.Owned = false;
 
 		if (_current == itemClicked) {

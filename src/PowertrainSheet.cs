@@ -31,9 +31,9 @@ public class PowertrainSheet : CTSMenuSheet {
         CoC.onFinished += OnCenterFinished;
     }
 
-	private void BuyItemCallback(int dictInt)
+	private void BuyItemCallback(int id)
 	{
-		var v = _vehicle.GetEngine(dictInt);
+		var v = _vehicle.GetEngine(id);
 		
 		v.Owned = true;
 		if (_current == v)
@@ -135,9 +135,9 @@ public class PowertrainSheet : CTSMenuSheet {
         _init = true;
     }
 
-	private void SellItemCallback(int dictInt)
+	private void SellItemCallback(int id)
 	{
-		var v = _vehicle.GetEngine(dictInt);
+		var v = _vehicle.GetEngine(id);
 
 		v.Owned = false;
 		if (_current == v)

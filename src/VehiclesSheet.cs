@@ -23,9 +23,9 @@ public class VehiclesSheet : CTSMenuSheet
 		CoC.onFinished += OnCenterFinished;
 	}
 
-    private void BuyVehicleCallback(int dictInt)
+    private void BuyVehicleCallback(int id)
     {
-        VehicleProperties vp = _data.GetVehicle(dictInt);
+        VehicleProperties vp = _data.GetVehicle(id);
         vp.Owned = true;
         vp.Fuel = vp.GetEngine(0).Tank;
         _local.Funds -= vp.Price;
@@ -33,10 +33,10 @@ public class VehiclesSheet : CTSMenuSheet
         if (_current == vp)
         {
             _local.VehicleID = _current.ID;
-			List<int> temp = LocalPlayer.Instance().Used_destion_i;
+			List<int> usedDestinations = LocalPlayer.Instance().Used_destion_i;
 
-			if( temp.Count > 0 ) temp.RemoveAt( temp.Count - 1 );
-			LocalPlayer.Instance().Used_destion_i = temp;
+			if( usedDestinations.Count > 0 ) usedDestinations.RemoveAt( usedDestinations.Count - 1 );
+			LocalPlayer.Instance().Used_destion_i = usedDestinations;
 
 			PlayerPrefs.SetInt( "Count", 0 );
 
@@ -175,9 +175,9 @@ public class VehiclesSheet : CTSMenuSheet
 		base.OnPrevButton ();
 	}
 	
-	private void SellVehicleCallback (int dictInt)
+	private void SellVehicleCallback (int id)
 	{
-		VehicleProperties vp = _data.GetVehicle (dictInt);
+		VehicleProperties vp = _data.GetVehicle (id);
 		vp.Owned = false;
 		_local.RemoveItem (vp.ID);
 		

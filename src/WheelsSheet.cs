@@ -45,9 +45,9 @@ public class WheelsSheet : CTSMenuSheet
 	/// <summary>
 	/// Funds are deducted and saved only if the bought wheel is still the centred one.
 	/// </summary>
-	void BuyItemCallback(Int32 dictInt)
+	void BuyItemCallback(Int32 id)
 	{
-		WheelProperties wp = _vehicle.GetWheel(dictInt);
+		WheelProperties wp = _vehicle.GetWheel(id);
 		wp.Owned = true;
 
 		if (_current == wp)
@@ -175,25 +175,23 @@ public class WheelsSheet : CTSMenuSheet
 			go.transform.SetParent(Grid.transform);
 			go.transform.localScale = Vector3.one;
 
-			GameObject item = go;
-
 			// Name
 			go.transform.GetChild(0).GetComponent<UILabel>().text = w.Name;
 			
 			// Wheel
-			item.GetComponent<Tag>().ObjectValue = w;
+			go.GetComponent<Tag>().ObjectValue = w;
 			
 			if (_current.ID == w.ID)
-				_initialCenterOn = item.transform;
+				_initialCenterOn = go.transform;
 		}
 
 		// Layout runs on the next Update, once the new children exist.
 		_init = true;
 	}
 
-	void SellItemCallback(Int32 dict_int)
+	void SellItemCallback(Int32 id)
 	{
-		WheelProperties p = _vehicle.GetWheel(dict_int);
+		WheelProperties p = _vehicle.GetWheel(id);
 		p.Owned = false;
 
 		// Active = Enabled, for sell, we need to switch wheel back to a default!
