@@ -82,8 +82,7 @@ public class LevelControl : MonoBehaviour
 	}
 	public static int GetSelectedLv()
 	{
-		int cur_sel_lv = PlayerPrefs.GetInt(TAG_SELECT_LV, 0);
-		return cur_sel_lv;
+		return PlayerPrefs.GetInt(TAG_SELECT_LV, 0);
 	}
 
 
@@ -96,7 +95,6 @@ public class LevelControl : MonoBehaviour
 
 	int GetCompleteLv()
 	{
-		int cur_complete_lv = PlayerPrefs.GetInt(TAG_COMPLETE_LV, 0);
-		return cur_complete_lv;
+		return PlayerPrefs.GetInt(TAG_COMPLETE_LV, 0);
 	}
 }

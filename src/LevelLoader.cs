@@ -23,7 +23,7 @@ public class LevelLoader : MonoBehaviour
 
         if (_local.GameQuality == CTSQuality.eLow && Screen.height >= 1080)
         {
-            float r = (float)Screen.width / (float)Screen.height;
+            float r = (float)Screen.width / Screen.height;
             Screen.SetResolution(Mathf.RoundToInt(720 * r), 720, true);
         }
 

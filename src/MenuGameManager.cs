@@ -42,14 +42,14 @@ public class MenuGameManager : MonoBehaviour
 		// 1024x768 gives 1.33.
 		if(Screen.width > Screen.height)
 		{
-			if((float)Screen.width / (float)Screen.height < 1.5f)
+			if((float)Screen.width / Screen.height < 1.5f)
 			{
 				Camera.main.fieldOfView = 75;
 			}
 		}
 		else
 		{
-			if((float)Screen.height / (float)Screen.width < 1.5f)
+			if((float)Screen.height / Screen.width < 1.5f)
 			{
 				Camera.main.fieldOfView = 75;
 			}
@@ -200,7 +200,7 @@ public class MenuGameManager : MonoBehaviour
 		{
 			bool currentActive = false;
 			IList vehicles = r.Dict["vehicles"] as IList;
-			VehicleProperties min = null;
+			VehicleProperties first = null;
 			foreach(object item in vehicles )
 			{
 				IList vehicle = item as IList;
@@ -216,18 +216,18 @@ public class MenuGameManager : MonoBehaviour
 				vp.Owned = true;
 				vp.Jobs = vJobs;
 				vp.Mileage = vMiles;
-				if( min == null )
+				if( first == null )
 				{
-					min = vp;
+					first = vp;
 				}
 			
 			}
 			// If the active vehicle is not in the list, the first listed vehicle becomes active
 			// and is spawned.
-			if( !currentActive && min != null )
+			if( !currentActive && first != null )
 			{
-				_local.VehicleID = min.ID;
-				_local.Jobs = min.Jobs;
+				_local.VehicleID = first.ID;
+				_local.Jobs = first.Jobs;
 				GarageSheet.SpawnVehicle(_local.VehicleID);
 			}
 			else
@@ -242,8 +242,7 @@ public class MenuGameManager : MonoBehaviour
 		{
 			foreach(object item in r.Dict["iap"] as IList )
 			{
-				string ii = (string)item;
-				_local.AddIap(ii);
+				_local.AddIap((string)item);
 			}
 		}
 		

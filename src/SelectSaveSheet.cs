@@ -13,7 +13,7 @@ public class SelectSaveSheet : MenuSheet {
 	}
 	
 	/**
-	 * При нажатии на кнопку "далее" загружает сохранение сервера
+	 * The "next" button loads the server's save game
 	 */
 	public override void OnNextButton()
 	{
@@ -30,7 +30,7 @@ public class SelectSaveSheet : MenuSheet {
 	}
 	
 	/**
-	 * При нажатии на кнопку "назад" отправляет сохранение на сервер
+	 * The "back" button sends the local save game to the server
 	 */
 	public override void OnPrevButton()
 	{

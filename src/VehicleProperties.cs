@@ -85,12 +85,12 @@ public class VehicleProperties : MonoBehaviour
                 _fuellevel = GetEngine(_activeengine).Tank;
             if (o.Contains("Accessories"))
             {
-                System.Collections.IList test = o["Accessories"] as System.Collections.IList;
+                System.Collections.IList accessories = o["Accessories"] as System.Collections.IList;
                 for (int i = 0; i < _accessories.Length; i++)
                 {
-                    if (i >= test.Count)
+                    if (i >= accessories.Count)
                         break;
-                    _accessories[i] = (int)(long)test[i];
+                    _accessories[i] = (int)(long)accessories[i];
                 }
             }
         }
