@@ -72,8 +72,8 @@ public class ShopSheet : CTSMenuSheet
 
     void OnCenterFinished()
     {
-        GameObject dcen = CoC.centeredObject;
-        if (dcen != null)
+        GameObject centered = CoC.centeredObject;
+        if (centered != null)
         {
         }
     }
