@@ -80,7 +80,7 @@ public class CTSGameManager : CarGameManager
                 int _key = 3314145 + num;
                 int _des = params_des[UnityEngine.Random.Range(0, params_des.Length)];
                 string _name = params_c[UnityEngine.Random.Range(0, params_c.Length)];
-                int _reward = LocalPlayer.Instance().CargoLight_bool ? rewards_c1[UnityEngine.Random.Range(0, rewards_c.Length)] : rewards_c[UnityEngine.Random.Range(0, rewards_c.Length)];
+                int _reward = LocalPlayer.Instance().IsLightTruck ? rewards_c1[UnityEngine.Random.Range(0, rewards_c.Length)] : rewards_c[UnityEngine.Random.Range(0, rewards_c.Length)];
 
                 int _light = GameData.GetVehicle(Local.VehicleID).LightTruck ? 1 : 0;
 
@@ -799,7 +799,7 @@ public class CTSGameManager : CarGameManager
 
             desListOld.Add(new JobDestination(i, dis, dis, desName[i]));
 
-            if (dis > 0 && !LocalPlayer.Instance().Used_destion_i.Contains(i))
+            if (dis > 0 && !LocalPlayer.Instance().UsedDestinations.Contains(i))
             {
                 desDicDistance.Add(i, dis);
                 desVeryList.Add(dis);
@@ -1264,9 +1264,9 @@ public class CTSGameManager : CarGameManager
                             {
                                 if (destionList[i].Name == _job.DestinationCompany)
                                 {
-                                    List<int> _l = LocalPlayer.Instance().Used_destion_i;
+                                    List<int> _l = LocalPlayer.Instance().UsedDestinations;
                                     _l.Add(destionList[i].Idx);
-                                    LocalPlayer.Instance().Used_destion_i = _l;
+                                    LocalPlayer.Instance().UsedDestinations = _l;
                                     break;
                                 }
                             }

@@ -40,7 +40,7 @@ public class LocalPlayer
 	
 	private string MenuData;
 	
-	private List<int> Used_destion_i_ = new List<int>();
+	private List<int> _usedDestinations = new List<int>();
 	
 	private static LocalPlayer _instance;
 	
@@ -53,17 +53,17 @@ public class LocalPlayer
 	/// Read from PlayerPrefs on every get. The default "0" parses to the list [0], not to an empty
 	/// list.
 	/// </summary>
-	public List<int> Used_destion_i 
+	public List<int> UsedDestinations 
 	{ 
 		get
 		{
 			string Str = PlayerPrefs.GetString("Used_destion_i","0");
-			Used_destion_i_ = intTostringToList(Str);
-			return Used_destion_i_;
+			_usedDestinations = stringToList(Str);
+			return _usedDestinations;
 		}
 		set
 		{ 	
-			Used_destion_i_ = value;
+			_usedDestinations = value;
 			string Str = listToString( value );
 			// At 49 or more entries the stored string is emptied, so the list reads back empty and
 			// starts over.
@@ -110,7 +110,7 @@ public class LocalPlayer
 	/// Inverse of listToString. An empty string gives an empty list, and int.Parse throws on any
 	/// element that is not a number.
 	/// </summary>
-	private List<int> intTostringToList(string strs)
+	private List<int> stringToList(string strs)
 	{
 		List<int> result = new List<int>();
 		if( strs == string.Empty )
@@ -207,8 +207,9 @@ public class LocalPlayer
 	}
 		
 	/// <summary>
-	/// With no save this returns a new non-null object, so Start goes on to call Load1. It returns
-	/// null when the save has no GameData. The cast below throws if the save is not a JSON object.
+	/// With no save this returns a new non-null object, so Start goes on to call
+	/// LoadItemsAndGameData. It returns null when the save has no GameData. The cast below throws if
+	/// the save is not a JSON object.
 	/// </summary>
 	public object Load()
 	{
@@ -219,12 +220,8 @@ public class LocalPlayer
 		}
 			
 		Fuel = PlayerPrefs.GetInt("Fuel",100);
-		string _serial = PlayerPrefs.GetString("serial");
-		string _uniqueid = PlayerPrefs.GetString("uniqueid");
 		
-		object obj = MiniJSONSS.Json.Deserialize( str );
-		Dictionary<string,object> sd = new Dictionary<string, object>();
-		sd = (Dictionary<string,object>)obj;
+		Dictionary<string,object> sd = (Dictionary<string,object>)MiniJSONSS.Json.Deserialize( str );
 		
 		SaveGameVersion = SSTools.GetDictString("Version",sd);
 		MusicVolume = SSTools.GetDictFloat("MusicVolume",sd);
@@ -252,8 +249,7 @@ public class LocalPlayer
 
 		if( sd.ContainsKey("GameData") )
 		{
-			object g = sd["GameData"];
-			return g;
+			return sd["GameData"];
 		}
 		return null;
 	}
@@ -262,19 +258,18 @@ public class LocalPlayer
 	/// Owned items are rebuilt from "MenuData", whose JSON keys are item ids written as strings.
 	/// The result fully replaces _items before the settings are applied.
 	/// </summary>
-	public bool Load1(GameDataProperties gdp)
+	public bool LoadItemsAndGameData(GameDataProperties gdp)
 	{
 		if ( !PlayerPrefs.HasKey ("save") )
 		{
 			return false;
 		}
 		string str = PlayerPrefs.GetString ("save");
-		Dictionary<string, object> IapPlay = MiniJSONSS.Json.Deserialize( PlayerPrefs.GetString ("MenuData") ) as Dictionary<string, object>;
+		Dictionary<string, object> storedItems = MiniJSONSS.Json.Deserialize( PlayerPrefs.GetString ("MenuData") ) as Dictionary<string, object>;
 		Dictionary<int, bool> values = new Dictionary<int, bool>();
-		foreach( string key in IapPlay.Keys )
+		foreach( string key in storedItems.Keys )
 		{
-			int down = int.Parse( key );
-			values.Add(down, true);
+			values.Add(int.Parse( key ), true);
 		}
 		_items = values;
 		
@@ -316,8 +311,7 @@ public class LocalPlayer
 
 		if( sd.ContainsKey("GameData") )
 		{
-			object g = sd["GameData"];
-			gdp.Data = g;
+			gdp.Data = sd["GameData"];
 		}
 		return true;
 	}
@@ -344,15 +338,13 @@ public class LocalPlayer
 		return false;
 	}
 	
-	public bool CargoLight_bool
+	public bool IsLightTruck
 	{
 		get
 			{
-				List<int> vehicles;
-				vehicles = new List<int>(){2,4,6};
+				List<int> vehicles = new List<int>(){2,4,6};
 				// True only for vehicle ids 2, 4 and 6.
-				bool HasObject = vehicles.Contains(VehicleID);
-				return HasObject;
+				return vehicles.Contains(VehicleID);
 			}
 	}
 		
@@ -459,7 +451,8 @@ public class LocalPlayer
 		
 		
 		
-		// Dictionary<int,bool> keys serialize as JSON strings, which Load1 turns back into ints.
+		// Dictionary<int,bool> keys serialize as JSON strings, which LoadItemsAndGameData turns back
+		// into ints.
 		this.MenuData = MiniJSONSS.Json.Serialize(_items);
 		
 		PlayerPrefs.SetString("MenuData", MenuData);

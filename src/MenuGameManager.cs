@@ -274,7 +274,7 @@ public class MenuGameManager : MonoBehaviour
 			{
 				// Failure path: quality is set from the memory check and the current vehicle is
 				// marked owned.
-				if( !_local.Load1(_data) )
+				if( !_local.LoadItemsAndGameData(_data) )
 				{
 					Debug.Log("Unable to load saved data!");
 					// Adjust if the CPU GPU is too slow

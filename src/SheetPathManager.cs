@@ -51,9 +51,9 @@ public class SheetPathManager : MonoBehaviour {
         // GetKey fires every frame the key is held, so holding F adds 13 once per frame.
         if (Input.GetKey(KeyCode.F))
         {
-            List<int> usedDestinations = LocalPlayer.Instance().Used_destion_i;
+            List<int> usedDestinations = LocalPlayer.Instance().UsedDestinations;
             usedDestinations.Add(13);
-            LocalPlayer.Instance().Used_destion_i = usedDestinations;
+            LocalPlayer.Instance().UsedDestinations = usedDestinations;
         }
         if (Input.GetKey(KeyCode.E))
         {

@@ -33,10 +33,10 @@ public class VehiclesSheet : CTSMenuSheet
         if (_current == vp)
         {
             _local.VehicleID = _current.ID;
-			List<int> usedDestinations = LocalPlayer.Instance().Used_destion_i;
+			List<int> usedDestinations = LocalPlayer.Instance().UsedDestinations;
 
 			if( usedDestinations.Count > 0 ) usedDestinations.RemoveAt( usedDestinations.Count - 1 );
-			LocalPlayer.Instance().Used_destion_i = usedDestinations;
+			LocalPlayer.Instance().UsedDestinations = usedDestinations;
 
 			PlayerPrefs.SetInt( "Count", 0 );
 

@@ -124,7 +124,7 @@ namespace Game.Tests
 				Assert.Equal(1, PlayerPrefs.GetInt("Jobs"));
 				Assert.Equal(1, PlayerPrefs.GetInt("cur_complete_lv"));
 				Assert.Equal(0, PlayerPrefs.GetInt("Count"));
-				Assert.Contains(1, LocalPlayer.Instance().Used_destion_i);
+				Assert.Contains(1, LocalPlayer.Instance().UsedDestinations);
 				Assert.True(gm.Stats.Distance > 200);
 			}
 		}
