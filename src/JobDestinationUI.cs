@@ -21,7 +21,7 @@ public class JobDestinationUI : MonoBehaviour
 	private IWCargoCenter _cc;
 	private CargoBase _cb;
 	private JobDestination _jd;
-    private int _id_;
+    private int _selectedIdx;
 
     private Dictionary<string, string> _comp2icon = new Dictionary<string, string>();
 
@@ -37,8 +37,7 @@ public class JobDestinationUI : MonoBehaviour
         List<Transform> childs = new List<Transform>();
         for (int i = 0; i < Grid.transform.childCount; ++i)
         {
-            Transform child = Grid.transform.GetChild(i);
-            childs.Add(child);
+            childs.Add(Grid.transform.GetChild(i));
         }
 
         foreach (Transform child in childs)
@@ -168,8 +167,8 @@ public class JobDestinationUI : MonoBehaviour
         if (utglEvt.value == true)
         {
             //on highlight, get the comp
-            _id_ = utglEvt.GetComponent<Tag>().IntValue;
-            Debug.Log("ID : " +_id_);
+            _selectedIdx = utglEvt.GetComponent<Tag>().IntValue;
+            Debug.Log("ID : " +_selectedIdx);
             utglEvt.transform.FindChild("Highlight").gameObject.SetActive(true);
             _jd = utglEvt.GetComponent<Tag>().ObjectValue as JobDestination;
         }
@@ -182,28 +181,26 @@ public class JobDestinationUI : MonoBehaviour
     public void OnTakeJob()
     {
         gameObject.SetActive(false);
-        UIToggle tggl = UIToggle.current;
 
-        _jd = _job.GetDestinationID(_id_);
+        _jd = _job.GetDestinationID(_selectedIdx);
         _job.DestinationCompany = _jd.Name;
         _job.DestinationCompanyIcon = FindSpriteName(_jd.Name);
 
 
-        var rdID = _id_;
+        var rdID = _selectedIdx;
         Debug.Log("RD: " + rdID);
-        Vector2 getDes = SheetPathManager._instance.DestinationCells[rdID];
-        while (getDes == Vector2.zero)
+        Vector2 destinationCell = SheetPathManager._instance.DestinationCells[rdID];
+        while (destinationCell == Vector2.zero)
         {
             rdID++;
-            getDes = SheetPathManager._instance.DestinationCells[rdID];
+            destinationCell = SheetPathManager._instance.DestinationCells[rdID];
         }
         
-        string newDes = getDes.x + "_" + getDes.y;
-        _job.Destination = newDes.ToString();
+        _job.Destination = destinationCell.x + "_" + destinationCell.y;
         _cgm.OnTakeJobDestination(_job, _jd, _cc, _cb);
-        var numArray = LocalPlayer.Instance().Used_destion_i;
-        numArray.Add(JobDestination.Idx);
-        LocalPlayer.Instance().Used_destion_i = numArray;
+        var usedDestinations = LocalPlayer.Instance().UsedDestinations;
+        usedDestinations.Add(JobDestination.Idx);
+        LocalPlayer.Instance().UsedDestinations = usedDestinations;
 
         Debug.Log(_jd.Idx + " " + _job.Destination + " " + _jd + " " + _cc + " " + _cb);
         VehicleInputManager vim = _cgm.VIM;

@@ -16,7 +16,7 @@ public class PerformanceStats : MonoBehaviour {
     public bool ShowStats;
 	public UILabel StatsLabel;
 
-	private UILabel _help;
+	private UILabel _statsLabel;
 
 	#region Public Methods
 
@@ -38,7 +38,7 @@ public class PerformanceStats : MonoBehaviour {
 		_startTime = Time.realtimeSinceStartup;
 		_startFrames = Time.frameCount;
 
-		_help = StatsLabel;
+		_statsLabel = StatsLabel;
 	}
 
 	private void Update() {
@@ -65,9 +65,9 @@ public class PerformanceStats : MonoBehaviour {
             
 
 				if (ShowStats) {
-			        _help.text = "CTS " + CTSGlobals.VERSION + "\nFPS " + _fps + " | " + _lowfps + " | " + _highfps;
+			        _statsLabel.text = "CTS " + CTSGlobals.VERSION + "\nFPS " + _fps + " | " + _lowfps + " | " + _highfps;
 				} else {
-					_help.text = "CTS " + CTSGlobals.VERSION;
+					_statsLabel.text = "CTS " + CTSGlobals.VERSION;
 				}
 			}
 		}
