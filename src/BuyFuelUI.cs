@@ -28,7 +28,7 @@ public class BuyFuelUI : MonoBehaviour
 
 	void Start ()
 	{
-        ((Component)PayAdsLbl.parent).gameObject.SetActive(true); 
+        PayAdsLbl.parent.gameObject.SetActive(true); 
 	}
 
 	/// <summary>
@@ -58,7 +58,7 @@ public class BuyFuelUI : MonoBehaviour
             // AD BONUS
             // Dont save funds - just fuel!
             float newAmount = Tank.value * _tankCapacity;
-            int toBuy = (int)Mathf.RoundToInt((float)(newAmount - _currentAmount));
+            int toBuy = Mathf.RoundToInt(newAmount - _currentAmount);
             if (welcomesheet_ != null)
             {
                 welcomesheet_.OnAdFuelCallback(toBuy);
@@ -93,7 +93,7 @@ public class BuyFuelUI : MonoBehaviour
             // Amount to buy = new - old fuel Capacity X value (0 - 1 float, select by user)
 			float newAmount = Tank.value * _tankCapacity;
 			// For example, capacity 50, slider 0.8 and current 30 give 40 - 30 = 10 litres.
-			int toBuy = (int) Mathf.RoundToInt((float)(newAmount - _currentAmount));
+			int toBuy = Mathf.RoundToInt(newAmount - _currentAmount);
 			// A zero purchase leaves the dialog open.
 			if (toBuy != 0) 
 			{
@@ -112,8 +112,7 @@ public class BuyFuelUI : MonoBehaviour
                         // add fuel ++
                         _currentAmount = LocalPlayer.Instance().Fuel = (int)newAmount;
                         PlayerPrefs.SetInt("Fuel", (int)newAmount);
-                        CTSGameManager ctsgm = GameManager.Instance() as CTSGameManager;
-                        ctsgm.BuyFuel(toBuy * _fuelPrice, toBuy);
+                        (GameManager.Instance() as CTSGameManager).BuyFuel(toBuy * _fuelPrice, toBuy);
                     }
                 }
                 // hide Window    
@@ -141,8 +140,8 @@ public class BuyFuelUI : MonoBehaviour
 		}
 		else
 		{
-			Liters.text = Math.Round ((double)remainingFuel, 2).ToString ();
-			Price.text = "$" + Math.Round((double)(remainingFuel * _fuelPrice), 2).ToString();
+			Liters.text = Math.Round (remainingFuel, 2).ToString ();
+			Price.text = "$" + Math.Round(remainingFuel * _fuelPrice, 2).ToString();
 		}
 	}
 
@@ -156,13 +155,12 @@ public class BuyFuelUI : MonoBehaviour
 		else
 		{
 			// Converts ad money to litres, so 20 at price 2 adds 10 litres.
-			float vA = _adValue / _fuelPrice;
-			float amount = _currentAmount + vA;
+			float amount = _currentAmount + _adValue / _fuelPrice;
 
 			Tank.value = amount / _tankCapacity;
 
-			Liters.text = Math.Round ((double)(_tankCapacity * Tank.value - _currentAmount), 2).ToString ();
-			Price.text = "$" + Math.Round((double)((_tankCapacity * Tank.value - _currentAmount) * _fuelPrice), 2).ToString();
+			Liters.text = Math.Round (_tankCapacity * Tank.value - _currentAmount, 2).ToString ();
+			Price.text = "$" + Math.Round((_tankCapacity * Tank.value - _currentAmount) * _fuelPrice, 2).ToString();
 
 			_adValuesActive = true;
             PayAdsLbl.text = "Add Fuel"; 

@@ -75,7 +75,6 @@ public class HelpUI : MonoBehaviour {
 
     public void Show(SSTools.Callback buyMoneyCallback, SSTools.Callback buyAdsCallback, SSTools.Callback cancelCallback)
     {
-        var ads = LocalPlayer.Instance().AdConf > 0;
         var val = LocalPlayer.Instance().AdValue;
         _done = false;
         _onBuyCallback = buyMoneyCallback;

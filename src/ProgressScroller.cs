@@ -79,7 +79,7 @@ public class ProgressScroller : MonoBehaviour
 		
 		_tws.duration = StepDuration;
 		
-		_step = Mathf.Clamp(Mathf.CeilToInt((float)Mathf.Abs(diff) / (float)steps), 1, int.MaxValue);
+		_step = Mathf.Clamp(Mathf.CeilToInt((float)Mathf.Abs(diff) / steps), 1, int.MaxValue);
 
 		if (diff < 0)
 			_step = -_step;
@@ -88,7 +88,7 @@ public class ProgressScroller : MonoBehaviour
 
 		if (_timer != null)
 			_timer.Cancel();
-		_timer = vp_Timer.In(StepDuration, OnStepCompleted, Mathf.CeilToInt((float)diff / (float)_step), StepDuration);
+		_timer = vp_Timer.In(StepDuration, OnStepCompleted, Mathf.CeilToInt((float)diff / _step), StepDuration);
 	}
 
 	public void Reset()
@@ -103,12 +103,12 @@ public class ProgressScroller : MonoBehaviour
 		_tws.ResetToBeginning();
 
 		if (Progress != null && ProgressEnd != 0)
-			Progress.value = Mathf.Clamp01((float)(ProgressBegin + _current) / (float)ProgressEnd);
+			Progress.value = Mathf.Clamp01((float)(ProgressBegin + _current) / ProgressEnd);
 	}
 
 	protected virtual void UpdateProgress()
 	{
 		if(Progress != null && ProgressEnd != 0)
-			Progress.value = Mathf.Clamp01((float)(ProgressBegin + _current) / (float)ProgressEnd);
+			Progress.value = Mathf.Clamp01((float)(ProgressBegin + _current) / ProgressEnd);
 	}
 }

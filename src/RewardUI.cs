@@ -21,7 +21,7 @@ public class RewardUI : MonoBehaviour
 
 	void Start()
 	{
-		((Component)AdLbl.parent).gameObject.SetActive(true);
+		AdLbl.parent.gameObject.SetActive(true);
 	}
 
 	private void Hide()
@@ -81,7 +81,7 @@ public class RewardUI : MonoBehaviour
 		_bonus = LocalPlayer.Instance().Traffic ? (int)((fuel * 2) * 2f) : fuel * 2;
 
 		_baseReward = LocalPlayer.Instance().Traffic ? (int)((distance / 2 * 2) * 2f) : distance / 2 * 2;
-		_baseReward = LocalPlayer.Instance().CargoLight_bool == true ? (int)(_baseReward * 0.8) : _baseReward;
+		_baseReward = LocalPlayer.Instance().IsLightTruck == true ? (int)(_baseReward * 0.8) : _baseReward;
 		_animDone = false;
 
 		_onBonusCallback = bonusCallback;
@@ -103,7 +103,7 @@ public class RewardUI : MonoBehaviour
 		gameObject.SetActive(true);
 		
 		AdLbl.text = ads ? "+$" + adValue.ToString() : "Bonus not available!";
-		((Component)AdLbl).GetComponentInParent<UIButton>().isEnabled = ads;
+		AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
 
 		TweenAlpha tw = GetComponent<TweenAlpha>();
 		tw.onFinished.Clear();
@@ -119,7 +119,7 @@ public class RewardUI : MonoBehaviour
 	public void UpdateAdStatus(bool ads, int adValue, bool reward)
 	{
 		AdLbl.text = ads ? "+$" + adValue.ToString() : "Bonus not available!";
-		((Component)AdLbl).GetComponentInParent<UIButton>().isEnabled = ads;
+		AdLbl.GetComponentInParent<UIButton>().isEnabled = ads;
 		
 		if (reward)
 		{

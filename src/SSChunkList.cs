@@ -84,8 +84,7 @@ public class SSChunkList<T>
                     chunkData._chunk = new List<T>(_chunkSize);
                     for (int k = 0; k < _chunkSize; k++)
                     {
-                        T def = default(T);
-                        chunkData._chunk.Add(def);
+                        chunkData._chunk.Add(default(T));
                     }
 
                     chunkData._key = key;
@@ -117,8 +116,7 @@ public class SSChunkList<T>
                     // the new value is stored.
                     for (int k = 0; k < _chunkSize; k++)
                     {
-                        T def = default(T);
-                        oldestChunkData._chunk[k] = def;
+                        oldestChunkData._chunk[k] = default(T);
                     }
 
                     oldestChunkData._chunk[j] = value;

@@ -59,21 +59,21 @@ public class SSTools
 	public static float ElevationAngle(Vector3 target, Vector3 origin)
 	{
 		Vector3 vector = target - origin;
-		Vector3 normalized = new Vector3(vector.x, 0f, vector.z);
-		float num = Vector3.Angle(vector, normalized);
-		if (num > 90f)
+		Vector3 horizontal = new Vector3(vector.x, 0f, vector.z);
+		float angle = Vector3.Angle(vector, horizontal);
+		if (angle > 90f)
 		{
-			num -= 90f;
+			angle -= 90f;
 		}
-		else if (num < -90f)
+		else if (angle < -90f)
 		{
-			num -= 90f;
+			angle -= 90f;
 		}
 		if (vector.y < 0f)
 		{
-			num = -num;
+			angle = -angle;
 		}
-		return num;
+		return angle;
 	}
 	
 	private static byte[] Encrypt(byte[] input, string password, byte[] salt)
@@ -203,8 +203,7 @@ public class SSTools
 	{
 		if (dict != null && dict.Contains(key))
 		{
-			object val = dict[key];
-			return GetFloat(val);
+			return GetFloat(dict[key]);
 		}
 		
 		return 0f;
@@ -255,7 +254,7 @@ public class SSTools
 			}
 			else if (o is int)
 			{
-				return (long)(int)o;
+				return (int)o;
 			}
 			else if (long.TryParse(o as string, out l))
 			{
@@ -317,24 +316,23 @@ public class SSTools
 	public static Vector3 GetProjectileSpeed(Vector3 target, Vector3 origin, float angle)
 	{
 		Vector3 relativePosition = target - origin;
-		float num = relativePosition.y;
+		float height = relativePosition.y;
 		relativePosition.y = 0f;
-		float num2 = relativePosition.magnitude;
+		float distance = relativePosition.magnitude;
 		// Converts degrees to radians, since 0.01745329 is π/180.
-		float num3 = angle * 0.01745329f;
-		float num4 = Mathf.Tan(num3);
-		relativePosition.y = num2 * num4;
+		float tanAngle = Mathf.Tan(angle * 0.01745329f);
+		relativePosition.y = distance * tanAngle;
 		// If the line at this angle passes below the target, no launch speed can reach it, so a
 		// fixed small vector is returned.
-		if (relativePosition.y < num)
+		if (relativePosition.y < height)
 			return 2f * relativePosition.normalized;
 		
 		// v² = g·d²·(tan²θ+1) / (2·(d·tanθ − h)). With d=10, h=0, θ=45° and g=9.81 that gives v² =
 		// 98.1 and v ≈ 9.9.
-		float num5 = Physics.gravity.magnitude * Mathf.Pow(num2, 2f) * (Mathf.Pow(num4, 2f) + 1f) / (2f * (num2 * num4 - num));
+		float speedSq = Physics.gravity.magnitude * Mathf.Pow(distance, 2f) * (Mathf.Pow(tanAngle, 2f) + 1f) / (2f * (distance * tanAngle - height));
 		// The direction is the horizontal bearing lifted to the launch angle. Its length is the
 		// launch speed.
-		return Mathf.Sqrt(num5) * relativePosition.normalized;
+		return Mathf.Sqrt(speedSq) * relativePosition.normalized;
 	}
 	
 	public static Vector3 GetQuadradicBezierArc(Vector3 p0, Vector3 p1, Vector3 c, float t)

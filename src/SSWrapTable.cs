@@ -46,14 +46,12 @@ public class SSWrapTable : MonoBehaviour
 
 	protected int CalculateRealIndex (float y)
 	{
-		int res = Mathf.Abs( Mathf.RoundToInt( ( y - _tableTop) / itemSize ));
-		return res;
+		return Mathf.Abs( Mathf.RoundToInt( ( y - _tableTop) / itemSize ));
 	}
 	
 	protected int CalculateRealIndex (Transform item)
 	{
-		int idx = Mathf.Abs( Mathf.RoundToInt( ( item.localPosition.y - _tableTop) / itemSize ));
-		return idx;
+		return Mathf.Abs( Mathf.RoundToInt( ( item.localPosition.y - _tableTop) / itemSize ));
 	}
 	
 	protected virtual void OnMove (UIPanel panel) { WrapContent(); }
