@@ -54,9 +54,9 @@ public class IWCargoCenter : IWAsset {
     }
 
     public override void DeSerializeCustom(object custom) {
-        IDictionary castom = custom as IDictionary;
-        if(castom!=null && castom.Contains("CargoCenter")) {
-            IList cc = castom["CargoCenter"] as IList;
+        IDictionary customData = custom as IDictionary;
+        if(customData!=null && customData.Contains("CargoCenter")) {
+            IList cc = customData["CargoCenter"] as IList;
             Name = cc[1] as string;
             RegularTruck = Convert.ToInt32(cc[2])==1;
             AvailableTrailers = (TrailerType)Convert.ToInt32(cc[3]);
@@ -67,7 +67,7 @@ public class IWCargoCenter : IWAsset {
             if(_cgm==null) _cgm = GameManager.Instance() as CTSGameManager;
 
             if(_cgm!=null) {
-                IList jobs = castom["jobs"] as IList;
+                IList jobs = customData["jobs"] as IList;
                 _cgm.OnCargoCenterLoaded(this,jobs);
             }
         }
@@ -118,8 +118,7 @@ public class IWCargoCenter : IWAsset {
                             Material[] m = lt.CargoRenderer.sharedMaterials;
                             m[lt.MaterialSlot] = c.TrailerMaterial;
                             lt.CargoRenderer.sharedMaterials = m;
-                            string[] name = c.TrailerMaterial.name.Split('_');
-                            job.Name = name[1];
+                            job.Name = c.TrailerMaterial.name.Split('_')[1];
                         }
 
                         lt.Transf.parent = Transf;
@@ -153,8 +152,7 @@ public class IWCargoCenter : IWAsset {
                                     Material[] m = tr.Renderer.sharedMaterials;
                                     m[c.TrailerMaterialSlot] = c.TrailerMaterial;
                                     tr.Renderer.sharedMaterials = m;
-                                    string[] name = c.TrailerMaterial.name.Split('_');
-                                    job.Name = name[1];
+                                    job.Name = c.TrailerMaterial.name.Split('_')[1];
                                 }
                             }
 

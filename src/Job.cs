@@ -48,14 +48,14 @@ public class Job
     /// <summary>
     /// Any nonzero _lightT marks a light-truck job.
     /// </summary>
-    public Job(int _id, int _cargoid , string _name , int _weight , int _lightT, int trialer, int cargoType)
+    public Job(int _id, int _cargoid , string _name , int _weight , int _lightT, int trailer, int cargoType)
     {
         this._id = _id;
         this._cargoid = _cargoid;
         this._name = _name;
         this._weight = _weight;
         this._lightTruck = (_lightT != 0);
-        this._trailer = trialer;
+        this._trailer = trailer;
         this._cargotype = cargoType;
     }
 
