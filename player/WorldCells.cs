@@ -15,7 +15,7 @@ namespace Player
 		// Cell prefab ids as the map names them.
 		const int Straight = 2, CurveNE = 3, CurveNW = 4, CurveSE = 5, CurveSW = 6, Junction = 10, Roundabout = 11,
 			Overpass = 12, CargoCell = 20, FuelCell = 21;
-		// Asset prefab ids; 204 is a cargo centre whose name DebugCellData files under destination 0 and up.
+		// Asset prefab ids; 204 is a cargo centre whose name FillDestinationNames files under destination 0 and up.
 		const int House = 100, CargoCenter = 204, FuelStation = 300;
 		// The layer of the roads, which Help and the truck's spawn cast down onto (mask 4096).
 		const int RoadLayer = 12;
@@ -174,7 +174,7 @@ namespace Player
 			return Engine.MakePrefab(Make.Add<UITexture>("MinimapTile", null).gameObject);
 		}
 
-		// Cell of each of the 54 destinations, in the order DebugCellData names them; zero where the map has none.
+		// Cell of each of the 54 destinations, in the order FillDestinationNames names them; zero where the map has none.
 		public static List<Vector2> Destinations()
 		{
 			List<Vector2> des = new List<Vector2>(new Vector2[54]);

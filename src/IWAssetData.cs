@@ -37,7 +37,7 @@ public class IWAssetData {
         }
 
         IWAssetData a = obj as IWAssetData;
-        if ((object)a == null)
+        if (a == null)
         {
             return false;
         }

@@ -228,7 +228,7 @@ public class IWCell:MonoBehaviour {
     _x=x;
     _y=y;
     _altitude=altitude;
-    Vector3 v = new Vector3((_y-oy)*108.0f,_altitude*1.0f,(_x-ox)*108.0f);
+    Vector3 v = new Vector3((_y-oy)*108.0f,_altitude,(_x-ox)*108.0f);
     this.Transf.position=v;
     _spwnassetTime = Time.time + 0.5f;
   }
@@ -320,7 +320,7 @@ public class IWCell:MonoBehaviour {
   }
 
   public void ResetOrigin(int x, int y) {
-    Vector3 v = new Vector3((_y-y)*108.0f,_altitude*1.0f,(_x-x)*108.0f);
+    Vector3 v = new Vector3((_y-y)*108.0f,_altitude,(_x-x)*108.0f);
     this.Transf.position=v;
   }
 

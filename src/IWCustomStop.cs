@@ -19,8 +19,7 @@ public class IWCustomStop : IWAsset
 		IList l = custom as IList;
 		if (l != null)
 		{
-			int value = Convert.ToInt32(l[0]);
-			OppositeSide = value != 0;
+			OppositeSide = Convert.ToInt32(l[0]) != 0;
 		}
 	}
 }

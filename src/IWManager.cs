@@ -363,8 +363,8 @@ public class IWManager : MonoBehaviour {
 		
 		SetWorldOrigin( cellX, cellY );
 		
-		IWCell temp = GetCell( cellX, cellY, cd.altitude, -1, IWDirection.IWEast, null);
-		temp.GetAllTrafficEntries(_roadData, _roadDataCache);
+		IWCell spawnCell = GetCell( cellX, cellY, cd.altitude, -1, IWDirection.IWEast, null);
+		spawnCell.GetAllTrafficEntries(_roadData, _roadDataCache);
 		
 		TrafficWaypoint wp = null;
 		
@@ -387,24 +387,24 @@ public class IWManager : MonoBehaviour {
 		
 		if (wp.Destinations.Length > 0)
 		{
-			temp.GetAllTrafficExits(_roadData, _roadDataCache);
+			spawnCell.GetAllTrafficExits(_roadData, _roadDataCache);
 			
-			TrafficWaypoint exitday = wp.Destinations[0];
+			TrafficWaypoint nextWaypoint = wp.Destinations[0];
 			
-			bool notwp = false;
+			bool nextIsExit = false;
 			
 			foreach (IWRoadData rd in _roadData)
 			{
-				if (rd.waypoint == exitday)
+				if (rd.waypoint == nextWaypoint)
 				{
-					notwp = true;
+					nextIsExit = true;
 					break;	
 				}
 			}
 			
-			if (!notwp)
+			if (!nextIsExit)
 			{
-				wp = exitday;	
+				wp = nextWaypoint;	
 			}
 		}
 		
@@ -514,10 +514,6 @@ public class IWManager : MonoBehaviour {
 	
 	public IWRouteData[] FindDestinationRoute( IWCell srccell, TrafficWaypoint wp, IWDestinationType desttype, int count, SSTools.IsCallbackArg customCheck )
 	{
-		TrafficWaypoint sourcewp = wp;
-		int cellX = srccell.X;
-		int cellY = srccell.Y;
-		
 		_pathPool.Clear();
 		_pathVisited.Clear();
 		_pathVisited.Add( srccell.GetKey(), true );
@@ -1036,7 +1032,7 @@ public class IWManager : MonoBehaviour {
 	
 	private IWRouteData GetNextRouteCell(  IWRouteData rd, IWCell c )
 	{
-		BetterList<IWRouteData> pd = new BetterList<IWRouteData>();
+		BetterList<IWRouteData> candidates = new BetterList<IWRouteData>();
 		
 		TrafficWaypoint[] wps = null;
 		
@@ -1062,38 +1058,34 @@ public class IWManager : MonoBehaviour {
 		
 		if (c.IsExit(IWDirection.IWNorth) && rd.entry!=IWDirection.IWNorth && IsExitAvailable( wps, c.TrafficNorthExits, c.Transf ) )
 		{
-			IWRouteData it = GetRouteData( rd.x, rd.y+1, IWDirection.IWSouth );
-			pd.Add(it);
+			candidates.Add(GetRouteData( rd.x, rd.y+1, IWDirection.IWSouth ));
 		}
 		
 		if (c.IsExit(IWDirection.IWSouth) && rd.entry!=IWDirection.IWSouth && IsExitAvailable( wps, c.TrafficSouthExits, c.Transf ) )
 		{
-			IWRouteData it = GetRouteData(rd.x, rd.y-1, IWDirection.IWNorth );
-			pd.Add(it);
+			candidates.Add(GetRouteData(rd.x, rd.y-1, IWDirection.IWNorth ));
 		}
 		
 		if (c.IsExit(IWDirection.IWWest) && rd.entry!=IWDirection.IWWest && IsExitAvailable( wps, c.TrafficWestExits, c.Transf ) )
 		{
-			IWRouteData it = GetRouteData(rd.x+1, rd.y, IWDirection.IWEast);
-			pd.Add(it);
+			candidates.Add(GetRouteData(rd.x+1, rd.y, IWDirection.IWEast));
 		}
 		
 		if (c.IsExit(IWDirection.IWEast) && rd.entry!=IWDirection.IWEast && IsExitAvailable( wps, c.TrafficEastExits, c.Transf ) )
 		{
-			IWRouteData it = GetRouteData(rd.x-1, rd.y, IWDirection.IWWest);
-			pd.Add(it);
+			candidates.Add(GetRouteData(rd.x-1, rd.y, IWDirection.IWWest));
 		}
 		
-		pd.Sort(delegate(IWRouteData x, IWRouteData y) {
+		candidates.Sort(delegate(IWRouteData x, IWRouteData y) {
 			return x.visitcount-y.visitcount;
 		});
 		
-		int val = pd[0].visitcount;
+		int val = candidates[0].visitcount;
 		int n = 1;
 		
-		for (int i = 1; i<pd.size; i++)
+		for (int i = 1; i<candidates.size; i++)
 		{
-			if (pd[i].visitcount>val)
+			if (candidates[i].visitcount>val)
 			{
 				break;
 			}
@@ -1105,7 +1097,7 @@ public class IWManager : MonoBehaviour {
 		
 		if (_prefs.Count > 0)
 		{
-			foreach (IWRouteData r in pd)
+			foreach (IWRouteData r in candidates)
 			{
 				if (_prefs.ContainsKey(r.key))
 				{
@@ -1118,7 +1110,7 @@ public class IWManager : MonoBehaviour {
 		
 		if (result == null)
 		{
-			result = pd[UnityEngine.Random.Range(0, n)];
+			result = candidates[UnityEngine.Random.Range(0, n)];
 		}
 		
 		if (result.entry == IWDirection.IWEast)
@@ -1167,65 +1159,61 @@ public class IWManager : MonoBehaviour {
 			if (c.IsExit(IWDirection.IWNorth)) {
 				int length = SSTools.GetArrayLength(c.TrafficNorthEntries);
 				if (!_line2entry.ContainsKey(length)) {
-					Dictionary<IWDirection,List<int>> temp = new Dictionary<IWDirection,List<int>>();
-					temp.Add(IWDirection.IWNorth, new List<int>());
-					temp.Add(IWDirection.IWSouth, new List<int>());
-					temp.Add(IWDirection.IWWest, new List<int>());
-					temp.Add(IWDirection.IWEast, new List<int>());
+					Dictionary<IWDirection,List<int>> byEntry = new Dictionary<IWDirection,List<int>>();
+					byEntry.Add(IWDirection.IWNorth, new List<int>());
+					byEntry.Add(IWDirection.IWSouth, new List<int>());
+					byEntry.Add(IWDirection.IWWest, new List<int>());
+					byEntry.Add(IWDirection.IWEast, new List<int>());
 					
-					_line2entry.Add( length, temp );
+					_line2entry.Add( length, byEntry );
 				}
 				
-				Dictionary<IWDirection,List<int>> e2n = _line2entry[length];
-				e2n[IWDirection.IWNorth].Add( c.PrefabId );
+				_line2entry[length][IWDirection.IWNorth].Add( c.PrefabId );
 			}			
 			
 			if (c.IsExit(IWDirection.IWSouth)) {
 				int length = SSTools.GetArrayLength(c.TrafficSouthEntries);
 				if (!_line2entry.ContainsKey(length)) {
-					Dictionary<IWDirection,List<int>> temp = new Dictionary<IWDirection,List<int>>();
-					temp.Add(IWDirection.IWNorth, new List<int>());
-					temp.Add(IWDirection.IWSouth, new List<int>());
-					temp.Add(IWDirection.IWWest, new List<int>());
-					temp.Add(IWDirection.IWEast, new List<int>());
+					Dictionary<IWDirection,List<int>> byEntry = new Dictionary<IWDirection,List<int>>();
+					byEntry.Add(IWDirection.IWNorth, new List<int>());
+					byEntry.Add(IWDirection.IWSouth, new List<int>());
+					byEntry.Add(IWDirection.IWWest, new List<int>());
+					byEntry.Add(IWDirection.IWEast, new List<int>());
 					
-					_line2entry.Add( length, temp );
+					_line2entry.Add( length, byEntry );
 				}
 				
-				Dictionary<IWDirection,List<int>> e2n = _line2entry[length];
-				e2n[IWDirection.IWSouth].Add( c.PrefabId );
+				_line2entry[length][IWDirection.IWSouth].Add( c.PrefabId );
 			}
 			
 			if (c.IsExit(IWDirection.IWWest)) {
 				int length = SSTools.GetArrayLength(c.TrafficWestEntries);
 				if (!_line2entry.ContainsKey(length)) {
-					Dictionary<IWDirection,List<int>> temp = new Dictionary<IWDirection,List<int>>();
-					temp.Add(IWDirection.IWNorth, new List<int>());
-					temp.Add(IWDirection.IWSouth, new List<int>());
-					temp.Add(IWDirection.IWWest, new List<int>());
-					temp.Add(IWDirection.IWEast, new List<int>());
+					Dictionary<IWDirection,List<int>> byEntry = new Dictionary<IWDirection,List<int>>();
+					byEntry.Add(IWDirection.IWNorth, new List<int>());
+					byEntry.Add(IWDirection.IWSouth, new List<int>());
+					byEntry.Add(IWDirection.IWWest, new List<int>());
+					byEntry.Add(IWDirection.IWEast, new List<int>());
 					
-					_line2entry.Add( length, temp );
+					_line2entry.Add( length, byEntry );
 				}
 				
-				Dictionary<IWDirection,List<int>> e2n = _line2entry[length];
-				e2n[IWDirection.IWWest].Add( c.PrefabId );
+				_line2entry[length][IWDirection.IWWest].Add( c.PrefabId );
 			}			
 			
 			if (c.IsExit(IWDirection.IWEast)) {
 				int length = SSTools.GetArrayLength(c.TrafficEastEntries);
 				if (!_line2entry.ContainsKey(length)) {
-					Dictionary<IWDirection,List<int>> temp = new Dictionary<IWDirection,List<int>>();
-					temp.Add(IWDirection.IWNorth, new List<int>());
-					temp.Add(IWDirection.IWSouth, new List<int>());
-					temp.Add(IWDirection.IWWest, new List<int>());
-					temp.Add(IWDirection.IWEast, new List<int>());
+					Dictionary<IWDirection,List<int>> byEntry = new Dictionary<IWDirection,List<int>>();
+					byEntry.Add(IWDirection.IWNorth, new List<int>());
+					byEntry.Add(IWDirection.IWSouth, new List<int>());
+					byEntry.Add(IWDirection.IWWest, new List<int>());
+					byEntry.Add(IWDirection.IWEast, new List<int>());
 					
-					_line2entry.Add( length, temp );
+					_line2entry.Add( length, byEntry );
 				}
 				
-				Dictionary<IWDirection,List<int>> e2n = _line2entry[length];
-				e2n[IWDirection.IWEast].Add( c.PrefabId );
+				_line2entry[length][IWDirection.IWEast].Add( c.PrefabId );
 			}			
 		}
 	}
@@ -1343,11 +1331,9 @@ public class IWManager : MonoBehaviour {
 						return false;	
 					}
 					
-					bool ret = _IsExitAvailable(o, exit, parent);
-					
-					if (ret)
+					if (_IsExitAvailable(o, exit, parent))
 					{
-						return ret;	
+						return true;	
 					}
 				}
 			}
@@ -1389,18 +1375,18 @@ public class IWManager : MonoBehaviour {
 			IDictionary cd = cells[key] as IDictionary;
 			string k = sublvl!=null?sublvl.GetKey(key):key;
 			
-			IWCellData temp = null;
+			IWCellData cellData = null;
 			
 			if (_cells.ContainsKey(k))
 			{
-				temp = _cells[k];	
+				cellData = _cells[k];	
 			} else {
-				temp = new IWCellData(0, null);
-				_cells.Add( k, temp );
+				cellData = new IWCellData(0, null);
+				_cells.Add( k, cellData );
 			}
 			
-			temp.sublevel = sublvl;
-			temp.Data = cd;
+			cellData.sublevel = sublvl;
+			cellData.Data = cd;
 		}
 	}
 	
@@ -1416,8 +1402,7 @@ public class IWManager : MonoBehaviour {
 			
 			IDictionary<string, object> data = MiniJSONSS.Json.Deserialize( a.text ) as IDictionary<string, object>;
 			
-			IDictionary cdata = data["Cells"] as IDictionary;
-			LoadCells( cdata, null );
+			LoadCells( data["Cells"] as IDictionary, null );
 			
 			if(data.ContainsKey("version"))
 			{
@@ -1426,18 +1411,16 @@ public class IWManager : MonoBehaviour {
 			
 			if (data.ContainsKey("SubLevels"))
 			{
-				var seps = new char[]{'/','\\'};
-				string p = SavePath.Substring( 0, SavePath.LastIndexOfAny( seps )+1);
 				IList sublvls = data["SubLevels"] as IList;
 				
-				List<IWSubLevel> temp = new List<IWSubLevel>();
+				List<IWSubLevel> subLevels = new List<IWSubLevel>();
 				
 				foreach (var o in sublvls)
 				{
 					IDictionary d = o as IDictionary;
 					
 					IWSubLevel s = new IWSubLevel(d);
-					temp.Add(s);
+					subLevels.Add(s);
 					
 					a = Resources.Load(s.Name.Substring(0, s.Name.LastIndexOf("."))) as TextAsset;
 					data = MiniJSONSS.Json.Deserialize( a.text ) as IDictionary<string, object>;
@@ -1446,19 +1429,19 @@ public class IWManager : MonoBehaviour {
 					LoadCells(data["Cells"] as IDictionary, s);
 				}
 				
-				SubLevels = temp.ToArray();
+				SubLevels = subLevels.ToArray();
 			}	
 			
-			BetterList<IWAssetData> temp2 = new BetterList<IWAssetData>();
+			BetterList<IWAssetData> cellAssets = new BetterList<IWAssetData>();
 			
 			foreach (string k in _cells.Keys)
 			{
 				IWCellData cd = _cells[k];
 				
-				temp2.Clear();
+				cellAssets.Clear();
 				foreach (IWAssetData id in cd.assets)
 				{
-					temp2.Add(id);
+					cellAssets.Add(id);
 				}
 	 			
 				if (!string.IsNullOrEmpty(cd.assetlink))
@@ -1470,7 +1453,7 @@ public class IWManager : MonoBehaviour {
 					{
 						bool exists = false;
 						
-						foreach (IWAssetData tid in temp2)
+						foreach (IWAssetData tid in cellAssets)
 						{
 							if (id.idx == tid.idx)
 							{
@@ -1488,7 +1471,7 @@ public class IWManager : MonoBehaviour {
 				}
 			}
 			
-			DebugCellData();
+			FillDestinationNames();
 			
 			if (IWMinimap.Instance == null && !string.IsNullOrEmpty(SpawnCell))
 			{
@@ -1499,7 +1482,7 @@ public class IWManager : MonoBehaviour {
 		
 	
 	
-	public void DebugCellData()
+	public void FillDestinationNames()
 	{
 		int adsIdx = 0;
 		int ads1Idx = 21;
@@ -1936,33 +1919,33 @@ public class IWManager : MonoBehaviour {
 		return ret;
 	}
 	
-	public static bool GetCellEntry( IWCell cell, TrafficWaypoint wp, out IWDirection exit)
+	public static bool GetCellEntry( IWCell cell, TrafficWaypoint wp, out IWDirection entry)
 	{
 		if (cell.IsExit(IWDirection.IWNorth) && cell.IsNorthEntry(wp))
 		{
-			exit = IWDirection.IWNorth;
+			entry = IWDirection.IWNorth;
 			return true;
 		}
 		
 		if (cell.IsExit(IWDirection.IWSouth) && cell.IsSouthEntry(wp))
 		{
-			exit = IWDirection.IWSouth;
+			entry = IWDirection.IWSouth;
 			return true;
 		}
 		
 		if (cell.IsExit(IWDirection.IWEast) && cell.IsEastEntry(wp))
 		{
-			exit = IWDirection.IWEast;
+			entry = IWDirection.IWEast;
 			return true;
 		}
 		
 		if (cell.IsExit(IWDirection.IWWest) && cell.IsWestEntry(wp))
 		{
-			exit = IWDirection.IWWest;
+			entry = IWDirection.IWWest;
 			return true;
 		}
 		
-		exit = (IWDirection)0;
+		entry = (IWDirection)0;
 		return false;
 	}
 	
@@ -1991,8 +1974,7 @@ public class IWManager : MonoBehaviour {
 	
 	private int GetEntryCell( int lines, IWDirection entry, uint i )
 	{
-		Dictionary<IWDirection,List<int>> e2n = _line2entry[lines];
-		List<int> l = e2n[entry];
+		List<int> l = _line2entry[lines][entry];
 		return l[(int)(i%l.Count)];
 	}
 	
@@ -2004,19 +1986,19 @@ public class IWManager : MonoBehaviour {
 			
 		int cellType = 0;
 
-		IWCellData temp = null;
+		IWCellData cellData = null;
 		
 		if (_cells.ContainsKey( cellkey ))
 		{
-			temp = _cells[cellkey];
+			cellData = _cells[cellkey];
 			
-			if (temp.cell!=null)
+			if (cellData.cell!=null)
 			{
-				return temp.cell;	
+				return cellData.cell;	
 			}
 		} else {
-			temp = new IWCellData( GetEntryCell(lines, entry, ct), null );
-			_cells.Add( cellkey, temp );
+			cellData = new IWCellData( GetEntryCell(lines, entry, ct), null );
+			_cells.Add( cellkey, cellData );
 		}
 			cellType = _cells[cellkey].prefabid;
 			
@@ -2033,20 +2015,20 @@ public class IWManager : MonoBehaviour {
 		} 
 		
 		IWCell ret = cellList[cellList.Count-1];
-		altitude = temp.altitude;
-			ret.Initialize(x, y, _worldX, _worldY, altitude, ct, temp);
+		altitude = cellData.altitude;
+			ret.Initialize(x, y, _worldX, _worldY, altitude, ct, cellData);
 			ret.name = cellkey;
-			ret.EnableDestinations = temp.destinations;
+			ret.EnableDestinations = cellData.destinations;
 			
 		ret.gameObject.SetActive(true);
 		cellList.RemoveAt(cellList.Count-1);
 		_cells[cellkey].cell = ret;
 		
-		SpawnCellAssets(ret, temp);
+		SpawnCellAssets(ret, cellData);
 
 		if (NPCCap > 0 || _npcCache.size > 0 )
 		{
-			SpawnCellNPCs( ret, temp );
+			SpawnCellNPCs( ret, cellData );
 		}
 
 		_visibleCells.Add( ret );

@@ -103,8 +103,7 @@ public class IWMinimap : MonoBehaviour
             if (_done) {
                 IWPlayer player = IWPlayer.Instance;
                 if (player != null) {
-                    Vector3 pos = player.Transf.position;
-                    Vector3 postex = new Vector3((float)pos.z * Size / 108f, -player.Transf.position.x * Size / 108f, 0);
+                    Vector3 postex = new Vector3(player.Transf.position.z * Size / 108f, -player.Transf.position.x * Size / 108f, 0);
                     foreach (IWMinimapCellData mcd in _minimapCells) {
                         mcd.MinimapCell.localPosition = mcd.BasePos + postex;
                     }
@@ -203,14 +202,14 @@ public class IWMinimap : MonoBehaviour
                     _txs.Add(texkey, txdata);
                 }
                 if (_txs[texkey].cache == false) {
-                    IWCellData cell = _iw.Cells[key];
-                    IWCell cell2 = _iw.GetCell(x, y, cell.altitude, -1, IWDirection.IWEast, null);
-                    _cam.transform.parent = cell2.Transf;
+                    IWCellData cellData = _iw.Cells[key];
+                    IWCell cell = _iw.GetCell(x, y, cellData.altitude, -1, IWDirection.IWEast, null);
+                    _cam.transform.parent = cell.Transf;
                     _cam.transform.localPosition = new Vector3(0, 100, 0);
                     yield return new WaitForEndOfFrame();
                     RenderMapCell(_txs[texkey].tex, ax, ay);
                     _cam.transform.parent = null;
-                    _iw.ReleaseCell(cell2);
+                    _iw.ReleaseCell(cell);
                 }
             }
 
@@ -219,8 +218,7 @@ public class IWMinimap : MonoBehaviour
             foreach (string key in _txs.Keys) {
                 IWMinimapTextureData txdata = _txs[key];
                 if (!txdata.cache) {
-                    byte[] cache = txdata.tex.EncodeToPNG();
-                    UnifiedIO.File.WriteBytes(txdata.path, cache);
+                    UnifiedIO.File.WriteBytes(txdata.path, txdata.tex.EncodeToPNG());
                     DestroyImmediate(txdata.tex);
                     txdata.tex = null;
                 }
@@ -232,7 +230,7 @@ public class IWMinimap : MonoBehaviour
                 int ox = _maxx * Size + Size / 2;
                 int oy = _miny * Size - Size / 2;
 
-                GameObject go = (GameObject)Instantiate(MinimapCellPrefab) as GameObject;
+                GameObject go = (GameObject)Instantiate(MinimapCellPrefab);
                 UITexture uitex = go.GetComponent<UITexture>();
                 go.transform.parent = MinimapParent;
                 go.transform.localPosition = new Vector3(tx * MapTexSize - ox, ty * MapTexSize + oy, 0);

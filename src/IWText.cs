@@ -67,8 +67,7 @@ public class IWText : IWAsset
 
         Scale = (float) System.Convert.ToDouble( l[3]);        
 
-        Vector3 v = _scale * Scale;
-        Transf.localScale = v;
+        Transf.localScale = _scale * Scale;
 
         // Rendering is deferred to Update because the text manager serves one request at a time.
         _update = true;       

@@ -50,21 +50,21 @@ public class IWTextManager : MonoBehaviour
         // The material's Texture2D is reused once the renderer shows that material, as when a sign is
         // drawn again; otherwise, as for a copy still holding its base material's texture, a 256x64
         // texture is created.
-        Texture2D tempTexture = r.sharedMaterial == mat ? mat.mainTexture as Texture2D : null;
+        Texture2D texture = r.sharedMaterial == mat ? mat.mainTexture as Texture2D : null;
 
-        if ( tempTexture == null)
+        if ( texture == null)
         {
-            tempTexture = new Texture2D( 256, 64, TextureFormat.ARGB32, false);
+            texture = new Texture2D( 256, 64, TextureFormat.ARGB32, false);
         }
 
-        tempTexture.ReadPixels( new Rect( 0, 0, 256, 64), 0, 0);
-        tempTexture.Apply();
+        texture.ReadPixels( new Rect( 0, 0, 256, 64), 0, 0);
+        texture.Apply();
         // The active target and the camera target are cleared before the temporary texture is
         // released.
         RenderTexture.active = null;
         TextCamera.targetTexture = null;
         RenderTexture.ReleaseTemporary( rend);
-        mat.mainTexture = tempTexture;
+        mat.mainTexture = texture;
 
         r.material = mat;
 
