@@ -63,37 +63,35 @@ public class CTSGameManager : CarGameManager
     {
         List<Job> jobList = new List<Job>();
 
-        string[] params_c = { "Christmas Goods", "Divtek", "OLED TV's" };
-        int[] rewards_c = { 5000, 4500, 3500 };
-        int[] rewards_c1 = { 1000, 1500, 2000 };
-        int[] params_des = {
+        string[] names = { "Christmas Goods", "Divtek", "OLED TV's" };
+        int[] weights = { 5000, 4500, 3500 };
+        int[] lightTruckWeights = { 1000, 1500, 2000 };
+        int[] cargoIds = {
             4,  5,  20, 21, 22, 23,
             24, 26, 31, 25, 30, 41, 42, 41
                            };
 
-        int middle_key = UnityEngine.Random.Range(0, num - 1);
+        int fixedJobIndex = UnityEngine.Random.Range(0, num - 1);
 
         for (int i = 0; i < num - 1; i++)
         {
-            if (i != middle_key)
+            if (i != fixedJobIndex)
             {
                 int _key = 3314145 + num;
-                int _des = params_des[UnityEngine.Random.Range(0, params_des.Length)];
-                string _name = params_c[UnityEngine.Random.Range(0, params_c.Length)];
-                int _reward = LocalPlayer.Instance().IsLightTruck ? rewards_c1[UnityEngine.Random.Range(0, rewards_c.Length)] : rewards_c[UnityEngine.Random.Range(0, rewards_c.Length)];
+                int _cargoId = cargoIds[UnityEngine.Random.Range(0, cargoIds.Length)];
+                string _name = names[UnityEngine.Random.Range(0, names.Length)];
+                int _weight = LocalPlayer.Instance().IsLightTruck ? lightTruckWeights[UnityEngine.Random.Range(0, weights.Length)] : weights[UnityEngine.Random.Range(0, weights.Length)];
 
                 int _light = GameData.GetVehicle(Local.VehicleID).LightTruck ? 1 : 0;
 
-                int _param = 2;
-                int _type = 64;
+                int _trailer = 2;
+                int _cargoType = 64;
 
-                Job one_job = new Job(_key, _des, _name, _reward, _light, _param, _type);
-                jobList.Add(one_job);
+                jobList.Add(new Job(_key, _cargoId, _name, _weight, _light, _trailer, _cargoType));
             }
             else
             {
-                Job middle_job = new Job(0, 5, "Divtek", 1500, 0, 2, 64);
-                jobList.Add(middle_job);
+                jobList.Add(new Job(0, 5, "Divtek", 1500, 0, 2, 64));
             }
         }
 
@@ -105,21 +103,16 @@ public class CTSGameManager : CarGameManager
 
         List<Job> jobList = new List<Job>();
 
-        Job sampleJob = new Job(331451, 23, "Christmas Goods", 5000, 1, 2, 64);
-        jobList.Add(sampleJob);
+        jobList.Add(new Job(331451, 23, "Christmas Goods", 5000, 1, 2, 64));
 
-        Job sampleJob1 = new Job(331450, 24, "Christmas Goods", 5000, 1, 4, 64);
-        jobList.Add(sampleJob1);
+        jobList.Add(new Job(331450, 24, "Christmas Goods", 5000, 1, 4, 64));
 
 
-        Job sampleJob2 = new Job(331449, 25, "Divtek", 1500, 1, 8, 64);
-        jobList.Add(sampleJob2);
+        jobList.Add(new Job(331449, 25, "Divtek", 1500, 1, 8, 64));
 
-        Job sampleJob3 = new Job(331448, 26, "Divtek", 1500, 0, 9, 64);
-        jobList.Add(sampleJob3);
+        jobList.Add(new Job(331448, 26, "Divtek", 1500, 0, 9, 64));
 
-        Job sampleJob4 = new Job(331447, 27, "OLED TV's", 1800, 1, 16, 64);
-        jobList.Add(sampleJob4);
+        jobList.Add(new Job(331447, 27, "OLED TV's", 1800, 1, 16, 64));
 
         return jobList;
     }
@@ -177,7 +170,7 @@ public class CTSGameManager : CarGameManager
         return obj;
     }
 
-    private void CruiseCallaback(object arg)
+    private void CruiseCallback(object arg)
     {
         bool active = (bool)arg;
         _gmh.CruiseControl.defaultColor = active ? Color.blue : Color.white;
@@ -263,7 +256,6 @@ public class CTSGameManager : CarGameManager
         }
         else if (r.Error == "HTTP Error")
         {
-            var req = r.Request;
             MessageManager.Instance.AddMessage("Please check your Internet connection!", "Error", delegate { }, "Retry");
         }
         else
@@ -388,11 +380,9 @@ public class CTSGameManager : CarGameManager
 
     private void OnBuyFuelComplete(float funds, int amount)
     {
-        int new_amount = amount;
-
         UpdateFunds(-(int)funds);
 
-        _vim.AddFuel(new_amount);
+        _vim.AddFuel(amount);
 
         Notification.Add("Fuel added!", true);
     }
@@ -428,7 +418,7 @@ public class CTSGameManager : CarGameManager
     {
         if (_localVehicle != null)
         {
-            _vim.SetCruiseControl(new SSTools.CallbackArg(CruiseCallaback));
+            _vim.SetCruiseControl(new SSTools.CallbackArg(CruiseCallback));
         }
     }
 
@@ -482,8 +472,8 @@ public class CTSGameManager : CarGameManager
                 _vim.CameraScript.enabled = false;
                 _vim.enabled = false;
                 // Set gear to first gear
-                Drivetrain dt1 = _vim.GetComponent<Drivetrain>();
-                dt1.gear = dt1.first;
+                Drivetrain dt = _vim.GetComponent<Drivetrain>();
+                dt.gear = dt.first;
 
                 _gmh.Reward.Show(_local.AdValue, true, RewardID, (trav + LocalPlayer.Instance().Distance_Use) / 1000, Mathf.RoundToInt(_vim.GetFuelConsumed() + LocalPlayer.Instance().Fuel_Use), OnRewardOk, OnRewardBonus);
 
@@ -761,25 +751,23 @@ public class CTSGameManager : CarGameManager
         j.ClearDestinations();
 
         // All destinations with their route distance
-        List<JobDestination> desListOld = new List<JobDestination>();
+        List<JobDestination> allDestinations = new List<JobDestination>();
         // Destinations offered to the player
-        List<JobDestination> desListNew = new List<JobDestination>();
+        List<JobDestination> offeredDestinations = new List<JobDestination>();
 
         int desCount = SheetPathManager.DestinationNames.Length;
 
         List<Vector2> desCache = SheetPathManager._instance.DestinationCells;
         string[] desName = SheetPathManager.DestinationNames;
 
-        int simulationI = 0;
-
         Dictionary<int, int> desDicDistance = new Dictionary<int, int>();
-        List<int> desVeryList = new List<int>();
+        List<int> distances = new List<int>();
 
         for (int i = 0; i < desCount; i++)
         {
             if (desCache[i] == Vector2.zero)
             {
-                desListOld.Add(new JobDestination(i, 0, 0, "Passau: Epic Logistics"));
+                allDestinations.Add(new JobDestination(i, 0, 0, "Passau: Epic Logistics"));
                 continue;
             }
 
@@ -791,37 +779,37 @@ public class CTSGameManager : CarGameManager
 
             if (rd == null || rd.path.size == 0)
             {
-                desListOld.Add(new JobDestination(i, 0, 0, "Passau: Epic Logistics"));
+                allDestinations.Add(new JobDestination(i, 0, 0, "Passau: Epic Logistics"));
                 continue;
             }
 
             int dis = rd.path.size - 1;
 
-            desListOld.Add(new JobDestination(i, dis, dis, desName[i]));
+            allDestinations.Add(new JobDestination(i, dis, dis, desName[i]));
 
             if (dis > 0 && !LocalPlayer.Instance().UsedDestinations.Contains(i))
             {
                 desDicDistance.Add(i, dis);
-                desVeryList.Add(dis);
+                distances.Add(dis);
                 Debug.Log("+++: " + i);
             }
         }
 
-        desVeryList.Sort();
+        distances.Sort();
 
         int index = 0;
         int dis_last = 0;
-        for (int k = 0; k < desVeryList.Count; k++)
+        for (int k = 0; k < distances.Count; k++)
         {
-            if (desVeryList[k] > dis_last)
+            if (distances[k] > dis_last)
             {
-                dis_last = desVeryList[k];
+                dis_last = distances[k];
                 index++;
                 foreach (int dic_i in desDicDistance.Keys)
                 {
-                    if (desDicDistance[dic_i].Equals(desVeryList[k]))
+                    if (desDicDistance[dic_i].Equals(distances[k]))
                     {
-                        desListNew.Add(desListOld[dic_i]);
+                        offeredDestinations.Add(allDestinations[dic_i]);
                         break;
                     }
                 }
@@ -833,10 +821,10 @@ public class CTSGameManager : CarGameManager
             }
         }
 
-        for (int k = 0; k < desListNew.Count; k++)
+        for (int k = 0; k < offeredDestinations.Count; k++)
         {
-            Debug.Log("Destion=  " + desListNew[k].Simpledistance);
-            j.AddDestination(desListNew[k]);
+            Debug.Log("Destion=  " + offeredDestinations[k].Simpledistance);
+            j.AddDestination(offeredDestinations[k]);
         }
 
         // Show the destination choices
@@ -850,17 +838,13 @@ public class CTSGameManager : CarGameManager
         {
             if (center.Initialized == false)
             {
-                List<Job> jobList = new List<Job>();
-                List<Job> noGoodJoblist = new List<Job>();
-
-                jobList = GetAllJobs(center.Spawns.Length);
+                List<Job> jobList = GetAllJobs(center.Spawns.Length);
 
                 if (cell != null)
                 {
                     for (int i = 0; i < jobList.Count; i++)
                     {
-                        Job job = jobList[i];
-                        job.Pickup = cell.GetKey();
+                        jobList[i].Pickup = cell.GetKey();
                     }
                 }
 
@@ -1121,8 +1105,7 @@ public class CTSGameManager : CarGameManager
     private void GetRewardBonus()
     {
         LocalPlayer.Instance().AdConf++;
-        int _adv = LocalPlayer.Instance().AdValue;
-        UpdateFunds(_adv);
+        UpdateFunds(LocalPlayer.Instance().AdValue);
     }
 
     private void OnRewardBonus()
@@ -1258,15 +1241,14 @@ public class CTSGameManager : CarGameManager
                     {
                         {
                             PlayerPrefs.SetInt("Count", 0);
-                            BetterList<JobDestination> destionList = new BetterList<JobDestination>();
-                            destionList = _job.GetDestination();
-                            for (int i = 0; i < destionList.size; i++)
+                            BetterList<JobDestination> destinations = _job.GetDestination();
+                            for (int i = 0; i < destinations.size; i++)
                             {
-                                if (destionList[i].Name == _job.DestinationCompany)
+                                if (destinations[i].Name == _job.DestinationCompany)
                                 {
-                                    List<int> _l = LocalPlayer.Instance().UsedDestinations;
-                                    _l.Add(destionList[i].Idx);
-                                    LocalPlayer.Instance().UsedDestinations = _l;
+                                    List<int> usedDestinations = LocalPlayer.Instance().UsedDestinations;
+                                    usedDestinations.Add(destinations[i].Idx);
+                                    LocalPlayer.Instance().UsedDestinations = usedDestinations;
                                     break;
                                 }
                             }
@@ -1460,16 +1442,14 @@ public class CTSGameManager : CarGameManager
 
             for (int i = 0; i < PlayerInput.Length; i++)
             {
-                PlayerInput input = PlayerInput[i];
-                input.gameObject.SetActive(false);
+                PlayerInput[i].gameObject.SetActive(false);
             }
         }
         else
         {
             for (int i = 0; i < PlayerInput.Length; i++)
             {
-                PlayerInput input = PlayerInput[i];
-                input.gameObject.SetActive((int)_local.InputMode == i);
+                PlayerInput[i].gameObject.SetActive((int)_local.InputMode == i);
             }
         }
 
@@ -1588,9 +1568,9 @@ public class CTSGameManager : CarGameManager
         {
             if (LocalTestVehicle != -1)
             {
-                int tmp = LocalTestVehicle;
+                int vehicleID = LocalTestVehicle;
                 LocalTestVehicle = -1;
-                SpawnLocalVehicle(tmp, spawnPointObj);
+                SpawnLocalVehicle(vehicleID, spawnPointObj);
             }
         }
 
