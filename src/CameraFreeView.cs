@@ -79,7 +79,7 @@ public class CameraFreeView : MonoBehaviour {
 		// the X axis should always be the same?
 		_restRotationX = _defaultRotationX;
 
-		if ((GameManager.Instance() as CTSGameManager).IsGamepad()) {
+		if (GameManager.Instance().IsGamepad()) {
 			// updates according to the relative movement of the mouse..
 			float camX = Input.GetAxis("Mouse X") * sensitivityH;
 			float camY = Input.GetAxis("Mouse Y") * sensitivityV;

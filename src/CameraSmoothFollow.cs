@@ -65,32 +65,30 @@ public class CameraSmoothFollow : MonoBehaviour {
 			// second.
 			_dist = Mathf.MoveTowards(_dist, _wantedDistance, Time.deltaTime * HeightDamping * 3);
 
-			float wantedHeight = _wantedHeight;
-
 			float currentRotationAngle = _transf.eulerAngles.y;
 			float currentHeight = _transf.position.y;
 
 			currentRotationAngle = Mathf.LerpAngle(currentRotationAngle, _wantedRotationAngle, RotationDamping * Time.deltaTime);
-			currentHeight = Mathf.Lerp(currentHeight, wantedHeight, HeightDamping * Time.deltaTime);
+			currentHeight = Mathf.Lerp(currentHeight, _wantedHeight, HeightDamping * Time.deltaTime);
 
 			var currentRotation = Quaternion.Euler(0, currentRotationAngle, 0);
 
-			Vector3 lookAtPos = Target.position;
+			Vector3 cameraPos = Target.position;
 			Quaternion orbitRotation = currentRotation;
 
 			if (Orbit)
 			{
-				// ovladanie uhla pohladu
+				// control of the view angle
 				if (Input.touchCount > 0)
 				{
-					// vyhladanie noveho dotyku
+					// look for a new touch
 					foreach (var touch in Input.touches)
 					{
-						// novy dotyk
+						// a new touch
 						if (touch.phase == TouchPhase.Began && _orbitFingerId == -1 &&
-						    // okraj x
+						    // x margin
 						    touch.position.x > Screen.width / 5 && touch.position.x < Screen.width / 5 * 4
-						    // okraj y
+						    // y margin
 						    && touch.position.y > Screen.height / 5 && touch.position.y < Screen.height / 5 * 4)
 						{
 							// An orbit starts from the camera's current yaw, so a new swipe does
@@ -108,7 +106,7 @@ public class CameraSmoothFollow : MonoBehaviour {
 							break;
 						}
 
-						// pohyb dotyku
+						// the touch moves
 						if (touch.phase == TouchPhase.Moved && touch.fingerId == _orbitFingerId)
 						{
 							_orbitTime = Time.time;
@@ -122,7 +120,7 @@ public class CameraSmoothFollow : MonoBehaviour {
 							_mouseX += diffX;
 						}
 
-						// uvolneny dotyk
+						// the touch is released
 						if (touch.phase == TouchPhase.Ended && touch.fingerId == _orbitFingerId)
 						{
 							_orbitActive = false;
@@ -144,13 +142,13 @@ public class CameraSmoothFollow : MonoBehaviour {
 				}
 			}
 
-			Vector3 rayPos = lookAtPos;
+			Vector3 rayPos = cameraPos;
 			rayPos -= orbitRotation * Vector3.forward * Distance;
 
-			lookAtPos -= orbitRotation * Vector3.forward * _dist;
+			cameraPos -= orbitRotation * Vector3.forward * _dist;
 
 			rayPos.y = Target.position.y + Height;
-			lookAtPos.y = currentHeight;
+			cameraPos.y = currentHeight;
 
 			Vector3 diffVector = rayPos - Target.position;
 
@@ -180,12 +178,12 @@ public class CameraSmoothFollow : MonoBehaviour {
 
 			// When the camera is below the look point, aiming just under its own height keeps it
 			// from tilting up.
-			if (lookAtPos.y < lookTarget.y)
+			if (cameraPos.y < lookTarget.y)
 			{
-				lookTarget.y = lookAtPos.y - 0.2f;
+				lookTarget.y = cameraPos.y - 0.2f;
 			}
 
-			_transf.position = lookAtPos;
+			_transf.position = cameraPos;
 			_transf.LookAt(lookTarget);
 		}
 	}

@@ -29,17 +29,16 @@ public class CameraTopFollow : MonoBehaviour {
 			// offset.
 			_smooth[_idx] = Mathf.Lerp(0, 1, _drivetrain.velo/MaxSpeed);
 
-			float cos = 0;
+			float speedFactor = 0;
 			foreach (var s in _smooth)
 			{
-				float i = s;
-				cos += i;
+				speedFactor += s;
 			}
 
-			cos /= _smooth.Length;
+			speedFactor /= _smooth.Length;
 			var pos = _pos;
-			pos.y += ZoomAmount * cos;
-			pos.z += MoveAmount * cos;
+			pos.y += ZoomAmount * speedFactor;
+			pos.z += MoveAmount * speedFactor;
 
 			_transf.localPosition = pos;
 		}
@@ -62,7 +61,7 @@ public class CameraTopFollow : MonoBehaviour {
 		camera.fieldOfView = FOV;
 	}
 }
-public class CarControlStub
+public class TrafficCarControl
 {
 	public float steerInput;
 	public int gearInput;

@@ -19,11 +19,11 @@ public class GamepadPlayerInput : PlayerInput
 		float val = Input.GetAxisRaw("ThrottleAxis");
 		if(Mathf.Abs(val) > 0.1f)
 		{
-			_throttle = true;
+			_throttleMoved = true;
 		}
 		// Maps the axis from -1..1 to 0..1: -1 gives 0, 0 gives 0.5, and 1 gives 1.
 		val += 1f;
-		if(_throttle)
+		if(_throttleMoved)
 		{
 			throttleInput = Mathf.Lerp(0f, 1f, val / 2f);
 		}
@@ -31,10 +31,10 @@ public class GamepadPlayerInput : PlayerInput
 		val = Input.GetAxisRaw("BrakeAxis");
 		if(Mathf.Abs(val) > 0.1f)
 		{
-			_brake = true;
+			_brakeMoved = true;
 		}
 		val += 1f;
-		if(_brake)
+		if(_brakeMoved)
 		{
 			brakeInput = Mathf.Lerp(0f, 1f, val / 2f);
 		}
@@ -68,6 +68,6 @@ public class GamepadPlayerInput : PlayerInput
 		}
 
 	}
-	private bool _brake;
-	private bool _throttle;
+	private bool _brakeMoved;
+	private bool _throttleMoved;
 }

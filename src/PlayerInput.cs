@@ -158,7 +158,7 @@ public abstract class PlayerInput : MonoBehaviour
         {
             if (Gearboxes == null)
                 return;
-            if (Gearboxes[1].activeSelf)
+            if (Gearboxes[(int)GearboxType.eSemiAutomatic].activeSelf)
             {
                 if (gear != _drivetrain.firstReverse)
                 {
@@ -176,7 +176,7 @@ public abstract class PlayerInput : MonoBehaviour
                 }
                 _gear = gear;
             }
-            else if (Gearboxes[2].activeSelf)
+            else if (Gearboxes[(int)GearboxType.eClutch].activeSelf)
             {
                 var uigear = _gear - _drivetrain.first - _uigearstart;
                 if (gear == _drivetrain.firstReverse)
@@ -261,7 +261,7 @@ public abstract class PlayerInput : MonoBehaviour
                 if (ratio > 0)
                     _maxgears++;
             }
-            if (box == 2)
+            if (box == (int)GearboxType.eClutch)
                 UpdateGears(_drivetrain.first);
         }
     }

@@ -23,12 +23,12 @@ public class TiltPlayerInput : PlayerInput {
 
         //Steering.
 
-        _steerVals[_steerIdx%10] = Mathf.Clamp(Input.acceleration.x*2, -1, 1);
+        _steerVals[_steerIdx%_steerVals.Length] = Mathf.Clamp(Input.acceleration.x*2, -1, 1);
         _steerIdx++;
         float average_steer = 0;
-        foreach ( float tmp in _steerVals )
-            average_steer += tmp;
-        average_steer /= 10;
+        foreach ( float steer in _steerVals )
+            average_steer += steer;
+        average_steer /= _steerVals.Length;
 
         steerInput = average_steer;
     }

@@ -22,7 +22,7 @@ public class TrafficLogic : CarController {
     private TrafficWaypoint _next;
     private TrafficWaypoint _forward;
     private List<AudioSource> _audioState = new List<AudioSource>();
-    private CarControlStub _control;
+    private TrafficCarControl _control;
     private float _speed; //Vehicle speed
     private float _distance; //Distance vehicle to waypoint
     private float _totalDistance; //Distance waypoint1 to waypoin2
@@ -30,7 +30,7 @@ public class TrafficLogic : CarController {
     private float _speedLimit; //Speed limit
     private bool _forced_drive;
     private Transform _transf;
-    private CarControlStub _lastControl;
+    private TrafficCarControl _lastControl;
 
     private bool CheckTrafficObstacles() {
         //Adapt current speed to additional priorities
@@ -316,8 +316,8 @@ public class TrafficLogic : CarController {
 
     protected override void Start() {
         base.Start();
-        _control = new CarControlStub();
-        _lastControl = new CarControlStub();
+        _control = new TrafficCarControl();
+        _lastControl = new TrafficCarControl();
 
         if ( RaycastOrigin == null )
             RaycastOrigin = transform;

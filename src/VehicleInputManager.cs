@@ -267,7 +267,7 @@ public class VehicleInputManager : CarController
 				throttleInput = Mathf.Max(throttleInput, Mathf.Clamp01(_cruiseSpeed - v));
 		}
 
-		if (_gearbox == 0)
+		if (_gearbox == (int)GearboxType.eAutomatic)
 		{
 			if (gear == drivetrain.firstReverse)
 			{
@@ -279,7 +279,7 @@ public class VehicleInputManager : CarController
 			else if (v < 0.5f && pedalBrake > 0 && _lastBrake == 0 && pedalThrottle == 0)
 				gear = drivetrain.firstReverse;
 		}
-		if (_gearbox != 2 && gear >= drivetrain.first)
+		if (_gearbox != (int)GearboxType.eClutch && gear >= drivetrain.first)
 			gear = AutoGear(gear, v);
 
 		_lastBrake = pedalBrake;

@@ -66,16 +66,16 @@ public class WheelPlayerInput : PlayerInput
 		{
 			// Vector3.Angle is unsigned (0..180), so the side of the centre the touch is on
 			// decides the sign below.
-			Single cross = Vector3.Angle( Vector3.up, hit.point - wgt.worldCenter );
+			Single touchAngle = Vector3.Angle( Vector3.up, hit.point - wgt.worldCenter );
 
 			if (hit.point.x > wgt.worldCenter.x)
-				_wheelAngle -= cross - _prevWheelAngle;
+				_wheelAngle -= touchAngle - _prevWheelAngle;
 			else
-				_wheelAngle += cross - _prevWheelAngle;
+				_wheelAngle += touchAngle - _prevWheelAngle;
 
 			// Only the change since the last drag is added, so the angle accumulates past one
 			// turn, up to MaxSteerAngle.
-			_prevWheelAngle = cross;
+			_prevWheelAngle = touchAngle;
 
 			// Clamp it
 			if (_wheelAngle > MaxSteerAngle)
@@ -159,18 +159,18 @@ public class WheelPlayerInput : PlayerInput
 		{
 			// Returns to centre at 270 degrees per second, so from 500 it takes about 1.85 s. The
 			// checks below stop it overshooting zero.
-			Single finalAngle = Time.deltaTime * 270.0f;
+			Single returnStep = Time.deltaTime * 270.0f;
 
 			if (_wheelAngle > 0.0f)
 			{
-				_wheelAngle -= finalAngle;
+				_wheelAngle -= returnStep;
 
 				if (_wheelAngle < 0.0f)
 					_wheelAngle = 0.0f;
 			}
 			else
 			{
-				_wheelAngle += finalAngle;
+				_wheelAngle += returnStep;
 				if (_wheelAngle > 0.0f)
 					_wheelAngle = 0.0f;
 			}
