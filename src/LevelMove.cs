@@ -27,8 +27,7 @@ public class LevelMove : MonoBehaviour {
 
 		last_time = Time.time;
 
-		int distance = 0;
-		distance += 1280;
+		int distance = 1280;
 		if (scrollView.transform.position.x >= 0)
 			return;
 		TwPos(SVPos,new Vector3(SVPos.x+distance, SVPos.y, SVPos.z));
@@ -42,8 +41,7 @@ public class LevelMove : MonoBehaviour {
 
 		last_time = Time.time;
 
-		int distance = 0;
-		distance += 1280;
+		int distance = 1280;
 		if (scrollView.transform.position.x <= -7f)
 			return;
 		TwPos(SVPos,new Vector3(SVPos.x-distance, SVPos.y, SVPos.z));
