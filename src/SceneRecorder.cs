@@ -28,8 +28,8 @@ public class SceneRecorder : MonoBehaviour
 	private Dictionary<Transform, List<RecordSample>> _samples;
 
 	/**
-	 * Добавление цели для записи
-	 * i : t - объект для записи
+	 * Adds a target to record
+	 * i : t - the object to record
 	 */
 	private void Collect( Transform t )
 	{
@@ -46,7 +46,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Фикснутое обновление состояния
+	 * Fixed-step update of the state
 	 */
 	void FixedUpdate()
 	{
@@ -60,7 +60,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Интерполяция
+	 * Interpolation
 	 */
 	private void Interpolate( int idx1, int idx2, float t )
 	{
@@ -73,8 +73,8 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Старт записи с заданным временным шифтом
-	 * i : offset - шифт в секундах
+	 * Starts recording with the given time shift
+	 * i : offset - the shift in seconds
 	 */
 	public void Record( float offset = 0f )
 	{
@@ -88,7 +88,7 @@ public class SceneRecorder : MonoBehaviour
 
 		if ( offset != 0f )
 		{
-			// добавление предварительных значений при наличии шифта
+			// adds the earlier values when there is a shift
 			FixedUpdate();
 			int lastSamplesCount = Mathf.RoundToInt( Mathf.Abs( offset / Time.fixedDeltaTime ) );
 			foreach ( Transform t in Samples.Keys )
@@ -97,7 +97,7 @@ public class SceneRecorder : MonoBehaviour
 				RecordSample last = points[points.Count - 1];
 				last.time -= 0.02f + offset;
 
-				// 1 фрейм заполнен
+				// 1 frame filled
 				for ( int i = points.Count; i < lastSamplesCount; i++ )
 				{
 					points.Add( new RecordSample( last.pos, last.rot, last.time ) );
@@ -105,7 +105,7 @@ public class SceneRecorder : MonoBehaviour
 			}
 		}
 
-		// смещение "битого" времени сэмпла
+		// shifts the "broken" time of the sample
 		FixedUpdate();
 		foreach ( Transform t in Samples.Keys )
 		{
@@ -118,7 +118,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Застанавливает показ анимации в точке [0;1]
+	 * Freezes the shown animation at a point in [0;1]
 	 */
 	public void ShowTime( float time )
 	{
@@ -145,7 +145,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Остановка записи
+	 * Stops recording
 	 */
 	public void Stop()
 	{
@@ -155,7 +155,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Конечная точка времени показа
+	 * End point of the shown time
 	 */
 	public float EndTime
 	{
@@ -163,7 +163,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Карта записанных точек
+	 * Map of the recorded points
 	 */
 	private Dictionary<Transform, List<RecordSample>> Samples
 	{
@@ -182,7 +182,7 @@ public class SceneRecorder : MonoBehaviour
 	}
 
 	/**
-	 * Начальная точка записи
+	 * Start point of the recording
 	 */
 	public float StartTime
 	{
