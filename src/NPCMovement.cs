@@ -32,7 +32,7 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 
 	private vp_Timer _startTimer;
 
-	private vp_Timer _lockTimer;
+	private vp_Timer _stuckTimer;
 
 	private UnityEngine.Transform _rightHandIK;
 
@@ -280,10 +280,10 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 				_startTimer.Cancel();
 				_startTimer = null;
 			}
-			if (_lockTimer != null)
+			if (_stuckTimer != null)
 			{
-				_lockTimer.Cancel();
-				_lockTimer = null;
+				_stuckTimer.Cancel();
+				_stuckTimer = null;
 			}
 			_target = null;
 		}
@@ -431,22 +431,22 @@ public class NPCMovement : UnityEngine.MonoBehaviour
 				// target.
 				if (_controller.velocity.magnitude < 0.2f)
 				{
-					if (_lockTimer == null)
+					if (_stuckTimer == null)
 					{
-						_lockTimer = vp_Timer.In(0.25f, new vp_Timer.Callback(() =>
+						_stuckTimer = vp_Timer.In(0.25f, new vp_Timer.Callback(() =>
 						{
 							if (_target != null)
 							{
 								_transf.position = _target.transform.position;
 							}
-							_lockTimer = null;
+							_stuckTimer = null;
 						}), 1, 0f);
 					}
 				}
-				else if (_lockTimer != null)
+				else if (_stuckTimer != null)
 				{
-					_lockTimer.Cancel();
-					_lockTimer = null;
+					_stuckTimer.Cancel();
+					_stuckTimer = null;
 				}
 			}
 		}

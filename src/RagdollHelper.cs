@@ -62,7 +62,7 @@ public class RagdollHelper : MonoBehaviour {
 						_skeletonRoot = bone.gameObject;
 
 					BodyPart bp = new BodyPart();
-					bp.transform = bone as Transform;
+					bp.transform = bone;
 					
 					_bodyParts.Add(bp);
 				}
@@ -88,7 +88,7 @@ public class RagdollHelper : MonoBehaviour {
 				if( Time.time <= _ragdollingEndTime + _mecanimToGetUpTransitionTime)
 				{
 					Vector3 animationGroundedPositionCorrection = _ragdolledHipPosition - _anim.GetBoneTransform(HumanBodyBones.Hips).position;
-					Vector3 newPos = ((Component)this).transform.position + animationGroundedPositionCorrection;
+					Vector3 newPos = transform.position + animationGroundedPositionCorrection;
 					
 					RaycastHit[] hits = Physics.RaycastAll(new Ray(newPos, Vector3.down));
 					newPos.y = float.MinValue;

@@ -96,7 +96,7 @@ public class SimpleTraffic : MonoBehaviour
 	{
 		if (_next != null)
 		{
-			float desiredspeed = _desiredSpeed;
+			float previousDesiredSpeed = _desiredSpeed;
 			
 			if (Physics.Raycast(_transf.position, -_transf.up, out _groundHit, 5.0f, Ground.value))
 			{
@@ -222,7 +222,7 @@ public class SimpleTraffic : MonoBehaviour
 			}
 
 			//More sound the faster it drives
-			if (desiredspeed != _desiredSpeed)
+			if (previousDesiredSpeed != _desiredSpeed)
 			{
 				if (audio != null)
 				{
@@ -241,12 +241,12 @@ public class SimpleTraffic : MonoBehaviour
 				_transf.rotation = Quaternion.RotateTowards(_transf.rotation, Quaternion.LookRotation(nextdir), Time.deltaTime * Vector3.Angle(nextdir, forward) * (_speed <= 20 ? 2.0f  : _speed / 10.0f));
 			}
 
-			if (_brakeMat != null && desiredspeed > _desiredSpeed && _brakeIntensity != 1.0f)
+			if (_brakeMat != null && previousDesiredSpeed > _desiredSpeed && _brakeIntensity != 1.0f)
 			{
 				_brakeIntensity = 1.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
 			}
-			else if (_brakeMat != null && desiredspeed <= _desiredSpeed && _brakeIntensity != 0.0f)
+			else if (_brakeMat != null && previousDesiredSpeed <= _desiredSpeed && _brakeIntensity != 0.0f)
 			{
 				_brakeIntensity = 0.0f;
 				_brakeMat.SetFloat("_Intensity", _brakeIntensity);
@@ -285,22 +285,22 @@ public class SimpleTraffic : MonoBehaviour
 	
 	TrafficWaypoint GetNextWaypoint(TrafficWaypoint wp)
 	{
-		TrafficWaypoint temp;
+		TrafficWaypoint next;
 		
 		int maxtry = 0;
 		do
 		{
-			temp = wp.GetNextWaypoint();
+			next = wp.GetNextWaypoint();
 			
 			maxtry++;
 			if (maxtry > 100)
 			{
-				return temp;
+				return next;
 			}
 			
-		} while(temp != null && temp.SpeedLimit < 0);
+		} while(next != null && next.SpeedLimit < 0);
 		
-		return temp;
+		return next;
 	}
 	
 	//wrap up everything
@@ -365,21 +365,21 @@ public class SimpleTraffic : MonoBehaviour
 					_last = _next;	// just a little thing - use the last road
 					
 					//W8 for two, its the !second!
-					TrafficWaypoint temp;
+					TrafficWaypoint nextWaypoint;
 					if (_forward != null)
-						temp = _forward;
+						nextWaypoint = _forward;
 					else
-						temp = GetNextWaypoint(_next);
+						nextWaypoint = GetNextWaypoint(_next);
 					
-					if (temp != null)
+					if (nextWaypoint != null)
 					{
 						//Find other
-						_forward = GetNextWaypoint(temp);
+						_forward = GetNextWaypoint(nextWaypoint);
 						if (_forward != null)
 						{
-							Vector3 dir = temp.transform.position - _forward.transform.position;
+							Vector3 dir = nextWaypoint.transform.position - _forward.transform.position;
 							_fwddistance = dir.magnitude;
-							UpdateNextWaypoint(temp);
+							UpdateNextWaypoint(nextWaypoint);
 						}
 						else
 						{
@@ -388,7 +388,7 @@ public class SimpleTraffic : MonoBehaviour
 					}
 					else
 					{
-						_next = temp;
+						_next = nextWaypoint;
 						TrafficSystem.Instance().RemoveRunning(this.gameObject);
 					}
 					
@@ -490,13 +490,13 @@ public class SimpleTraffic : MonoBehaviour
 		this.enabled = false;
 	}
 	
-	void UpdateNextWaypoint(TrafficWaypoint temp)
+	void UpdateNextWaypoint(TrafficWaypoint nextWaypoint)
 	{
 		_next.RemoveSimpleVehicle(this);
-		temp.AddSimpleVehicle(this);
+		nextWaypoint.AddSimpleVehicle(this);
 		
 		//Update
-		_next = temp;
+		_next = nextWaypoint;
 		TravelDistance += _totalDistance;
 
 		Vector3 dir = _next.transform.position - _transf.position;

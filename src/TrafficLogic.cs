@@ -107,7 +107,7 @@ public class TrafficLogic : CarController {
             if ( Math.Abs( angle ) < 3 ) {
                 _control.steerInput = 0;
             } else {
-                _control.steerInput = Mathf.Lerp( 0, 1, (float)Math.Abs( angle ) / _control.steerMax );
+                _control.steerInput = Mathf.Lerp( 0, 1, Math.Abs( angle ) / _control.steerMax );
                 _control.steerInput = angle > 0 ? _control.steerInput : -_control.steerInput;
                 _control.steerInput = Mathf.Clamp( _control.steerInput, -1f, 1f );
             }
@@ -138,12 +138,12 @@ public class TrafficLogic : CarController {
                     _control.brakeInput = 1;
                 } else if ( hit_object.rigidbody != null ) {
                     Vector3 dir_hit_object = hit_object.transform.TransformDirection( Vector3.forward );
-                    bool dir_direction = Vector3.Angle( look, dir_hit_object ) < 90;
-                    float speed_x = _speed / 3.6f; //Convert m/s
-                    float speed_y = hit_object.rigidbody.velocity.magnitude;
-                    Vector3 sub = look * speed_x - speed_y * dir_hit_object;
-                    float speed = sub.magnitude;
-                    float tti = GetTimeToImpact( dir_direction ? speed_x - speed_y : speed, distanceToHitAndOffset );
+                    bool sameDirection = Vector3.Angle( look, dir_hit_object ) < 90;
+                    float ownSpeed = _speed / 3.6f; //Convert m/s
+                    float otherSpeed = hit_object.rigidbody.velocity.magnitude;
+                    Vector3 relativeVelocity = look * ownSpeed - otherSpeed * dir_hit_object;
+                    float speed = relativeVelocity.magnitude;
+                    float tti = GetTimeToImpact( sameDirection ? ownSpeed - otherSpeed : speed, distanceToHitAndOffset );
 
                     _control.motorInput = Math.Min( Mathf.Lerp(0, 1, tti - 0.4f ), _control.motorInput );
                     _control.brakeInput = Mathf.Lerp(1, 0, tti - 0.5f );
@@ -258,14 +258,14 @@ public class TrafficLogic : CarController {
             }
 
             if ( _next == tw ) {
-                TrafficWaypoint temp = _forward != null ? _forward : _next.GetNextWaypoint();
+                TrafficWaypoint nextWaypoint = _forward != null ? _forward : _next.GetNextWaypoint();
 
-                if ( temp != null ) {
-                    _forward = temp.GetNextWaypoint();
-                    UpdateNextWaypoint( temp );
+                if ( nextWaypoint != null ) {
+                    _forward = nextWaypoint.GetNextWaypoint();
+                    UpdateNextWaypoint( nextWaypoint );
                 } else {
                     _next.RemovePriorityVehicle( this );
-                    _next = temp;
+                    _next = nextWaypoint;
                 }
             }
         }
@@ -364,10 +364,10 @@ public class TrafficLogic : CarController {
         enabled = false;
     }
 
-    private void UpdateNextWaypoint( TrafficWaypoint temp ) {
+    private void UpdateNextWaypoint( TrafficWaypoint nextWaypoint ) {
         _next.RemovePriorityVehicle( this );
-        temp.AddPriorityVehicle( this );
-        _next = temp;
+        nextWaypoint.AddPriorityVehicle( this );
+        _next = nextWaypoint;
 
         TravelDistance += _totalDistance;
         Vector3 totalDirection = _next.transform.position - _transf.position;

@@ -12,37 +12,37 @@ public class TrafficSpawn : MonoBehaviour {
     public float MaxSpawnInterval = 20.0f;
 
     private float _nextSpawnTime;
-    private Dictionary<GameObject, float> _vehicleLifeTime;
+    private Dictionary<GameObject, float> _vehicleEndTime;
 
     public void RemoveVehicle( GameObject go ) {
-        if ( _vehicleLifeTime.ContainsKey( go ) ) {
-            _vehicleLifeTime.Remove( go );
+        if ( _vehicleEndTime.ContainsKey( go ) ) {
+            _vehicleEndTime.Remove( go );
         }
     }
 
     void Start() {
         _nextSpawnTime = Time.realtimeSinceStartup + UnityEngine.Random.Range( MinSpawnInterval, MaxSpawnInterval );
-        _vehicleLifeTime = new Dictionary<GameObject, float>();
+        _vehicleEndTime = new Dictionary<GameObject, float>();
     }
 
     void Update() {
-        if ( Time.realtimeSinceStartup > _nextSpawnTime && _vehicleLifeTime.Count < MaxVehicles ) {
+        if ( Time.realtimeSinceStartup > _nextSpawnTime && _vehicleEndTime.Count < MaxVehicles ) {
             _nextSpawnTime = Time.realtimeSinceStartup + UnityEngine.Random.Range( MinSpawnInterval, MaxSpawnInterval );
 
             GameObject vehicle = Instantiate( Vehicles[ UnityEngine.Random.Range( 0,Vehicles.Length ) ], SpawnPoint.position, SpawnPoint.rotation ) as GameObject;
-            _vehicleLifeTime.Add( vehicle, Time.realtimeSinceStartup + MaxLifeTime );
+            _vehicleEndTime.Add( vehicle, Time.realtimeSinceStartup + MaxLifeTime );
             TrafficLogic tl = vehicle.GetComponent<TrafficLogic>();
             if ( tl != null ) {
                 tl.SetSpawn( this );
             } else {
-                _vehicleLifeTime.Remove( vehicle );
+                _vehicleEndTime.Remove( vehicle );
                 DestroyObject( vehicle );
             }
         }
 
-        foreach ( GameObject go in _vehicleLifeTime.Keys ) {
-            if ( _vehicleLifeTime[ go ] < Time.realtimeSinceStartup ) {
-                _vehicleLifeTime.Remove( go );
+        foreach ( GameObject go in _vehicleEndTime.Keys ) {
+            if ( _vehicleEndTime[ go ] < Time.realtimeSinceStartup ) {
+                _vehicleEndTime.Remove( go );
                 DestroyObject( go );
                 break;
             }

@@ -242,7 +242,6 @@ public class TrafficSystem : MonoBehaviour {
 		_freeVehicles = VehicleLimit - _running.size;
 		
 		if (_freeVehicles > 0 && PlayerVehicle != null) {
-			VehicleInputManager vim = PlayerVehicle.GetComponent<VehicleInputManager>();
 			TrafficWaypoint wp = (GameManager.Instance() as CarGameManager).GetPlayerVehicleWaypoint();
 			if (wp != null) {
 				FindSpawns(wp, PlayerVehicle, 0);
@@ -281,9 +280,9 @@ public class TrafficSystem : MonoBehaviour {
 				if (BodyColors.Length > 0) {
 					// Renderer.materials returns a copy of the array, so the changed array has to
 					// be assigned back.
-					Material[] mks = st.Body.materials;
-					mks[st.BodyColorSlot] = BodyColors[Random.Range(0, BodyColors.Length)];
-					st.Body.materials = mks;
+					Material[] materials = st.Body.materials;
+					materials[st.BodyColorSlot] = BodyColors[Random.Range(0, BodyColors.Length)];
+					st.Body.materials = materials;
 				}
 								
 				go.SetActive(true);
@@ -299,8 +298,8 @@ public class TrafficSystem : MonoBehaviour {
 	public void ReleaseCell(Transform transf) {
 		_tempList.Clear();
 		foreach (GameObject go in _running) {
-			SimpleTraffic tmp = go.GetComponent<SimpleTraffic>();
-			if (tmp.IsDepending(transf)) _tempList.Add(go);
+			SimpleTraffic traffic = go.GetComponent<SimpleTraffic>();
+			if (traffic.IsDepending(transf)) _tempList.Add(go);
 		}
 		
 		for (int i = 0; i < _tempList.size; i++) {

@@ -77,9 +77,9 @@ public class TrafficWaypoint : MonoBehaviour {
 	/// Breadth-first search. Nodes are appended and walked in order, so the first path found has
 	/// the fewest waypoints. It returns start through end, or null if end can't be reached.
 	/// </summary>
-	static List<TrafficWaypoint> _FindPath(TrafficWaypoint end, HashSet<TrafficWaypoint> _checked, LinkedList<TrafficWaypoint.PathFinderData> _available)
+	static List<TrafficWaypoint> _FindPath(TrafficWaypoint end, HashSet<TrafficWaypoint> visited, LinkedList<TrafficWaypoint.PathFinderData> queue)
 	{
-		LinkedListNode<PathFinderData> node = _available.First;
+		LinkedListNode<PathFinderData> node = queue.First;
 		List<TrafficWaypoint> path = new List<TrafficWaypoint>();
 		
 		while(node != null) {
@@ -97,10 +97,10 @@ public class TrafficWaypoint : MonoBehaviour {
 			
 			// A waypoint is marked when it is expanded, not when it is queued, so it can be queued
 			// more than once.
-			_checked.Add(n.Waypoint);
+			visited.Add(n.Waypoint);
 			foreach(TrafficWaypoint w in n.Waypoint.Destinations) {
-				if (!_checked.Contains(w)) {
-					_available.AddLast(new PathFinderData(n, w));	
+				if (!visited.Contains(w)) {
+					queue.AddLast(new PathFinderData(n, w));	
 				}
 			}
 			
@@ -115,14 +115,14 @@ public class TrafficWaypoint : MonoBehaviour {
 		Characters.Add(agent);
 	}
 	
-	public void AddPriorityVehicle(TrafficLogic go)
+	public void AddPriorityVehicle(TrafficLogic vehicle)
 	{
-		Vehicles.Add(go);
+		Vehicles.Add(vehicle);
 	}
 	
-	public void AddSimpleVehicle(SimpleTraffic go)
+	public void AddSimpleVehicle(SimpleTraffic vehicle)
 	{
-		SimpleVehicles.Add(go);
+		SimpleVehicles.Add(vehicle);
 	}
 	
 	public bool Connect()
@@ -133,20 +133,20 @@ public class TrafficWaypoint : MonoBehaviour {
 	
 	public static List<TrafficWaypoint> FindPath(TrafficWaypoint start, TrafficWaypoint end)
 	{
-		HashSet<TrafficWaypoint> _checked = new HashSet<TrafficWaypoint>();
-		LinkedList<PathFinderData> _available = new LinkedList<PathFinderData>();
+		HashSet<TrafficWaypoint> visited = new HashSet<TrafficWaypoint>();
+		LinkedList<PathFinderData> queue = new LinkedList<PathFinderData>();
 		
-        _checked.Clear();
-		_available.Clear();
+        visited.Clear();
+		queue.Clear();
 		
 		// A start equal to end returns null, the same result as no path.
 		if (start == end) {
 			return null;	
 		}
 		
-		_available.AddLast(new PathFinderData(null, start));
+		queue.AddLast(new PathFinderData(null, start));
 		
-		return _FindPath(end, _checked, _available);
+		return _FindPath(end, visited, queue);
 	}
 	
 	public TrafficWaypoint GetNextWaypoint()
@@ -174,14 +174,14 @@ public class TrafficWaypoint : MonoBehaviour {
 		Characters.Remove(agent);
 	}
 	
-	public void RemovePriorityVehicle(TrafficLogic go)
+	public void RemovePriorityVehicle(TrafficLogic vehicle)
 	{
-		Vehicles.Remove(go);
+		Vehicles.Remove(vehicle);
 	}
 	
-	public void RemoveSimpleVehicle(SimpleTraffic go)
+	public void RemoveSimpleVehicle(SimpleTraffic vehicle)
 	{
-		SimpleVehicles.Remove(go);
+		SimpleVehicles.Remove(vehicle);
 	}
 	
 	void Start () {
